@@ -1,0 +1,318 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace fenvenia
+{
+    /// <summary>
+    /// 通用表格
+    /// </summary>
+    [Serializable]
+    public class table<T> where T : class
+    {
+
+
+        /// <summary>
+        /// 选择T对象
+        /// </summary>
+        public T _obj;
+        /// <summary>
+        /// 访问所选T对象
+        /// </summary>
+        public T obj;
+        private int _position = new int();
+        /// <summary>
+        /// 通用属性，存在值类型，T index只允许引用
+        /// </summary>
+        public int Position
+        {
+            get
+            { return _position; }
+            set
+            {
+                // Clamps to the range 0..Count-1; on an empty list the upper clamp gives -1, so
+                // Position is -1 when panel is empty.
+                if (value < 0)
+                {
+                    value = 0;
+                }
+                if (value > panel.Count - 1)
+                {
+                    value = panel.Count - 1;
+                }
+                _position = value;
+            }
+        }
+
+        /// <summary>
+        /// 表格长度
+        /// </summary>
+        public int length
+        {
+            // This is the last valid index, not the element count; for 3 items it is 2.
+            get
+            { return panel.Count - 1; }
+        }
+
+        /// <summary>
+        /// 返回集合的元素的数量
+        /// </summary>
+        public int count
+        {
+            get { return panel.Count; }
+        }
+
+        /// <summary>
+        /// 数据
+        /// </summary> 
+        public List<T> panel = new List<T>();
+
+        public table() { }
+        public table(List<T> panel)
+        {
+            this.panel = panel;
+            // Moving by zero sets obj to the first element, or to null when the list is empty.
+            MoveBy(0);
+        }
+
+        /// <summary>
+        /// 移动
+        /// </summary>
+        /// <param name="value"></param>
+        public void MoveBy(int value)
+        {
+            Position += value;
+            if (panel.Count != 0)
+            {
+                obj = panel[Position];
+            }
+            else
+            {
+                obj = default(T);
+            }
+        }
+
+        /// <summary>
+        /// 交换
+        /// </summary>
+        /// <param name="value"></param>
+        public void SwapWithNeighbor(int value)
+        {
+            // Moves the current item one slot by removing it and reinserting at Position+value;
+            // Position itself is not changed, so the cursor now points at the neighbour.
+            var l1 = Position + value;
+            if (l1 >= 0 && l1 < panel.Count)
+            {
+                var temp = obj;
+                panel.RemoveAt(Position);
+                panel.Insert(Position + value, temp);
+            }
+        }
+
+        /// <summary>
+        /// 移除
+        /// </summary>
+        public void remove()
+        {
+            // Throws when the list is empty; after removal the cursor steps back, and removing
+            // index 0 leaves it at 0 through the clamp.
+            panel.RemoveAt(Position);
+            Position -= 1;
+            if (Position >= 0 && Position < panel.Count)
+            {
+                obj = panel[Position];
+            }
+        }
+
+        /// <summary>
+        /// 对象资源放入剪切板
+        /// </summary>
+        public T clipboard;
+
+        /// <summary>
+        /// 复制
+        /// </summary>
+        public void CopyCurrent()
+        {
+            // The copy is stored, so a later paste inserts an independent object rather than the
+            // same instance.
+            clipboard = storage.copy(obj);
+        }
+
+        /// <summary>
+        /// 粘贴
+        /// </summary>
+        public void paste()
+        {
+
+            if (clipboard != null)
+            {
+                // Each paste inserts the same clipboard instance, so pasting twice puts one object
+                // in two rows.
+                panel.Insert(Position + 1, clipboard);
+                MoveBy(1);
+            }
+        }
+
+
+        /// <summary>
+        /// 限制
+        /// </summary>
+        /// <param name="value"></param>
+        /// <returns></returns>
+        public bool limit(int value)
+        {
+            // Returns true when the cursor is already at the end it would move toward, or when the
+            // table is empty; with no current object it resets to row 0 and returns false.
+            if (count == 0)
+            {
+                return true;
+            }
+            if (obj == null && panel.Count != 0)
+            {
+                JumpTo(0);
+                return false;
+            }
+            var result = false;
+            if (value == 1 && Position == length)
+            {
+                result = true;
+            }
+            if (value == -1 && Position == 0)
+            {
+                result = true;
+            }
+            return result;
+
+        }
+
+        /// <summary>
+        /// 跳至某一位置
+        /// </summary>
+        /// <param name="value"></param>
+        public void JumpTo(int value)
+        {
+            Position = value;
+            this.MoveBy(0);
+        }
+
+        /// <summary>
+        ///增加
+        /// </summary>
+        /// <param name="o"></param>
+        public void ADD(T o)
+        {
+            panel.Add(o);
+        }
+
+        /// <summary>
+        /// 在光标后增加数据
+        /// </summary>
+        /// <param name="o"></param>
+        public void insert(T o)
+        {
+            if (count != 0)
+            {
+                panel.Insert(Position + 1, o);
+            }
+            else
+            {
+                panel.Add(o);
+            }
+        }
+        public void insert(List<T> o)
+        {
+            if (count != 0)
+            {
+                panel.InsertRange(Position + 1, o);
+            }
+            else
+            {
+                panel.AddRange(o);
+            }
+        }
+
+        /// <summary>
+        /// 查询下一个符合条件的数据
+        /// </summary>
+        /// <param name="pobj"></param> 
+        public int FindNext(Func<T, bool> pobj)
+        {
+            int count1 = -1;
+            // FindIndex on the skipped tail returns -1 when nothing matches, giving
+            // JumpTo(Position), so the cursor stays put.
+            count1 = panel.Skip(Position + 1).ToList().FindIndex(f =>
+            {
+                return pobj.Invoke(f);
+            });
+            JumpTo(count1 + Position + 1);
+            return Position;
+        }
+
+        /// <summary>
+        /// 筛选 表格
+        /// </summary>
+        /// <param name="result"></param>
+        /// <returns></returns>
+        public List<T> screen(Func<T, bool> result)
+        {
+            return panel.Where(result).ToList();
+        }
+        //带参数缓慢移动
+        public void WalkBy(int value, Action<T> waying)
+        {
+            var vs = 0;
+            if (value > 0)
+            {
+                vs = 1;
+            }
+            if (value < 0)
+            {
+                vs = -1;
+            }
+            var pl = Position + value;
+            // pl is clamped to 0..count, not count-1; the Position==pl1 check ends the loop when
+            // the cursor stops moving at either end.
+            pl = number.limit(pl, 0, count);
+            var pl1 = -5;
+            while (true)
+            {
+                // Stops when the last step did not move, which also ends the loop when value is 0.
+                if (Position == pl1)
+                {
+                    break;
+                }
+                pl1 = Position;
+                this.MoveBy(vs);
+                waying.Invoke(obj);
+                if (Position == pl)
+                {
+                    break;
+                }
+            }
+            return;
+        }
+
+        /// <summary>
+        /// 控制a：对所有资源操作
+        /// </summary>
+        /// <param name="waying"></param>
+        public void control_a(Action<T> waying)
+        {
+            foreach (var i in panel)
+            {
+                waying.Invoke(i);
+            }
+        }
+
+        /// <summary>
+        /// 清空
+        /// </summary>
+        public void clear()
+        {
+            panel.Clear();
+            obj = null;
+        }
+
+    }
+}
