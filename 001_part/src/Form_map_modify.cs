@@ -253,7 +253,7 @@ namespace 流光游戏编辑器
         }
         public void setLr()
         {
-            this.RangeProgram.po.panel = this.CurrentMap.mr;
+            this.RangeProgram.Cursor.panel = this.CurrentMap.mr;
             this.RangeProgram.EditForm = this;
             this.InRangeMode = true;
         }

@@ -1360,7 +1360,7 @@ namespace 流光游戏编辑器
         /// <summary>
         /// 打开装备背包
         /// </summary>
-        public static void armed_bag(string voice, string voice1)
+        public static void armed_bag(string voice = "", string voice1 = "")
         {
             ArmedBag = new bag_armed();
             if (string.IsNullOrEmpty(voice1))
@@ -1375,7 +1375,7 @@ namespace 流光游戏编辑器
         /// <summary>
         /// 打开装备栏
         /// </summary>
-        public static void armed_column(string voice, string voice1)
+        public static void armed_column(string voice = "", string voice1 = "")
         {
             ArmedColumn = new armed_column();
             if (string.IsNullOrEmpty(voice1))
@@ -1403,7 +1403,7 @@ namespace 流光游戏编辑器
             SkillBag.back_voice = voice;
         }
 
-        public static void friend_column(string voice, string voice1)
+        public static void friend_column(string voice = "", string voice1 = "")
         {
             if (string.IsNullOrEmpty(voice1))
                 GameScripts.PlaySound("friend.ogg");

@@ -19,6 +19,11 @@ namespace 流光游戏编辑器
         [System.NonSerialized]
         public bool func_tf;
         public clock tm;
+        /// <summary>
+        /// Clock interval of the marker's voice, in milliseconds.
+        /// </summary>
+        public int length;
+        public bass player = new bass();
         public Position() { }
         public Position(int x, int y)
         {

@@ -100,7 +100,7 @@ namespace 流光游戏编辑器
             // shortcuts.
             base.action(keyData, () =>
             {
-                new Form_map_modify() { mo = this.Cursor.obj }.Show();
+                new Form_map_modify() { CurrentMap = this.Cursor.obj }.Show();
             }, () => { return ADD(); });
             switch (keyData)
             {

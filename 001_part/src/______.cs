@@ -119,8 +119,7 @@ namespace 流光游戏编辑器
         /// <param name="waying">回调函数</param>
         internal void Visit(Action<mapRange> waying)
         {
-            // Uses SaveState.xx/yy rather than place.x/place.y, which RunEvent uses.
-            VisitAt(GameScripts.SaveState.xx, GameScripts.SaveState.yy, waying);
+            VisitAt(GameScripts.SaveState.xOffset, GameScripts.SaveState.yOffset, waying);
         }
 
         /// <summary>
@@ -249,9 +248,9 @@ namespace 流光游戏编辑器
             {
                 case Keys.Escape:
                 case Keys.F4 | Keys.Alt:
-                    // Clearing lr hands keyboard focus back to the map editor form, and the spoken
+                    // Clearing InRangeMode hands keyboard focus back to the map editor form, and the spoken
                     // cue tells the user where they are.
-                    EditForm.lr = false;
+                    EditForm.InRangeMode = false;
                     GameScripts.SpeakText("地图编辑");
                     break;
                 case Keys.Return | Keys.Control:

@@ -87,9 +87,9 @@ namespace 流光游戏编辑器
             await GameScripts.action(wins, "\t", temp);
             switch (scene)
             {
-                case TargetKind.outside:
+                case TargetKind.map:
                     {
-                        GameScripts.SaveState.pl.enter();
+                        GameScripts.SaveState.map.enter();
                         break;
                     }
             }
@@ -329,7 +329,7 @@ namespace 流光游戏编辑器
             }
             GameScripts.scene_close();
             // A crowd-controlled attacker does nothing. Returning false stops the calling round.
-            if (me.state.cc != 0)
+            if (me.state.Immobilize != 0)
             {
                 k.PlaySound("cc.ogg", me);
                 await Task.Delay(50);
@@ -357,14 +357,14 @@ namespace 流光游戏编辑器
             }
             // The se state only affects skills that cost MP. It has a 50% chance to drop by one,
             // and while it is still non-zero the skill fizzles after being paid for.
-            if (k.mp != 0 && me.state.se != 0)
+            if (k.mp != 0 && me.state.Seal != 0)
             {
                 k.PlaySound("se.ogg", me);
                 if (EditorTools.rand.jl(50, 100))
                 {
-                    me.state.se--;
+                    me.state.Seal--;
                 }
-                if (me.state.se != 0)
+                if (me.state.Seal != 0)
                 {
                     return true;
                 }
@@ -383,11 +383,11 @@ namespace 流光游戏编辑器
             k.MergeArmor(me);
             k.MergeReflect(me);
             // For MP skills, a non-zero ap.n2 brings a 50% chance of losing ap.n1 HP.
-            if (me.state.ap.n2 != 0 && k.mp != 0)
+            if (me.state.ArmorPierce.n2 != 0 && k.mp != 0)
             {
                 if (EditorTools.rand.jl(50, 100))
                 {
-                    me.AddHp(-me.state.ap.n1);
+                    me.AddHp(-me.state.ArmorPierce.n1);
                 }
             }
             if (k.heal.n2 == 0)

@@ -597,11 +597,11 @@ namespace 流光游戏编辑器
             state.Reflect.give(0, 0);
         }
 
-        public void setvalue(String value, String symbol)
+        public void setvalue(String value, String symbol = "\t")
         {
             _data = new string[] { value };
-            _data = data;
             birth(symbol);
+            _data = data;
         }
 
 

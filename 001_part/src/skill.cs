@@ -570,7 +570,7 @@ namespace 流光游戏编辑器
         /// The single line is parsed by swapping it in as the whole store, and then the store is
         /// rebuilt from all the fields, so the other keys survive.
         /// </summary>
-        public void setvalue(string value,string symbol)
+        public void setvalue(string value,string symbol = "\t")
         {
             _data = new string[]{value};
             this.birth(symbol);

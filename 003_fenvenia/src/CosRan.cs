@@ -17,14 +17,12 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using ICSharpCode.SharpZipLib.Zip;
 using Un4seen.Bass;
-using aisound;
-using aisound.voh;
 using NCalc;
 
-namespace fenvenia
+namespace EditorTools
 {
     [Serializable]
-    public class TextHelper
+    public class StringUtil
     {
         /// <summary>
         /// 文本
@@ -47,7 +45,7 @@ namespace fenvenia
         /// </summary>
         /// <param name="label"></param>
         /// <param name="text"></param>
-        public TextHelper(string label, string text)
+        public StringUtil(string label, string text)
         {
             this.label = label;
             this.text = text;
@@ -57,7 +55,7 @@ namespace fenvenia
         /// </summary>
         /// <param name="array"></param>
         /// <param name="label"></param>
-        public TextHelper(string label, string[] array)
+        public StringUtil(string label, string[] array)
         {
             this.label = label;
             this.array = array;
@@ -76,12 +74,12 @@ namespace fenvenia
         /// <param name="text"></param>
         /// <param name="symbol"></param>
         /// <returns></returns>
-        public static string[] SplitText(string text, string symbol, int num = 0)
+        public static string[] wbh(string text, string symbol, int num = 0)
         {
             // Text of the form "%"+symbol is a literal separator. It is swapped for a unique token
             // before splitting and restored afterwards, so it stays inside its item. The escape is
             // not applied when splitting on "\n".
-            string guid = TextHelper.UniqueToken();
+            string guid = StringUtil.UniqueToken();
             if (symbol != "\n")
             {
                 text = text.Replace("%" + symbol, guid);
@@ -149,7 +147,7 @@ namespace fenvenia
             // char1 is first parked under a token that cannot occur in the text, so the
             // char2→char1 step does not also hit the original char1. For example, swapping "a" and
             // "b" in "ab" gives "ba".
-            string tempGuid = string.Format("$[{0}]$", DateTimeHelper.Milliseconds()) + Guid.NewGuid().ToString().Replace("-", "");
+            string tempGuid = string.Format("$[{0}]$", now.Milliseconds()) + Guid.NewGuid().ToString().Replace("-", "");
             text = text.Replace(char1, tempGuid); // 将char1替换为临时GUID
             text = text.Replace(char2, char1);   // 交换char2和char1
             text = text.Replace(tempGuid, char2);        // 将临时GUID替换为char2
@@ -160,7 +158,7 @@ namespace fenvenia
         {
             // The millisecond part varies only from 0 to 999. Uniqueness comes from the appended
             // GUID.
-            return string.Format("$[{0}]$", DateTimeHelper.Milliseconds()) + Guid.NewGuid().ToString().Replace("-", "");
+            return string.Format("$[{0}]$", now.Milliseconds()) + Guid.NewGuid().ToString().Replace("-", "");
         }
         /// <summary>
         /// 提取文本
@@ -245,19 +243,19 @@ namespace fenvenia
         /// bounds. Identical tokens are all replaced with the same number, because Replace covers
         /// every occurrence.
         /// </summary>
-        public static string RollRandomNumbers(string text, string symbol = ",", Char symbol1 = '[', Char symbol2 = ']')
+        public static string sjs(string text, string symbol = ",", Char symbol1 = '[', Char symbol2 = ']')
         {
             // 提取中括号文本，并存入集合中
             string[] array = obtain(text, symbol1, symbol2);
             // 将集合中的每个元素按分隔符拆分，并转换成数字
             for (int i = 0; i < array.Length; i++)
             {
-                string[] res = SplitText(array[i], symbol,0);
+                string[] res = wbh(array[i], symbol,0);
                 // A token with fewer than two parts or non-numeric parts throws here. It is then
                 // left in the text unchanged.
                 try
                 {
-                    long number = rand.odds((int)fenvenia.number.parse(res[0]), (int)fenvenia.number.parse(res[1]));
+                    long number = rand.odds((int)EditorTools.number.parse(res[0]), (int)EditorTools.number.parse(res[1]));
                     // 将集合元素替换进原文本
                     text = text.Replace(string.Format("{0}{1}{2}", symbol1, array[i], symbol2), string.Format("{0}", number));
                 }
@@ -265,7 +263,7 @@ namespace fenvenia
             }
             return text;
         }
-        public static string PickRandomOption(string text, string symbol1 = "【", string symbol2 = "】", string comma = ",")
+        public static string wbs(string text, string symbol1 = "【", string symbol2 = "】", string comma = ",")
         {
             // 提取中括号文本，并存入集合中
             string[] array = obtain(text, symbol1, symbol2);
@@ -273,7 +271,7 @@ namespace fenvenia
             {
                 foreach (string item in array)
                 {
-                    string[] strings = SplitText(item, comma);
+                    string[] strings = wbh(item, comma);
                     // Only tokens with at least two options are replaced. A single option keeps
                     // its brackets.
                     if (strings.Length > 1)
@@ -305,7 +303,7 @@ namespace fenvenia
             }
             return text;
         }
-        public static bool ParseBoolean(string text)
+        public static bool tf(string text)
         {
             // The negations are rewritten before the single-character shortcuts, so "!true"
             // becomes "false" rather than being caught by the bare "!" rule.
@@ -330,7 +328,7 @@ namespace fenvenia
         }
         public static string replace(string text, char symbol1 = '<', char symbol2 = '>', Func<string, string> waying = null)
         {
-            var strings = TextHelper.obtain(text, symbol1, symbol2);
+            var strings = StringUtil.obtain(text, symbol1, symbol2);
             foreach (string item in strings)
             {
                 // 处理每个单词
@@ -386,7 +384,7 @@ namespace fenvenia
             text = text.Remove(startIndex, endIndex - startIndex + 1)
                 .Insert(startIndex, subtext);
             // 递归处理剩余的文本
-            return TextHelper.recursion(text, symbol1, symbol2, waying);
+            return StringUtil.recursion(text, symbol1, symbol2, waying);
         }
         public static string[] replace(string[] array, string replace1, string replace2)
         {
@@ -398,7 +396,7 @@ namespace fenvenia
         }
         public static string replace(string text, string symbol1 = "<", string symbol2 = ">", Func<string, string> waying = null)
         {
-            var strings = TextHelper.obtain(text, symbol1, symbol2);
+            var strings = StringUtil.obtain(text, symbol1, symbol2);
             foreach (string item in strings)
             {
                 // 处理每个单词
@@ -412,7 +410,7 @@ namespace fenvenia
         /// <param name="text"></param>
         /// <param name="symbol"></param>
         /// <returns></returns>
-        public static string[] obtain(string text, string symbol)
+        public static string[] obtain(string text, string symbol = "=")
         {
             // The text splits at the first occurrence of any character of symbol. The result
             // always has two items, and the second is "" when there is no separator. For example,
@@ -545,11 +543,11 @@ namespace fenvenia
             // IsNullOrWhiteSpace already covers null and "".
             return string.IsNullOrEmpty(value) || string.IsNullOrWhiteSpace(value);
         }
-        public static bool AllBlank(string[] value)
+        public static bool ifno(params string[] value)
         {
             foreach (var item in value)
             {
-                if(!TextHelper.IsBlank(item))
+                if(!StringUtil.IsBlank(item))
                 {
                     return false;
                 }
@@ -562,7 +560,7 @@ namespace fenvenia
         /// <param name="values"></param>
         /// <param name="symbol"></param>
         /// <returns></returns>
-        public static string JoinWith(string[] values, string symbol)
+        public static string join(string[] values, string symbol)
         {
             // A null array joins as "".
             return String.Join(symbol, values ?? new string[0]);
@@ -624,7 +622,7 @@ namespace fenvenia
         {
             // Keys.ToString lists combined flags separated by ", ", for example "A, Shift,
             // Control".
-            List<string> list = TextHelper.SplitText(key.ToString().Replace(", ", "+"), "+").ToList();
+            List<string> list = StringUtil.wbh(key.ToString().Replace(", ", "+"), "+").ToList();
             int offset = 0;
             dicts<string, bool> 修饰键是否持有 = new dicts<string, bool>(false);
             List<string> 修饰键列 = new List<string>();
@@ -713,7 +711,7 @@ namespace fenvenia
         {
             return GroupMultilineBlocksToArray(text.Split('\n'), symbol1, symbol2);
         }
-        public static string PickRandomItem(string[] array)
+        public static string wbz(string[] array)
         {
             return array[rand.sj(0, array.Length - 1)];
         }
@@ -724,9 +722,9 @@ namespace fenvenia
             text = GroupMultilineBlocksToArray(text, "【", "】");
             return text;
         }
-        public static string[] NormalizeBlockText(string text)
+        public static List<string> nrh(string text)
         {
-            return NormalizeBlocks(SplitText(text, "\n"));
+            return NormalizeBlocks(wbh(text, "\n")).ToList();
         }
         public static bool fileExists(string path)
         {
@@ -738,7 +736,7 @@ namespace fenvenia
             path = System.Environment.ExpandEnvironmentVariables(path);
             return Directory.Exists(path);
         }
-        public static string ExpandPath(string pathed)
+        public static string path(string pathed)
         {
             return System.Environment.ExpandEnvironmentVariables(pathed);
         }
@@ -866,7 +864,7 @@ namespace fenvenia
                             open = false;
                             cd = i;
                             string content = txt.ToString(od + 1, cd - od - 1);
-                            content = TextHelper.braced(content, waying, symbol1, symbol2);
+                            content = StringUtil.braced(content, waying, symbol1, symbol2);
                             content = waying(content);
                             txt = txt.Remove(od, cd - od + 1);
                             txt.Insert(od, content);
@@ -881,7 +879,7 @@ namespace fenvenia
         }
     }
 
-    public class DateTimeHelper
+    public class now
     {
         public static DateTime today()
         {
@@ -940,7 +938,7 @@ namespace fenvenia
         /// <param name="month"></param>
         /// <param name="day"></param>
         /// <returns></returns>
-        public static DateTime CreateDate(int year, int month, int day)
+        public static DateTime ymd(int year, int month, int day)
         {
             try
             {
@@ -980,7 +978,7 @@ namespace fenvenia
             ChineseLunisolarCalendar chineseLunisolar = new ChineseLunisolarCalendar();
 
             // 获取当前日期
-            DateTime date = DateTimeHelper.today();
+            DateTime date = now.today();
             int num = 0;
             // Keys ending in "1" read the Chinese lunisolar calendar, and the others read the
             // Gregorian one. An unknown key returns 0.
@@ -996,7 +994,7 @@ namespace fenvenia
                     break;
                 case "month":
                 case "mon":
-                    num = DateTimeHelper.month();
+                    num = now.month();
                     break;
                 case "mon1":
                 case "month1":
@@ -1012,7 +1010,7 @@ namespace fenvenia
                     break;
                 case "day":
                 case "d":
-                    num = DateTimeHelper.Day();
+                    num = now.Day();
                     break;
                 case "day1":
                 case "d1":
@@ -1020,18 +1018,18 @@ namespace fenvenia
                     break;
                 case "hour":
                 case "h":
-                    num = DateTimeHelper.hours();
+                    num = now.hours();
                     break;
                 case "minute":
                 case "m":
-                    num = DateTimeHelper.minute();
+                    num = now.minute();
                     break;
                 case "second":
                 case "s":
-                    num = DateTimeHelper.second();
+                    num = now.second();
                     break;
                 case "ms":
-                    num = DateTimeHelper.Milliseconds();
+                    num = now.Milliseconds();
                     break;
             }
 
@@ -1042,17 +1040,17 @@ namespace fenvenia
     /// Values 1 to 9 follow the numeric keypad layout, with 1 at bottom left, 5 in the centre and 9
     /// at top right. Values 10 to 13 follow after them.
     /// </summary>
-    public enum Direction
+    public enum fx
     {
-        south_west = 1,
-        south = 2,
-        south_east = 3,
-        west = 4,
-        center = 5,
-        east = 6,
-        north_west = 7,
-        north = 8,
-        north_east = 9,
+        左下 = 1,
+        下 = 2,
+        右下 = 3,
+        左 = 4,
+        中 = 5,
+        右 = 6,
+        左上 = 7,
+        上 = 8,
+        右上 = 9,
         down = 10,
         Up = 11,
         lift = 12,

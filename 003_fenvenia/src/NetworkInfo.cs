@@ -1,6 +1,6 @@
 using System.Net.NetworkInformation;
 
-namespace fenvenia
+namespace EditorTools
 {
     /// <summary>
     /// Mac地址

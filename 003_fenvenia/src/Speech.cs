@@ -1,9 +1,9 @@
 using System.Speech.Synthesis;
 using 流光游戏隐情;
 
-namespace fenvenia
+namespace EditorTools
 {
-    public class Speech
+    public class tts
     {
         static internal SpeechSettings Settings = new SpeechSettings();
 
@@ -65,7 +65,7 @@ namespace fenvenia
         /// 呈现语音
         /// </summary>
         /// <param name="say"></param>
-        public static void SpeakAuto(string say)
+        public static void show(string say)
         {
             // The first running screen reader wins: Zdsr, then NVDA, else the Vvtts engine.
             if (ZdsrSpeech.start())
@@ -182,7 +182,7 @@ namespace fenvenia
         /// </summary>
         /// <param name="text"></param>
         /// <param name="sl"></param>
-        public static void SpeakWith(string text, string sl = "")
+        public static void say(string text, string sl = "")
         {
             // An empty sl uses the saved engine; an unknown code speaks nothing.
             if (sl == "")

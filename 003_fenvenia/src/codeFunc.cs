@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.CSharp;
-namespace fenvenia
+namespace EditorTools
 {
     public class codeFunc
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace fenvenia
+namespace EditorTools
 {
     [Serializable]
     public class datas

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace fenvenia
+namespace EditorTools
 {
     /// <summary>
     /// 创建简单的变量

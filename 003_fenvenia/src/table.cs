@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace fenvenia
+namespace EditorTools
 {
     /// <summary>
     /// 通用表格
@@ -24,14 +24,14 @@ namespace fenvenia
         /// <summary>
         /// 通用属性，存在值类型，T index只允许引用
         /// </summary>
-        public int Position
+        public int l
         {
             get
             { return _position; }
             set
             {
                 // Clamps to the range 0..Count-1; on an empty list the upper clamp gives -1, so
-                // Position is -1 when panel is empty.
+                // l is -1 when panel is empty.
                 if (value < 0)
                 {
                     value = 0;
@@ -72,19 +72,19 @@ namespace fenvenia
         {
             this.panel = panel;
             // Moving by zero sets obj to the first element, or to null when the list is empty.
-            MoveBy(0);
+            move(0);
         }
 
         /// <summary>
         /// 移动
         /// </summary>
         /// <param name="value"></param>
-        public void MoveBy(int value)
+        public void move(int value)
         {
-            Position += value;
+            l += value;
             if (panel.Count != 0)
             {
-                obj = panel[Position];
+                obj = panel[l];
             }
             else
             {
@@ -96,16 +96,16 @@ namespace fenvenia
         /// 交换
         /// </summary>
         /// <param name="value"></param>
-        public void SwapWithNeighbor(int value)
+        public void swap(int value)
         {
-            // Moves the current item one slot by removing it and reinserting at Position+value;
-            // Position itself is not changed, so the cursor now points at the neighbour.
-            var l1 = Position + value;
+            // Moves the current item one slot by removing it and reinserting at l+value;
+            // l itself is not changed, so the cursor now points at the neighbour.
+            var l1 = l + value;
             if (l1 >= 0 && l1 < panel.Count)
             {
                 var temp = obj;
-                panel.RemoveAt(Position);
-                panel.Insert(Position + value, temp);
+                panel.RemoveAt(l);
+                panel.Insert(l + value, temp);
             }
         }
 
@@ -116,11 +116,11 @@ namespace fenvenia
         {
             // Throws when the list is empty; after removal the cursor steps back, and removing
             // index 0 leaves it at 0 through the clamp.
-            panel.RemoveAt(Position);
-            Position -= 1;
-            if (Position >= 0 && Position < panel.Count)
+            panel.RemoveAt(l);
+            l -= 1;
+            if (l >= 0 && l < panel.Count)
             {
-                obj = panel[Position];
+                obj = panel[l];
             }
         }
 
@@ -149,8 +149,8 @@ namespace fenvenia
             {
                 // Each paste inserts the same clipboard instance, so pasting twice puts one object
                 // in two rows.
-                panel.Insert(Position + 1, clipboard);
-                MoveBy(1);
+                panel.Insert(l + 1, clipboard);
+                move(1);
             }
         }
 
@@ -170,15 +170,15 @@ namespace fenvenia
             }
             if (obj == null && panel.Count != 0)
             {
-                JumpTo(0);
+                jump(0);
                 return false;
             }
             var result = false;
-            if (value == 1 && Position == length)
+            if (value == 1 && l == length)
             {
                 result = true;
             }
-            if (value == -1 && Position == 0)
+            if (value == -1 && l == 0)
             {
                 result = true;
             }
@@ -190,10 +190,10 @@ namespace fenvenia
         /// 跳至某一位置
         /// </summary>
         /// <param name="value"></param>
-        public void JumpTo(int value)
+        public void jump(int value)
         {
-            Position = value;
-            this.MoveBy(0);
+            l = value;
+            this.move(0);
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace fenvenia
         {
             if (count != 0)
             {
-                panel.Insert(Position + 1, o);
+                panel.Insert(l + 1, o);
             }
             else
             {
@@ -224,7 +224,7 @@ namespace fenvenia
         {
             if (count != 0)
             {
-                panel.InsertRange(Position + 1, o);
+                panel.InsertRange(l + 1, o);
             }
             else
             {
@@ -236,17 +236,17 @@ namespace fenvenia
         /// 查询下一个符合条件的数据
         /// </summary>
         /// <param name="pobj"></param> 
-        public int FindNext(Func<T, bool> pobj)
+        public int find(Func<T, bool> pobj)
         {
             int count1 = -1;
             // FindIndex on the skipped tail returns -1 when nothing matches, giving
-            // JumpTo(Position), so the cursor stays put.
-            count1 = panel.Skip(Position + 1).ToList().FindIndex(f =>
+            // jump(l), so the cursor stays put.
+            count1 = panel.Skip(l + 1).ToList().FindIndex(f =>
             {
                 return pobj.Invoke(f);
             });
-            JumpTo(count1 + Position + 1);
-            return Position;
+            jump(count1 + l + 1);
+            return l;
         }
 
         /// <summary>
@@ -259,7 +259,7 @@ namespace fenvenia
             return panel.Where(result).ToList();
         }
         //带参数缓慢移动
-        public void WalkBy(int value, Action<T> waying)
+        public void move(int value, Action<T> waying)
         {
             var vs = 0;
             if (value > 0)
@@ -270,22 +270,22 @@ namespace fenvenia
             {
                 vs = -1;
             }
-            var pl = Position + value;
-            // pl is clamped to 0..count, not count-1; the Position==pl1 check ends the loop when
+            var pl = l + value;
+            // pl is clamped to 0..count, not count-1; the l==pl1 check ends the loop when
             // the cursor stops moving at either end.
             pl = number.limit(pl, 0, count);
             var pl1 = -5;
             while (true)
             {
                 // Stops when the last step did not move, which also ends the loop when value is 0.
-                if (Position == pl1)
+                if (l == pl1)
                 {
                     break;
                 }
-                pl1 = Position;
-                this.MoveBy(vs);
+                pl1 = l;
+                this.move(vs);
                 waying.Invoke(obj);
-                if (Position == pl)
+                if (l == pl)
                 {
                     break;
                 }

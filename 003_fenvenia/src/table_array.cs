@@ -1,6 +1,6 @@
 using System;
 
-namespace fenvenia
+namespace EditorTools
 {
 
 
@@ -11,7 +11,7 @@ namespace fenvenia
         public int x_length { get => panel.GetLength(0); }//x轴长度
         public int y_length { get => panel.GetLength(1); }//y轴长度
         private int _x = 0;
-        public int CursorX
+        public int x
         {
             get => _x;
             set
@@ -24,7 +24,7 @@ namespace fenvenia
             }
         }//x轴
         private int _y = 0;
-        public int CursorY
+        public int y
         {
             get => _y;
             set
@@ -38,7 +38,7 @@ namespace fenvenia
         }//y轴
         public bool[,] sels;//被选中
 
-        public bool IsSelected => sels[CursorX, CursorY];//被选中
+        public bool sel => sels[x, y];//被选中
 
 
         public table_array() { }
@@ -47,24 +47,24 @@ namespace fenvenia
         public table_array(T[,] panel)
         {
             this.panel = panel;
-            MoveCursor(0, 0);
+            move(0, 0);
         }
         //移动
-        public void MoveCursor(int x, int y)
+        public void move(int x, int y)
         {
             if (sels == null)
             {
                 sels = new bool[x_length, y_length];
             }
-            this.CursorX += x;
-            this.CursorY += y;
-            obj = panel[this.CursorX, this.CursorY];
+            this.x += x;
+            this.y += y;
+            obj = panel[this.x, this.y];
         }
-        public void JumpTo(int x, int y)
+        public void jump(int x, int y)
         {
-            this.CursorX = x;
-            this.CursorY = y;
-            MoveCursor(0, 0);
+            this.x = x;
+            this.y = y;
+            move(0, 0);
         }
         /// <summary>
         /// 判断是否有被选中的内容
@@ -91,7 +91,7 @@ namespace fenvenia
             {
                 sels = new bool[x_length, y_length];
             }
-            total.ForEachInRange(x, xx, y, yy, sels, (int x1, int y1, bool ta) =>
+            total.loop(x, xx, y, yy, sels, (int x1, int y1, bool ta) =>
             {
                 sels[x1, y1] = value;
             });
@@ -109,19 +109,23 @@ namespace fenvenia
         /// <summary>
         /// 对选中的东西进行动作并传输坐标
         /// </summary>
-        public void set_zb(Action<int, int> waying)
+        public Action<int, int> zb
         {
-            total.ForEachInRange(
-                0,
-                panel.GetLength(0) - 1,
-                0,
-                panel.GetLength(1) - 1,
-                sels,
-                (int x, int y, bool obj) =>
+            set
             {
-                if (obj) { waying(x, y); }
+                var waying = value;
+                total.loop(
+                    0,
+                    panel.GetLength(0) - 1,
+                    0,
+                    panel.GetLength(1) - 1,
+                    sels,
+                    (int x, int y, bool obj) =>
+                {
+                    if (obj) { waying(x, y); }
+                }
+                );
             }
-            );
         }
     }
 }

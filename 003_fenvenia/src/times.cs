@@ -1,6 +1,6 @@
 using System;
 using System.Timers;
-namespace fenvenia
+namespace EditorTools
 {
 
     public class times

@@ -9,8 +9,9 @@ using System.Speech.Synthesis;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Un4seen.Bass;
+using 流光游戏隐情;
 
-namespace fenvenia
+namespace EditorTools
 {
     /// <summary>
     /// 操作类
@@ -33,15 +34,16 @@ namespace fenvenia
         public static string replace1 = "";
         public static string replace2 = "";
         public static bool tab = true;
-        public static BassAudio sound = new BassAudio();
+        public static bass sound = new bass();
         public static bool bass_handel = true;
 
         /// <summary>
-        /// 读取语音设置
+        /// 初始化bass，读取语音设置
         /// </summary>
         public static void birth()
         {
-            Speech.LoadSettings();
+            bassBirth();
+            tts.LoadSettings();
         }
 
         /// <summary>
@@ -58,7 +60,7 @@ namespace fenvenia
         /// <typeparam name="T"></typeparam>
         /// <param name="t1"></param>
         /// <param name="t2"></param>
-        public static void Swap<T>(ref T t1, ref T t2)
+        public static void swap<T>(ref T t1, ref T t2)
         {
             var temp = t1;
             t1 = t2;
@@ -151,7 +153,7 @@ namespace fenvenia
         /// <param name="y"></param>
         /// <param name="yy"></param>
         /// <param name="array"></param>
-        public static void ForEachInRange<t3>(int x, int xx, int y, int yy, t3[,] array, Action<int, int, t3> waying)
+        public static void loop<t3>(int x, int xx, int y, int yy, t3[,] array, Action<int, int, t3> waying)
         {
             // Both ranges are inclusive: x=0, xx=2 visits rows 0, 1 and 2, so xx and yy must be
             // valid indices.
@@ -169,7 +171,7 @@ namespace fenvenia
         /// 切换布尔资源
         /// </summary>
         /// <param name="value"></param>
-        public static void ToggleFlag(ref bool value)
+        public static void tf(ref bool value)
         {
             if (value)
             {
@@ -189,7 +191,7 @@ namespace fenvenia
         /// <param name="dt"></param>
         /// <param name="k"></param>
         /// <param name="waying"></param>
-        public static void GetOrAddEntry<key, value>(Dictionary<key, value> dt, key k, Action<value> waying)
+        public static void dict<key, value>(Dictionary<key, value> dt, key k, Action<value> waying)
             where value : new()
         {
             // A new value is constructed on every call, even when the key already exists and it is
@@ -234,7 +236,7 @@ namespace fenvenia
         /// 字符串加入剪切板
         /// </summary>
         /// <param name="text"></param>
-        public static void CopyText(string text)
+        public static void copy(string text)
         {
             // The clipboard is cleared only on the first copy of the session; the flag keeps later
             // copies from clearing it again.
@@ -302,7 +304,7 @@ namespace fenvenia
         /// <param name="waying"></param>
         public static void fileFind(string path, string text, Action<string> waying)
         {
-            foreach (var item in TextHelper.fileFind(path, text))
+            foreach (var item in StringUtil.fileFind(path, text))
             {
                 waying.Invoke(item);
             }
@@ -360,7 +362,7 @@ namespace fenvenia
             BassNet.Registration("player@mail.example", "YOUR_BASS_REGISTRATION_KEY");
             // Device -1 selects the default output at 44100 Hz; registration must come before
             // initialisation.
-            Bass.BASS_Init(-1, 44100, BASSInit.BASS_DEVICE_DEFAULT, new IntPtr(1445774));
+            Bass.BASS_Init(-1, 44100, BASSInit.BASS_DEVICE_DEFAULT, IntPtr.Zero);
         }
 
         /// <summary>
