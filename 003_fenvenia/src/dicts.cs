@@ -26,7 +26,8 @@ namespace EditorTools
             }
             set
             {
-                if (!dict.ContainsKey(key))
+                // 已remove但列表里还留着的键不重复加入
+                if (!dict.ContainsKey(key) && !_keys.Contains(key))
                 {
                     _keys.Add(key);
                 }

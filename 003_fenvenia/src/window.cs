@@ -53,6 +53,8 @@ namespace EditorTools
         {
             var box = new TextBox { Name = "text", Multiline = true, AcceptsReturn = true, AcceptsTab = true, WordWrap = false, ScrollBars = ScrollBars.Both, Height = 320 };
             box.Text = (text ?? "").Replace("\r\n", "\n").Replace("\n", "\r\n");
+            // 光标放在开头，不全选，免得第一次按键替换掉全部内容
+            box.Select(0, 0);
             return dialog(title, box, () => box.Text.Replace("\r\n", "\n"), null, keyDown: (s, e) =>
             {
                 Action waying = keys?.find(e.KeyData).waying;
