@@ -116,6 +116,17 @@ namespace 流光游戏编辑器.Tests
             {
                 Form1.fw?.Hide();
                 GameScripts.BackgroundForm?.Dispose();
+                // What an earlier game left running or held: its clocks, keys and settings.
+                foreach (clock c in GameScripts.SaveState.time)
+                {
+                    c.stop();
+                }
+                foreach (Keys k in Enum.GetValues(typeof(Keys)))
+                {
+                    keyclass.up(k);
+                }
+                GameScripts.GameIni = new inis();
+                GameScripts.FightRound = new fight_round();
                 GameScripts.loaded = false;
                 GameScripts.Game = new game();
                 GameScripts.SaveState = new saves();
@@ -147,7 +158,9 @@ namespace 流光游戏编辑器.Tests
             var end = DateTime.Now.AddMilliseconds(ms);
             while (!Ui(done))
             {
-                Assert.True(DateTime.Now < end, "timed out; output: " + Output() + "; forms: " + Ui(() => string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.Text))) + "; journal: " + string.Join("|", GameScripts.journal));
+                // The message is built only on a time-out: building it reads (and clears) Output().
+                if (DateTime.Now >= end)
+                    Assert.Fail("timed out; output: " + Output() + "; forms: " + Ui(() => string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.Text))) + "; journal: " + string.Join("|", GameScripts.journal));
                 Thread.Sleep(20);
             }
         }

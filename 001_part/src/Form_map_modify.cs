@@ -88,7 +88,7 @@ namespace 流光游戏编辑器
             int b = Table.y;
             Table.move(x, y);
             voice();
-            string s = EditorTools.total.getSel(Table.sel, " （选中）");
+            string s = EditorTools.total.getSel(Table.sel, " （选中）", "");
             map_obj obj = Table.obj;
             // An empty cell gets a temporary map_obj that is only used for speech and sound. It is
             // never stored into the map. With the nil flag on, it uses nil.ogg as its footstep.
@@ -662,6 +662,7 @@ namespace 流光游戏编辑器
                         this.edit("请输入要对这些坐标的快捷键的修改", (t, data) =>
                          {
                              t.data_key = data;
+                             t.birth_key();
                          });
                     }
                     else

@@ -844,9 +844,9 @@ namespace 流光游戏编辑器
             // movement. kv[k] assumes an entry exists for every key pressed.
             whetering(async obj =>
             {
-                if (obj != null&&obj.dk!=null)
+                if (obj != null&&obj.key!=null)
                 {
-                    await GameScripts.action(obj.dk.kv[k]);
+                    await GameScripts.action(obj.key.kv[k]);
                 }
             });
             if (sv.place != null)

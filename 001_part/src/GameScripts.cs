@@ -301,7 +301,10 @@ namespace 流光游戏编辑器
         {
             await Task.Run(delegate
             {
-                foreach (EditorTools.bass it in plays)
+                // 播放列表之外，全局声道和存档里的3D声道也要记下，重启后恢复
+                List<EditorTools.bass> channels = plays.Concat(new[] { play, sound, sound3d, sound_move, music, loop, weather, dubbing })
+                    .Concat(SaveState.voice3d.Values).Concat(SaveState.sound3d?.Values ?? Enumerable.Empty<EditorTools.bass>()).ToList();
+                foreach (EditorTools.bass it in channels)
                     it.save();
                 foreach (EditorTools.bass it in voice3d.Values)
                     it.save();
@@ -314,7 +317,7 @@ namespace 流光游戏编辑器
                 EditorTools.total.bassFree();
                 EditorTools.total.birth();
 
-                foreach (EditorTools.bass it in plays)
+                foreach (EditorTools.bass it in channels)
                     it.read();
                 foreach (EditorTools.bass it in voice3d.Values)
                     it.read();
@@ -1601,7 +1604,7 @@ namespace 流光游戏编辑器
                 if (it.label == label)
                     return;
             }
-            roles ro = SaveState.me;
+            roles ro = SaveState.ro_obj;
             //生产并加入技能
             ro.Skill.Add(skill(label));
         }
@@ -1620,7 +1623,7 @@ namespace 流光游戏编辑器
                     skill.RemoveAt(i);
 
                     //技能栏取消技能绑定
-                    for (int gg = 0; gg < SaveState.ro_obj.SkillSlots.Length - 1; gg++)
+                    for (int gg = 0; gg < SaveState.ro_obj.SkillSlots.Length; gg++)
                     {
                         if (SaveState.ro_obj.SkillSlots[gg] != null && SaveState.ro_obj.SkillSlots[gg].label == label)
                             SaveState.ro_obj.SkillSlots[gg] = null;
@@ -2664,7 +2667,7 @@ namespace 流光游戏编辑器
                         GameScripts.SaveState.plot.func(key, symbol);
                         break;
                     case "pn":
-                        GameScripts.SaveState.panel.func(key, symbol);
+                        GameScripts.getPanel().func(key, symbol);
                         break;
                     case "enter":
                         GameScripts.SaveState.map.enter();
@@ -3184,7 +3187,7 @@ namespace 流光游戏编辑器
                         GameScripts.SetStringVar(s1, EditorTools.window.write(s2, s3, -1));
                         break;
                     case "vara":
-                        GameScripts.SaveState.vars[s1] += s2;
+                        GameScripts.SetStringVar(s1, GameScripts.GetStringVar(s1) + s2);
                         break;
                     case "frf":
                         GameScripts.scene(TargetKind.Front);
@@ -3270,7 +3273,7 @@ namespace 流光游戏编辑器
                         GameScripts.PlayWeatherOrDefault(s1);
                         break;
                     case "py":
-                        GameScripts.PlayPanSound(@"sound\" + s1, d2, d3);
+                        GameScripts.PlayPanSound(GameScripts.prefixs() + @"sound\" + s1, d2, d3);
                         break;
                     case "bpy":
                         GameScripts.PlayMovingSoundAsync(s1, (int)d2, (int)d3, (int)d4);

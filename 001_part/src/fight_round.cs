@@ -192,9 +192,11 @@ namespace 流光游戏编辑器
                         return true;
                     }
                     // A false from ExecuteAttack stops the round here, so the other roles don't
-                    // act.
+                    // act; the keys are given back so the player can choose again.
                     if (!await ExecuteAttack(Actor, Actor.SkillSlots[j]))
                     {
+                        GameScripts.scene_open();
+                        this.Phase = FightState.fight;
                         return false;
                     }
                 }
@@ -235,7 +237,7 @@ namespace 流光游戏编辑器
                 await this.our.panel[i].effect();
                 if (this.our.panel[i].hp < 1)
                 {
-                    this.our.panel.RemoveAt(i);
+                    this.our.panel.RemoveAt(i--);
                     this.our.move(0);
                 }
             }
@@ -263,7 +265,7 @@ namespace 流光游戏编辑器
                 await your.panel[i].effect();
                 if (this.your.panel[i].hp < 1)
                 {
-                    your.panel.RemoveAt(i);
+                    your.panel.RemoveAt(i--);
                     this.your.move(0);
                 }
             }
@@ -412,14 +414,14 @@ namespace 流光游戏编辑器
             await Task.Delay(k.time);
             // Runs AoeScale target passes. Enemies and AI allies pick a random target, while the
             // player's Actor strikes whichever target the enemy cursor holds.
-            for (double aoe = 0; aoe != k.AoeScale; aoe++)
+            for (double aoe = 0; aoe < k.AoeScale; aoe++)
             {
                 if (me.scene == TargetKind.your || me.our == TargetKind.Other)
                 {
-                    you.jump(EditorTools.rand.sj(0, you.panel.Count));
+                    you.jump(EditorTools.rand.sj(0, you.panel.Count - 1));
                 }
                 // Makes both.n1 strikes per target, waiting both.n2 ms after each strike sound.
-                for (double both = 0; both != k.both.n1; both++)
+                for (double both = 0; both < k.both.n1; both++)
                 {
                     you.move(0);
                     if (you.obj == null)

@@ -111,9 +111,8 @@ namespace 流光游戏编辑器
         public void paste()
         {
             if (clipboards.Count == 0) { return; }
-            // The clipboard list itself is inserted, not a copy. Pasting twice puts the same
-            // instances into the panel twice.
-            Cursor.panel.InsertRange(Cursor.l + 1, clipboards);
+            // Each paste inserts new copies, so pasting twice gives independent items.
+            Cursor.panel.InsertRange(Cursor.l + 1, clipboards.Select(o => storage.copy(o)));
             move(1);
         }
         /// <summary>
@@ -281,13 +280,13 @@ namespace 流光游戏编辑器
             {
                 case Keys.Back:
                     // Backspace goes back to the parent panel and jumps to the position where the
-                    // folder was entered. The entry is never popped from folders, so the stack
-                    // only grows.
+                    // folder was entered, and pops that entry so the next Backspace climbs further.
                     if (folders.Count != 0)
                     {
                         GameScripts.bf_play($"mo.dat");
                         Cursor.panel = folders[folders.Count - 1].Item2;
                         jump(folders[folders.Count - 1].Item1);
+                        folders.RemoveAt(folders.Count - 1);
                     }
                     break;
                 case Keys.Enter:

@@ -42,10 +42,17 @@ namespace 流光游戏编辑器
             for (int i = l; i < panel.Count; i++)
             {
                 // Nested folders are searched depth-first and from their start, before the entry's
-                // own data is checked.
+                // own data is checked. The search enters each folder as Enter does, so a match
+                // inside it is jumped to in that folder, and leaves it again when nothing matches.
                 if (panel[i].folder != null)
+                {
+                    folders.Add(new Tuple<int, List<PlotScript>>(i, panel));
+                    Cursor.panel = panel[i].folder;
                     if (find(text, panel[i].folder, 0))
                         return true;
+                    folders.RemoveAt(folders.Count - 1);
+                    Cursor.panel = panel;
+                }
                 PlotScript p = panel[i];
                 if (!string.IsNullOrEmpty(p.data) && p.data.Contains(text))
                 {
@@ -105,6 +112,8 @@ namespace 流光游戏编辑器
                     window.replace("", false);
                     foreach (var p in Cursor.panel)
                     {
+                        // Folders hold no text of their own.
+                        if (p.folder != null) { continue; }
                         // Matches are counted before replacing, because the replaced text may no
                         // longer match the pattern.
                         num += StringUtil.find_num(p.data, EditorTools.total.replace1);

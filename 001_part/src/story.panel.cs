@@ -195,8 +195,8 @@ namespace 流光游戏编辑器
                     move((int)number.parse_long(args.s1));
                     return;
                 case "jump":
-                    // The argument is shifted by one before the jump.
-                    JumpTo((int)number.parse_long(args.s1)+1);
+                    // The argument counts from 1, as the l of panel and <pn.l> do.
+                    JumpTo((int)number.parse_long(args.s1)-1);
                     return;
                 case "add":
                     break;

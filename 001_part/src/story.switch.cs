@@ -33,9 +33,11 @@ namespace 流光游戏编辑器
 
         public void remove()
         {
+            if (triggerCursor.panel.Count == 0) { return; }
             triggerCursor.remove();
-            // Speaks the entry the cursor lands on after the removal.
-            GameScripts.SpeakText(triggerCursor.obj.varp);
+            // Speaks the entry the cursor lands on after the removal; move(0) also clears obj
+            // when the last entry was removed.
+            move(0);
         }
 
         public void ADD()

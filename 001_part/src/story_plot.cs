@@ -86,7 +86,7 @@ namespace 流光游戏编辑器
                     move(10);
                     break;
                 case Keys.Space:
-                    GameScripts.SpeakText(Cursor.obj.Item1);
+                    move(0);
                     break;
             }
         }

@@ -255,7 +255,7 @@ namespace 流光游戏编辑器
 					result = (sk.both.tostring("+") ?? "");
 					break;
 				case "atk":
-                    result = (sk.Attack.ToString("+") ?? "");
+                    result = string.Format("{0}", sk.Attack);
                     break;
 				case "atks":
 					result = (sk.atks.tostring("+") ?? "");
@@ -276,7 +276,7 @@ namespace 流光游戏编辑器
 					result = (sk.heal.tostring("+") ?? "");
 					break;
 				case "ht":
-                    result = (sk.HeightScale.ToString("+") ?? "");
+                    result = string.Format("{0}", sk.HeightScale);
                     break;
 				case "ft":
 					result = (sk.Reflect.tostring("+") ?? "");
@@ -297,10 +297,10 @@ namespace 流光游戏编辑器
                     result = string.Format("{0}", sk.MpRegen);
                     break;
 				case "hemp":
-                    result = (sk.hemp.ToString("+") ?? "");
+                    result = string.Format("{0}", sk.hemp);
                     break;
 				case "stun":
-                    result = (sk.stun.ToString("+") ?? "");
+                    result = string.Format("{0}", sk.stun);
                     break;
 				case "poison":
 					result = (sk.poison.tostring("+") ?? "");
@@ -399,9 +399,12 @@ namespace 流光游戏编辑器
 								else
 								{
 									// The list is joined with tabs and then split on "@", so "@"
-									// alone separates the stored fail entries.
-									string s = String.Join("\t", value);
-									GameScripts.SaveState.fail = StringUtil.wbh(s, "@", 0);
+									// alone separates the stored fail entries. A read leaves them.
+									if (flag)
+									{
+										string s = String.Join("\t", value);
+										GameScripts.SaveState.fail = StringUtil.wbh(s, "@", 0);
+									}
 									result = String.Join("@", GameScripts.SaveState.fail);
 								}
 							}
@@ -454,7 +457,6 @@ namespace 流光游戏编辑器
 						if (sv.map.label == wbh[1])
 						{
 							GameMap mo = sv.map;
-							sv.map = null;
 							GameScripts.EnterMapAsync(mo.label, sv.x, sv.y);
 						}
 						break;
@@ -472,7 +474,6 @@ namespace 流光游戏编辑器
 			if (sv.map != null)
 			{
 				GameMap mo2 = sv.map;
-				sv.map = null;
 				GameScripts.EnterMapAsync(mo2.label, sv.x, sv.y);
 			}
 		}
@@ -644,10 +645,11 @@ namespace 流光游戏编辑器
 			string result = "";
 			ArgSplitter v = new ArgSplitter(value, symbol, 0.0);
 			clock clock = GameScripts.FindEntry<clock>(GameScripts.SaveState.time, "", (clock timer) => timer.label == v.s1);
-			// "now" is the only key handled here; every other key returns empty text.
+			// "now" is the only key handled here; every other key, and a label no clock has,
+			// returns empty text.
 			if (v.s0 == "now")
 			{
-                result = string.Format("{0}", clock.getLine());
+                result = string.Format("{0}", clock?.getLine());
             }
 			return result;
 		}

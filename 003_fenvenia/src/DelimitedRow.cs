@@ -55,16 +55,13 @@ namespace EditorTools
                 bool[] values = new bool[Parts.Count];
                 for (int i = 0; i < values.Length; i++)
                 {
-                    if (i == 1)
+                    if (string.IsNullOrEmpty(Parts[i]))
                     {
-                        if (string.IsNullOrEmpty(Parts[i]))
-                        {
-                            values[i] = false;
-                        }
-                        else
-                        {
-                            values[i] = StringUtil.tf(Parts[i]);
-                        }
+                        values[i] = false;
+                    }
+                    else
+                    {
+                        values[i] = StringUtil.tf(Parts[i]);
                     }
                 }
                 return values;
