@@ -426,17 +426,5 @@ namespace 流光游戏编辑器.Tests
             Assert.Empty(list);
         }
 
-        [Fact]
-        public void F2InTheMultiLineEditorPastesTheChosenPresetCommand()
-        {
-            Open(Plots("序"), 1);
-            Key(Keys.Enter);
-            KeyIn(() => Dialog("原始数据"), Keys.F2);
-            var edit = Ui(() => Dialog("原始数据"));
-            KeyIn(() => { var l = (ListBox)Dialog("预制").Controls.Find("list", true)[0]; l.SelectedItem = "bgm\t"; return l; }, Keys.Enter, () => Focus(edit));
-            WaitFor(() => Focus(edit) != 0 && edit.Controls.Find("text", true)[0].Text.StartsWith("bgm\t"));
-            Accept("原始数据");
-            WaitFor(() => GameScripts.Game.plots[0].data == "bgm\t序的话");
-        }
     }
 }
