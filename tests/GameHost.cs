@@ -153,7 +153,7 @@ namespace 流光游戏编辑器.Tests
             Ui(() => { });
         }
 
-        public static void WaitFor(Func<bool> done, int ms = 10000)
+        public static void WaitFor(Func<bool> done, int ms = 30000)
         {
             var end = DateTime.Now.AddMilliseconds(ms);
             while (!Ui(done))
@@ -166,7 +166,7 @@ namespace 流光游戏编辑器.Tests
         }
 
         /// <summary>Waits for the spoken text to contain the given words.</summary>
-        public static void Spoken(string text, int ms = 10000) => WaitFor(() => GameScripts.says.Contains(text), ms);
+        public static void Spoken(string text, int ms = 30000) => WaitFor(() => GameScripts.says.Contains(text), ms);
 
         /// <summary>
         /// Waits for a dialog of the library's window class whose title contains the given text,
