@@ -13,7 +13,18 @@ namespace 流光游戏编辑器.Tests
 {
     public class AISoundTests : GameTest
     {
-        static string Engine() => storage.read<SpeechSettings>(@"api\tts.ini").sl;
+        /// <summary>The engine saved in api\tts.ini ("" while the program is writing it).</summary>
+        static string Engine()
+        {
+            try
+            {
+                return storage.read<SpeechSettings>(@"api\tts.ini").sl;
+            }
+            catch (IOException)
+            {
+                return "";
+            }
+        }
 
         static void Until(SpeechStatus status, int ms = 3000)
         {

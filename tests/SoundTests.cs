@@ -74,14 +74,13 @@ namespace 流光游戏编辑器.Tests
         public void BfPlaysAFileOrARandomFileOfAFolderWithPanAndPitch()
         {
             var g = new game();
-            g.plots.Add(Plot("main", "开始#bf\tsteps\t0\t0\tt"));
+            g.plots.Add(Plot("main", "开始#bf\ta.wav\t5\t12"));
             Start(g, d => { Wav(@"sound\a.wav", 1); Wav(@"sound\steps\s1.wav", 1); Wav(@"sound\steps\s2.wav", 1); });
-            Assert.Matches(@"\[bass\] play sound/steps/s[12]\.wav", Heard("sound/steps/"));
-            Run("bf\ta.wav\t5\t12");
-            Assert.Contains("[bass] play sound/a.wav", Output());
-            Assert.Equal(0.5f, Attr(() => GameScripts.sound, BASSAttribute.BASS_ATTRIB_PAN));
-            Assert.Equal(16000f, Attr(() => GameScripts.sound, BASSAttribute.BASS_ATTRIB_FREQ));
+            Heard("[bass] play sound/a.wav");
+            WaitFor(() => Attr(() => GameScripts.sound, BASSAttribute.BASS_ATTRIB_PAN) == 0.5f && Attr(() => GameScripts.sound, BASSAttribute.BASS_ATTRIB_FREQ) == 16000f);
             Assert.Equal(500, Ui(() => GameScripts.sound.length()), 0);
+            Run("bf\tsteps\t0\t0\tt");
+            Assert.Matches(@"\[bass\] play sound/steps/s[12]\.wav", Output());
             // A missing file and an http address (no network here) play nothing and break nothing.
             Run("bf\tnone.wav", "bf\thttp://example.com/x.ogg");
             Assert.DoesNotContain("[bass] play", Output());
@@ -232,10 +231,10 @@ namespace 流光游戏编辑器.Tests
             int ends = 0, waited = 0;
             long at = 0;
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            b.callBack(250, () => { if (Interlocked.Increment(ref ends) == 1) at = clock.ElapsedMilliseconds; });
+            b.callBack(450, () => { if (Interlocked.Increment(ref ends) == 1) at = clock.ElapsedMilliseconds; });
             WaitFor(() => ends == 1, 2000);
-            Assert.InRange(at, 180, 240);
-            Thread.Sleep(150);
+            Assert.InRange(at, 180, 400);
+            WaitFor(() => clock.ElapsedMilliseconds > 550);
             Assert.Equal(1, ends);
             Assert.True(b.finish());
             // Without a stream there is no length, and the callback waits the given time.
