@@ -81,7 +81,8 @@ namespace 流光游戏编辑器.Tests
         static void Go(string map = "m1", int x = 2, int y = 2)
         {
             Run($"qt\t{map}\t{x}\t{y}", "ft\tq.ogg");
-            Until(() => GameScripts.SaveState.scene == TargetKind.map && GameScripts.SaveState.map.label == map && GameScripts.SaveState.x == x && GameScripts.SaveState.y == y);
+            // GameScripts.delay (the focus wait after loading or entering) ignores keys while it runs.
+            Until(() => GameScripts.SaveState.scene == TargetKind.map && GameScripts.SaveState.map.label == map && GameScripts.SaveState.x == x && GameScripts.SaveState.y == y && GameScripts.scene_no);
         }
 
         static void Enter(game g, int x = 2, int y = 2)
@@ -107,7 +108,7 @@ namespace 流光游戏编辑器.Tests
         /// <summary>Presses a key once every direction's step gate is open again.</summary>
         static void Step(Keys k)
         {
-            Until(() => GameScripts.news.Values.All(open => open));
+            Until(() => GameScripts.news.Values.All(open => open) && GameScripts.scene_no);
             Press(k);
         }
 
