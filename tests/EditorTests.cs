@@ -426,5 +426,18 @@ namespace 流光游戏编辑器.Tests
             Assert.Empty(list);
         }
 
+        [Fact]
+        public void F2InTheMultiLineEditorPastesTheChosenPresetCommand()
+        {
+            Open(Plots("序"), 1);
+            Key(Keys.Enter);
+            KeyIn(() => Dialog("原始数据"), Keys.F2);
+            var edit = Ui(() => Dialog("原始数据"));
+            // No window manager runs under Xvfb: the focus goes back to the editor when the preset window is gone, as a window manager gives it back.
+            KeyIn(() => { var f = Dialog("预制"); f.Disposed += (s, e) => Focus(edit); var l = (ListBox)f.Controls.Find("list", true)[0]; l.SelectedItem = "bgm\t"; return l; }, Keys.Enter);
+            WaitFor(() => edit.Controls.Find("text", true)[0].Text.StartsWith("bgm\t"));
+            Accept("原始数据");
+            WaitFor(() => GameScripts.Game.plots[0].data == "bgm\t序的话");
+        }
     }
 }
