@@ -8,14 +8,14 @@ namespace 流光游戏编辑器
     /// <summary>
     /// 装备栏（玩家穿戴的五个部位）：上下浏览，回车卸下到装备背包，Esc 返回
     /// </summary>
-    public class armed_column
+    public class armed_column : browse_list<string>
     {
         private static readonly string[] parts = { "arms", "hat", "clothes", "shoes", "pearl" };
         private static readonly string[] titles = { "手持", "头戴", "身穿", "脚踏", "佩戴" };
 
-        public string back_voice = "";
-        private bool fresh = true;
-        private table<string> cursor = new table<string>(new List<string>(parts));
+        public armed_column() : base(new List<string>(parts))
+        {
+        }
 
         /// <summary>
         /// 部位的中文名；未知部位原样返回
@@ -31,7 +31,7 @@ namespace 流光游戏编辑器
             get { return GameScripts.SaveState.me.armed[cursor.obj]; }
         }
 
-        private void say()
+        protected override void say()
         {
             armed ar = worn;
             if (string.IsNullOrEmpty(ar.label))
@@ -41,28 +41,6 @@ namespace 流光游戏编辑器
             }
             GameScripts.SpeakText(title(cursor.obj) + "：" + ar.name);
             GameScripts.PlaySound(ar.get_browse("armed"));
-        }
-
-        private void move(int value)
-        {
-            // 打开后的第一次上下键先读当前项
-            if (fresh)
-            {
-                fresh = false;
-                value = 0;
-            }
-            if (cursor.limit(value))
-            {
-                return;
-            }
-            cursor.move(value);
-            say();
-        }
-
-        private void jump(int value)
-        {
-            cursor.jump(value);
-            say();
         }
 
         /// <summary>
@@ -85,20 +63,12 @@ namespace 流光游戏编辑器
 
         public void action(Keys k)
         {
+            if (browse(k))
+            {
+                return;
+            }
             switch (k)
             {
-                case Keys.Up:
-                    move(-1);
-                    break;
-                case Keys.Down:
-                    move(1);
-                    break;
-                case Keys.Home:
-                    jump(0);
-                    break;
-                case Keys.End:
-                    jump(cursor.length);
-                    break;
                 case Keys.Space:
                     if (!string.IsNullOrEmpty(worn.label))
                     {
@@ -107,13 +77,6 @@ namespace 流光游戏编辑器
                     break;
                 case Keys.Return:
                     off();
-                    break;
-                case Keys.Escape:
-                    GameScripts.SaveState.scene_temp = TargetKind.None;
-                    if (!string.IsNullOrEmpty(back_voice))
-                    {
-                        GameScripts.PlaySound(back_voice);
-                    }
                     break;
             }
         }

@@ -1,4 +1,3 @@
-using EditorTools;
 using System.Windows.Forms;
 
 namespace 流光游戏编辑器
@@ -6,13 +5,13 @@ namespace 流光游戏编辑器
     /// <summary>
     /// 物品背包（玩家的 bag）：上下浏览，回车使用，数字键1到0放入战斗快捷栏，Esc 返回
     /// </summary>
-    public class bag
+    public class bag : browse_list<ItemData>
     {
-        public string back_voice = "";
-        private bool fresh = true;
-        private table<ItemData> cursor = new table<ItemData>(GameScripts.SaveState.me.bag);
+        public bag() : base(GameScripts.SaveState.me.bag)
+        {
+        }
 
-        private void say()
+        protected override void say()
         {
             if (cursor.obj == null)
             {
@@ -23,44 +22,14 @@ namespace 流光游戏编辑器
             cursor.obj.bf_move();
         }
 
-        private void move(int value)
+        public async void action(Keys k)
         {
-            // 打开后的第一次上下键先读当前项
-            if (fresh)
-            {
-                fresh = false;
-                value = 0;
-            }
-            if (cursor.count != 0 && cursor.limit(value))
+            if (browse(k))
             {
                 return;
             }
-            cursor.move(value);
-            say();
-        }
-
-        private void jump(int value)
-        {
-            cursor.jump(value);
-            say();
-        }
-
-        public async void action(Keys k)
-        {
             switch (k)
             {
-                case Keys.Up:
-                    move(-1);
-                    break;
-                case Keys.Down:
-                    move(1);
-                    break;
-                case Keys.Home:
-                    jump(0);
-                    break;
-                case Keys.End:
-                    jump(cursor.length);
-                    break;
                 case Keys.Space:
                     if (cursor.obj != null)
                     {
@@ -92,13 +61,6 @@ namespace 流光游戏编辑器
                         int slot = (k - Keys.D1 + 10) % 10;
                         GameScripts.SaveState.me.props[slot] = cursor.obj;
                         GameScripts.SpeakText($"{cursor.obj.name}放入快捷栏{slot + 1}");
-                    }
-                    break;
-                case Keys.Escape:
-                    GameScripts.SaveState.scene_temp = TargetKind.None;
-                    if (!string.IsNullOrEmpty(back_voice))
-                    {
-                        GameScripts.PlaySound(back_voice);
                     }
                     break;
             }

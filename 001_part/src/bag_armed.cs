@@ -1,4 +1,3 @@
-using EditorTools;
 using System.Windows.Forms;
 
 namespace 流光游戏编辑器
@@ -6,13 +5,13 @@ namespace 流光游戏编辑器
     /// <summary>
     /// 装备背包（玩家的 armeds）：上下浏览，回车穿上（替下的装备回到背包），Esc 返回
     /// </summary>
-    public class bag_armed
+    public class bag_armed : browse_list<armed>
     {
-        public string back_voice = "";
-        private bool fresh = true;
-        private table<armed> cursor = new table<armed>(GameScripts.SaveState.me.armeds);
+        public bag_armed() : base(GameScripts.SaveState.me.armeds)
+        {
+        }
 
-        private void say()
+        protected override void say()
         {
             if (cursor.obj == null)
             {
@@ -21,28 +20,6 @@ namespace 流光游戏编辑器
             }
             GameScripts.SpeakText($"{cursor.obj.name}，{armed_column.title(cursor.obj.part)}");
             GameScripts.PlaySound(cursor.obj.get_browse("armed"));
-        }
-
-        private void move(int value)
-        {
-            // 打开后的第一次上下键先读当前项
-            if (fresh)
-            {
-                fresh = false;
-                value = 0;
-            }
-            if (cursor.count != 0 && cursor.limit(value))
-            {
-                return;
-            }
-            cursor.move(value);
-            say();
-        }
-
-        private void jump(int value)
-        {
-            cursor.jump(value);
-            say();
         }
 
         /// <summary>
@@ -76,20 +53,12 @@ namespace 流光游戏编辑器
 
         public void action(Keys k)
         {
+            if (browse(k))
+            {
+                return;
+            }
             switch (k)
             {
-                case Keys.Up:
-                    move(-1);
-                    break;
-                case Keys.Down:
-                    move(1);
-                    break;
-                case Keys.Home:
-                    jump(0);
-                    break;
-                case Keys.End:
-                    jump(cursor.length);
-                    break;
                 case Keys.Space:
                     if (cursor.obj != null)
                     {
@@ -100,13 +69,6 @@ namespace 流光游戏编辑器
                     if (cursor.obj != null)
                     {
                         wear();
-                    }
-                    break;
-                case Keys.Escape:
-                    GameScripts.SaveState.scene_temp = TargetKind.None;
-                    if (!string.IsNullOrEmpty(back_voice))
-                    {
-                        GameScripts.PlaySound(back_voice);
                     }
                     break;
             }
