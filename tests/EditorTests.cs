@@ -59,14 +59,7 @@ namespace 流光游戏编辑器.Tests
         /// <summary>A key pressed in a control of a dialog (its KeyDown handlers run).</summary>
         static void KeyIn(Func<Control> control, Keys k, Action then = null) => Press(k, key => { typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control(), new object[] { new KeyEventArgs(key) }); then?.Invoke(); });
 
-        /// <summary>Answers a dialog (GameHost.Answer) and waits until it has closed, so the next key comes after its result is used.</summary>
-        static void Reply(string title, Action<Form> fill = null, bool ok = true)
-        {
-            Form d = null;
-            WaitFor(() => (d = Dialog(title)) != null);
-            Answer(title, fill, ok);
-            WaitFor(() => d.IsDisposed || !d.Visible);
-        }
+        static void Reply(string title, Action<Form> fill = null, bool ok = true) => Answer(title, fill, ok);
 
         static void Say(string title, string text) => Reply(title, f => f.Controls.Find("text", true)[0].Text = text);
 

@@ -137,7 +137,8 @@ namespace 流光游戏编辑器.Tests
                 GameScripts.scene_no = true;
                 new Form1().Show();
             });
-            WaitFor(() => GameScripts.loaded);
+            // Loading ends with the focus wait (GameScripts.delay), which ignores keys while it runs.
+            WaitFor(() => GameScripts.loaded && GameScripts.scene_no);
         }
 
         /// <summary>A key pressed in the game window (or the window that has it).</summary>
@@ -170,7 +171,8 @@ namespace 流光游戏编辑器.Tests
 
         /// <summary>
         /// Waits for a dialog of the library's window class whose title contains the given text,
-        /// lets fill set it up, and accepts it (or cancels it).
+        /// lets fill set it up, accepts it (or cancels it) and waits until it has closed, so what
+        /// the program does with the answer is done before the test goes on.
         /// </summary>
         public static void Answer(string title, Action<Form> fill, bool ok = true)
         {
@@ -181,6 +183,7 @@ namespace 流光游戏编辑器.Tests
                 fill?.Invoke(dialog);
                 dialog.DialogResult = ok ? DialogResult.OK : DialogResult.Cancel;
             });
+            WaitFor(() => dialog.IsDisposed || !dialog.Visible);
         }
 
         /// <summary>Answers a dialog by setting its text box.</summary>

@@ -49,15 +49,8 @@ namespace 流光游戏编辑器.Tests
         /// <summary>A key through the form's ProcessCmdKey, which routes to the grid or, in range mode, the range list.</summary>
         static void Key(Keys k) => Press(k, key => cmd.Invoke(form, new object[] { new Message(), key }));
 
-        /// <summary>Answers a dialog and waits until it is disposed, so the code after it has run.</summary>
-        static void Reply(string title, Action<Form> fill)
-        {
-            Form d = null;
-            Answer(title, f => { d = f; fill(f); });
-            WaitFor(() => d.IsDisposed);
-        }
-
-        static void Type(string title, string text) => Reply(title, f => f.Controls.Find("text", true)[0].Text = text);
+        /// <summary>Answers a dialog and waits until it has closed, so the code after it has run.</summary>
+        static void Reply(string title, Action<Form> fill) => Answer(title, fill);
 
         static void Say(Keys k, string text)
         {
