@@ -93,8 +93,11 @@ namespace 流光游戏编辑器.Tests
             g.panels.Add(new panel("开始\n退出") { name = "menu" });
             g.triggers.ADD(new triggers_obj("door", true));
             Start(g, dir => { Directory.CreateDirectory(Path.Combine(dir, "draw")); File.WriteAllText(Path.Combine(dir, "draw", "a.txt"), ""); });
-            Run("qt\tm\t2\t1", "prop\tgem~3", "mo\thinder\t1\t1\tfalse", "panel\tmenu\t2");
-            WaitFor(() => GameScripts.SaveState.panel.name == "menu" && GameScripts.SaveState.map.label == "m");
+            // qt is not awaited by the script, and enters the map after the focus wait.
+            Run("qt\tm\t2\t1");
+            WaitFor(() => GameScripts.SaveState.map.label == "m");
+            Run("prop\tgem~3", "mo\thinder\t1\t1\tfalse", "panel\tmenu\t2");
+            WaitFor(() => GameScripts.SaveState.panel.name == "menu");
             Assert.Equal("m 4 False 勇者 3 斩 1 0 3 宝石 3 2 2 退出 true false panel", Text(
                 "<map.label> <map.xl> <mo.hinder.1.1> <role.hero.name> <role.hero.lv> <role.hero.skill.1.name> <role.hero.skill.1.ht> <role.hero.skill.1.stun> <bag.many.1> <bag.name.1> <prop.gem> <pn.l> <pn.length> <pn.text> <event.door> <event.none> <scene>"));
             Assert.Equal($"{DateTime.Now.Year} True False True False", Text(@"<now.year> <path.draw\a.txt> <path.draw\b.txt> <paths.draw> <keydown.A>"));
