@@ -77,10 +77,18 @@ namespace EditorTools
             return (float)Math.Max(0, Math.Min(1, volume / 100 * gain));
         }
 
+        /// <summary>
+        /// 声像-10到10换成Bass的-1到1
+        /// </summary>
+        private float panning()
+        {
+            return (float)Math.Max(-1, Math.Min(1, pan / 10));
+        }
+
         private void apply()
         {
             Bass.BASS_ChannelSetAttribute(h, BASSAttribute.BASS_ATTRIB_VOL, level(vol));
-            Bass.BASS_ChannelSetAttribute(h, BASSAttribute.BASS_ATTRIB_PAN, (float)Math.Max(-1, Math.Min(1, pan / 10)));
+            Bass.BASS_ChannelSetAttribute(h, BASSAttribute.BASS_ATTRIB_PAN, panning());
         }
 
         /// <summary>
@@ -224,7 +232,7 @@ namespace EditorTools
             load(path, false);
             Bass.BASS_ChannelPlay(h, false);
             pan = p2;
-            Bass.BASS_ChannelSlideAttribute(h, BASSAttribute.BASS_ATTRIB_PAN, (float)Math.Max(-1, Math.Min(1, pan / 10)), time);
+            Bass.BASS_ChannelSlideAttribute(h, BASSAttribute.BASS_ATTRIB_PAN, panning(), time);
         }
 
         /// <summary>
