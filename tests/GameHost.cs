@@ -116,7 +116,7 @@ namespace 流光游戏编辑器.Tests
             {
                 Form1.fw?.Hide();
                 GameScripts.BackgroundForm?.Dispose();
-                // What an earlier game left running or held: its clocks, keys and settings.
+                // What an earlier game left running or held: its clocks, keys, settings and step gates.
                 foreach (clock c in GameScripts.SaveState.time)
                 {
                     c.stop();
@@ -126,6 +126,7 @@ namespace 流光游戏编辑器.Tests
                     keyclass.up(k);
                 }
                 GameScripts.GameIni = new inis();
+                GameScripts.news.Clear();
                 GameScripts.FightRound = new fight_round();
                 GameScripts.loaded = false;
                 GameScripts.Game = new game();

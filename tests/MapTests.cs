@@ -60,19 +60,12 @@ namespace 流光游戏编辑器.Tests
 
         static void Said(string text) => Until(() => GameScripts.journal.ToArray().Any(j => j.StartsWith("tts输出：" + text)), text);
 
-        /// <summary>Starts the game. Clocks, the step gates (GameScripts.news) and GameIni are statics
-        /// that outlive a game, so they are reset first.</summary>
+        /// <summary>Starts the game with the map sounds in its folder.</summary>
         static void Begin(game g)
         {
-            Ui(() => GameScripts.time_clear());
             Start(g, dir => Ogg(dir, @"music\m.ogg", @"loop\b.ogg", @"weather\w.ogg", @"sound\foot\f.ogg", @"sound\foot\t.ogg", @"sound\foot\r.ogg",
                 @"sound\foot\wall.ogg", @"sound\foot\bound.ogg", @"sound\foot\mb.ogg", @"sound\echo.ogg", @"sound\bird.ogg", @"sound\q.ogg"));
             heard = "";
-            Ui(() =>
-            {
-                GameScripts.news.Clear();
-                GameScripts.GameIni = new inis();
-            });
         }
 
         /// <summary>Runs scripts as the game's script engine does, tab-separated lines.</summary>
@@ -139,14 +132,8 @@ namespace 流光游戏编辑器.Tests
             Said("古井");
             Heard("play sound/foot/t.ogg");
             Ui(() => keyclass.down(Keys.W));
-            try
-            {
-                Walk(Keys.D, 4, 3);
-            }
-            finally
-            {
-                Ui(() => keyclass.up(Keys.W));
-            }
+            Walk(Keys.D, 4, 3);
+            Ui(() => keyclass.up(Keys.W));
             Heard("play sound/foot/f.ogg");
             Walk(Keys.S, 4, 2);
             Walk(Keys.A, 3, 2);

@@ -231,17 +231,11 @@ namespace 流光游戏编辑器.Tests
             Press(Keys.F);
             Spoken("绑定键");
             Ui(() => GameScripts.GameIni.plotKey = false);
-            try
-            {
-                Press(Keys.Return);
-                Press(Keys.F);
-                Spoken("绑定键");
-                Assert.DoesNotContain("tts输出：二", Ui(() => GameScripts.journal.ToArray()));
-            }
-            finally
-            {
-                Ui(() => GameScripts.GameIni.plotKey = true);
-            }
+            Press(Keys.Return);
+            Press(Keys.F);
+            Spoken("绑定键");
+            Assert.DoesNotContain("tts输出：二", Ui(() => GameScripts.journal.ToArray()));
+            Ui(() => GameScripts.GameIni.plotKey = true);
             Press(Keys.Return);
             Spoken("二");
         }
@@ -311,17 +305,11 @@ namespace 流光游戏编辑器.Tests
             Press(Keys.D);
             Spoken("编辑键");
             Ui(() => GameScripts.GameIni.panelKey = false);
-            try
-            {
-                Press(Keys.Down);
-                Press(Keys.F);
-                Spoken("面板键");
-                Assert.DoesNotContain("tts输出：二", Ui(() => GameScripts.journal.ToArray()));
-            }
-            finally
-            {
-                Ui(() => GameScripts.GameIni.panelKey = true);
-            }
+            Press(Keys.Down);
+            Press(Keys.F);
+            Spoken("面板键");
+            Assert.DoesNotContain("tts输出：二", Ui(() => GameScripts.journal.ToArray()));
+            Ui(() => GameScripts.GameIni.panelKey = true);
             Press(Keys.Down);
             Spoken("二");
         }
