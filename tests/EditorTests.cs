@@ -97,7 +97,7 @@ namespace 流光游戏编辑器.Tests
             var g = new game();
             g.role.Add(new roles { label = "甲", brief = "第一", voice = "a" });
             g.role.Add(new roles { label = "乙", brief = "第二", lv = 3, voice = "b" });
-            Open(g, 3, dir => { FightTests.Ogg(dir, @"sound\role\b\browse.ogg"); Directory.CreateDirectory(dir + "/data/dat"); File.WriteAllText(dir + "/data/dat/br.dat", "x"); });
+            Open(g, 3, dir => { Ogg(dir, @"sound\role\b\browse.ogg"); Directory.CreateDirectory(dir + "/data/dat"); File.WriteAllText(dir + "/data/dat/br.dat", "x"); });
             Key(Keys.Down);
             Spoken("乙；\nlv：3；\n第二");
             Assert.Contains("play sound/role/b/browse.ogg", Output());
@@ -370,7 +370,7 @@ namespace 流光游戏编辑器.Tests
         [Fact]
         public void SkillEditorAddsASkillLearnsItOnceAndPreviewsItsSounds()
         {
-            Open(new game(), 4, dir => { foreach (var f in new[] { "make", "atk", "in" }) FightTests.Ogg(dir, $@"sound\skill\fire\{f}.ogg"); });
+            Open(new game(), 4, dir => { foreach (var f in new[] { "make", "atk", "in" }) Ogg(dir, $@"sound\skill\fire\{f}.ogg"); });
             Key(Keys.Control | Keys.N);
             Say("请输入", "火球");
             Accept("请输入技能的名称", "请输入技能的简介");

@@ -10,14 +10,6 @@ namespace 流光游戏编辑器.Tests
 {
     public class FightTests : GameTest
     {
-        /// <summary>A real, silent Ogg Vorbis file (the Bass stand-in reads .ogg with NVorbis).</summary>
-        internal static void Ogg(string dir, string file)
-        {
-            var path = Path.Combine(dir, file.Replace('\\', '/'));
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, Convert.FromBase64String("T2dnUwACAAAAAAAAAAABAAAAAAAAAErVpWABHgF2b3JiaXMAAAAAAUSsAAAAAAAAAAAAAAAAAACIAU9nZ1MAAAAAAAAAAAAAAQAAAAEAAAB+zx+XAhA0A3ZvcmJpcwAAAAAAAAAAAQV2b3JiaXMAQkNWAQACAAAAAAAAABAAAAgAAAAAAAAAAAAAACAAAAAAAAAAAAAAAAAAABBPZ2dTAAS5AQAAAAAAAAEAAAACAAAAgLgqSwEBAA=="));
-        }
-
         internal static roles Role(string label, params string[] data) => new roles { label = label, data = data };
 
         /// <summary>A hero (atk 30), a wolf (20 hp, 60 exp, drops 3 meat), an ally, a poison skill, meat that heals.</summary>

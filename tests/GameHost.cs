@@ -190,6 +190,32 @@ namespace 流光游戏编辑器.Tests
         /// <summary>Answers a dialog by setting its text box.</summary>
         public static void Type(string title, string text) => Answer(title, f => f.Controls.Find("text", true)[0].Text = text);
 
+        /// <summary>A real, silent Ogg Vorbis file for each name under the folder (the Bass stand-in reads .ogg with NVorbis).</summary>
+        public static void Ogg(string dir, params string[] files)
+        {
+            foreach (var f in files)
+            {
+                var path = Path.Combine(dir, f.Replace('\\', '/'));
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllBytes(path, Convert.FromBase64String("T2dnUwACAAAAAAAAAAABAAAAAAAAAErVpWABHgF2b3JiaXMAAAAAAUSsAAAAAAAAAAAAAAAAAACIAU9nZ1MAAAAAAAAAAAAAAQAAAAEAAAB+zx+XAhA0A3ZvcmJpcwAAAAAAAAAAAQV2b3JiaXMAQkNWAQACAAAAAAAAABAAAAgAAAAAAAAAAAAAACAAAAAAAAAAAAAAAAAAABBPZ2dTAAS5AQAAAAAAAAEAAAACAAAAgLgqSwEBAA=="));
+            }
+        }
+
+        /// <summary>A silent 8 kHz 16-bit mono .wav of the given length under the folder.</summary>
+        public static void Wav(string dir, string file, double seconds)
+        {
+            var path = Path.Combine(dir, file.Replace('\\', '/'));
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            int data = (int)(8000 * seconds) * 2;
+            using (var w = new BinaryWriter(File.Create(path)))
+            {
+                w.Write("RIFF".ToCharArray()); w.Write(36 + data); w.Write("WAVEfmt ".ToCharArray());
+                w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000);
+                w.Write((short)2); w.Write((short)16); w.Write("data".ToCharArray()); w.Write(data);
+                w.Write(new byte[data]);
+            }
+        }
+
         public static GameMap Map(string label, int width, int height)
         {
             var map = new GameMap { label = label, name = label };

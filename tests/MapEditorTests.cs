@@ -19,14 +19,6 @@ namespace 流光游戏编辑器.Tests
         static map_obj Cell(int x, int y) => Ui(() => form.CurrentMap.path[x, y]);
         static int[] At => Ui(() => new[] { form.Table.x, form.Table.y });
 
-        /// <summary>A silent Ogg Vorbis file (the Bass stand-in reads .ogg with NVorbis).</summary>
-        static void Ogg(string dir, string file)
-        {
-            var path = Path.Combine(dir, file);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, Convert.FromBase64String("T2dnUwACAAAAAAAAAAABAAAAAAAAAErVpWABHgF2b3JiaXMAAAAAAUSsAAAAAAAAAAAAAAAAAACIAU9nZ1MAAAAAAAAAAAAAAQAAAAEAAAB+zx+XAhA0A3ZvcmJpcwAAAAAAAAAAAQV2b3JiaXMAQkNWAQACAAAAAAAAABAAAAgAAAAAAAAAAAAAACAAAAAAAAAAAAAAAAAAABBPZ2dTAAS5AQAAAAAAAAEAAAACAAAAgLgqSwEBAA=="));
-        }
-
         /// <summary>Map 村 of 4 by 4 cells (0..3), foot land.ogg; cell (1,0) is 井 with grass.ogg, (0,1) a wall.</summary>
         static void Open(Action<GameMap> edit = null)
         {

@@ -10,17 +10,6 @@ namespace 流光游戏编辑器.Tests
 {
     public class MapTests : GameTest
     {
-        /// <summary>Writes a real, silent Ogg Vorbis file for each name under the game folder.</summary>
-        static void Ogg(string dir, params string[] names)
-        {
-            foreach (var n in names)
-            {
-                var p = Path.Combine(dir, n.Replace('\\', '/'));
-                Directory.CreateDirectory(Path.GetDirectoryName(p));
-                File.WriteAllBytes(p, Convert.FromBase64String("T2dnUwACAAAAAAAAAAABAAAAAAAAAErVpWABHgF2b3JiaXMAAAAAAUSsAAAAAAAAAAAAAAAAAACIAU9nZ1MAAAAAAAAAAAAAAQAAAAEAAAB+zx+XAhA0A3ZvcmJpcwAAAAAAAAAAAQV2b3JiaXMAQkNWAQACAAAAAAAAABAAAAgAAAAAAAAAAAAAACAAAAAAAAAAAAAAAAAAABBPZ2dTAAS5AQAAAAAAAAEAAAACAAAAgLgqSwEBAA=="));
-            }
-        }
-
         /// <summary>A 5 by 5 map "m1" named 森林 with music, ambience and footsteps, entered at (2,2).</summary>
         static game World(Action<GameMap> edit = null)
         {

@@ -13,18 +13,7 @@ namespace 流光游戏编辑器.Tests
         /// <summary>Writes silent .wav files (RIFF header + 0.2 s) under the game folder.</summary>
         static Action<string> Wavs(params string[] files) => dir =>
         {
-            foreach (var f in files)
-            {
-                var path = Path.Combine(dir, f.Replace('\\', '/'));
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                using (var w = new BinaryWriter(File.Create(path)))
-                {
-                    w.Write("RIFF".ToCharArray()); w.Write(36 + 3200); w.Write("WAVEfmt ".ToCharArray());
-                    w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000);
-                    w.Write((short)2); w.Write((short)16); w.Write("data".ToCharArray()); w.Write(3200);
-                    w.Write(new byte[3200]);
-                }
-            }
+            foreach (var f in files) Wav(dir, f, 0.2);
         };
 
         /// <summary>What the stand-ins wrote since the game started (GameHost.WaitFor drains Output()).</summary>

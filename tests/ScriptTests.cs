@@ -50,18 +50,6 @@ namespace 流光游戏编辑器.Tests
         static double Var(string k) => Ui(() => GameScripts.SaveState.varu.TryGetValue(k, out var v) ? v : double.NaN);
         static string Str(string k) => Ui(() => GameScripts.SaveState.vars.TryGetValue(k, out var v) ? v : null);
 
-        static void Wav(string dir, string path)
-        {
-            path = Path.Combine(dir, path.Replace('\\', '/'));
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            var w = new BinaryWriter(File.Create(path));
-            int data = 8000;
-            w.Write(0x46464952); w.Write(36 + data); w.Write(0x45564157); w.Write(0x20746d66); w.Write(16);
-            w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
-            w.Write(0x61746164); w.Write(data); w.Write(new byte[data]);
-            w.Close();
-        }
-
         static string DialogText(Form f) => f.Controls.Find("text", true)[0].Text;
 
         [Fact]
@@ -137,8 +125,8 @@ namespace 流光游戏编辑器.Tests
             g.plots.Add(Plot("main", "第一句\n第二句"));
             Start(g, dir =>
             {
-                Wav(dir, @"sound\plot\v.wav");
-                Wav(dir, @"sound\plot\d.wav");
+                Wav(dir, @"sound\plot\v.wav", 0.5);
+                Wav(dir, @"sound\plot\d.wav", 0.5);
                 Directory.CreateDirectory(Path.Combine(dir, "draw"));
                 using (var b = new Bitmap(4, 4)) b.Save(Path.Combine(dir, "draw", "p.png"));
             });
@@ -196,7 +184,7 @@ namespace 流光游戏编辑器.Tests
         {
             var g = new game();
             g.maps.Add(Map("m", 3, 3));
-            Start(g, dir => Wav(dir, @"music\b.wav"));
+            Start(g, dir => Wav(dir, @"music\b.wav", 0.5));
             Run("load\tvars$l$无存档", "vars\tl\t不该执行");
             Assert.Equal("无存档", Str("l"));
             Run("qt\tm\t1\t1");
@@ -263,7 +251,7 @@ namespace 流光游戏编辑器.Tests
             g.maps.Add(Map("m", 3, 3));
             g.props.Add(new ItemData { label = "gem", name = "宝石" });
             g.fail = new[] { "vars\tdead\t是" };
-            Start(g, dir => Wav(dir, @"sound\x.wav"));
+            Start(g, dir => Wav(dir, @"sound\x.wav", 0.5));
             Run("qt\tm\t1\t1", "prop\tgem~3");
             WaitFor(() => GameScripts.SaveState.map.label == "m");
             Ui(() => { GameScripts.Game.props[0].name = "新宝石"; GameScripts.Game.maps[0].name = "新地图"; });

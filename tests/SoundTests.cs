@@ -13,30 +13,6 @@ namespace 流光游戏编辑器.Tests
 {
     public class SoundTests : GameTest
     {
-        /// <summary>A silent 8 kHz 16-bit mono .wav of the given length in the game folder.</summary>
-        internal static void Wav(string path, double seconds)
-        {
-            path = Path.Combine(Folder, path.Replace('\\', '/'));
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            int data = (int)(8000 * seconds) * 2;
-            using (var w = new BinaryWriter(File.Create(path)))
-            {
-                w.Write(Encoding.ASCII.GetBytes("RIFF"));
-                w.Write(36 + data);
-                w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-                w.Write(16);
-                w.Write((short)1);
-                w.Write((short)1);
-                w.Write(8000);
-                w.Write(16000);
-                w.Write((short)2);
-                w.Write((short)16);
-                w.Write(Encoding.ASCII.GetBytes("data"));
-                w.Write(data);
-                w.Write(new byte[data]);
-            }
-        }
-
         static void Run(params string[] lines) => Ui(() => GameScripts.action(lines)).Wait();
 
         static T Field<T>(bass b, string name) => (T)typeof(bass).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(b);
@@ -64,7 +40,7 @@ namespace 流光游戏编辑器.Tests
         [Fact]
         public void LoadingLoopsLoadDatThenPlaysStartDat()
         {
-            Start(new game(), d => { Wav(@"data\dat\load.dat", 1); Wav(@"data\dat\start.dat", 1); });
+            Start(new game(), d => { Wav(Folder, @"data\dat\load.dat", 1); Wav(Folder, @"data\dat\start.dat", 1); });
             var o = Output();
             Assert.True(o.IndexOf("[bass] play data/dat/load.dat") < o.IndexOf("[bass] play data/dat/start.dat"), o);
             Assert.True(Playing(() => GameScripts.play));
@@ -75,7 +51,7 @@ namespace 流光游戏编辑器.Tests
         {
             var g = new game();
             g.plots.Add(Plot("main", "开始#bf\ta.wav\t5\t12"));
-            Start(g, d => { Wav(@"sound\a.wav", 1); Wav(@"sound\steps\s1.wav", 1); Wav(@"sound\steps\s2.wav", 1); });
+            Start(g, d => { Wav(Folder, @"sound\a.wav", 1); Wav(Folder, @"sound\steps\s1.wav", 1); Wav(Folder, @"sound\steps\s2.wav", 1); });
             Heard("[bass] play sound/a.wav");
             WaitFor(() => Attr(() => GameScripts.sound, BASSAttribute.BASS_ATTRIB_PAN) == 0.5f && Attr(() => GameScripts.sound, BASSAttribute.BASS_ATTRIB_FREQ) == 16000f);
             Assert.Equal(500, Ui(() => GameScripts.sound.length()), 0);
@@ -91,7 +67,7 @@ namespace 流光游戏编辑器.Tests
         [Fact]
         public void BfhRunsItsScriptWhenTheSoundEndsWithTheSceneClosedMeanwhile()
         {
-            Start(new game(), d => Wav(@"sound\a.wav", 0.3));
+            Start(new game(), d => Wav(Folder, @"sound\a.wav", 0.3));
             Run("bfh\ta.wav\ttts$结束\tt");
             Assert.Contains("[bass] play sound/a.wav", Output());
             Assert.False(Ui(() => GameScripts.scene_no));
@@ -107,8 +83,8 @@ namespace 流光游戏编辑器.Tests
             {
                 foreach (var dir in new[] { "music", "loop", "weather" })
                 {
-                    Wav(dir + @"\x1.wav", 0.1);
-                    Wav(dir + @"\x2.wav", 0.1);
+                    Wav(Folder, dir + @"\x1.wav", 0.1);
+                    Wav(Folder, dir + @"\x2.wav", 0.1);
                 }
             });
             foreach (var (cmd, dir, key) in new[] { ("bgm", "music", "bgm"), ("bjy", "loop", "bjy"), ("btq", "weather", "btq") })
@@ -133,7 +109,7 @@ namespace 流光游戏编辑器.Tests
         [Fact]
         public void PositionedSoundsSetPanPitchAndVolume()
         {
-            Start(new game(), d => Wav(@"sound\a.wav", 1));
+            Start(new game(), d => Wav(Folder, @"sound\a.wav", 1));
             Run("bd\ta.wav\t12");
             Assert.Equal(16000f, Attr(() => GameScripts.sound, BASSAttribute.BASS_ATTRIB_FREQ));
             // 3d: source (4,0), listener (0,0), a pan step every 2 cells, silent at 20 cells.
@@ -163,7 +139,7 @@ namespace 流光游戏编辑器.Tests
         {
             var g = new game();
             g.plots.Add(Plot("main", "开始\tv.wav\tm.wav\tl.wav~~d.wav"));
-            Start(g, d => { Wav(@"sound\plot\v.wav", 1); Wav(@"music\m.wav", 1); Wav(@"loop\l.wav", 1); Wav(@"sound\plot\d.wav", 1); });
+            Start(g, d => { Wav(Folder, @"sound\plot\v.wav", 1); Wav(Folder, @"music\m.wav", 1); Wav(Folder, @"loop\l.wav", 1); Wav(Folder, @"sound\plot\d.wav", 1); });
             var o = Heard("sound/plot/d.wav");
             foreach (var f in new[] { "sound/plot/v.wav", "music/m.wav", "loop/l.wav", "sound/plot/d.wav" })
                 Assert.Contains("[bass] play " + f, o);
@@ -172,7 +148,7 @@ namespace 流光游戏编辑器.Tests
         [Fact]
         public void EbbFadesEverySoundOutAndFinFadesThemIn()
         {
-            Start(new game(), d => { Wav(@"sound\a.wav", 2); Wav(@"music\m.wav", 2); });
+            Start(new game(), d => { Wav(Folder, @"sound\a.wav", 2); Wav(Folder, @"music\m.wav", 2); });
             Run("bf\ta.wav", "bgm\tm.wav", "ebb\t50");
             WaitFor(() => Attr(() => GameScripts.music, BASSAttribute.BASS_ATTRIB_VOL) == 0 && Attr(() => GameScripts.sound, BASSAttribute.BASS_ATTRIB_VOL) == 0, 2000);
             Run("fin\t50\t80");
@@ -182,7 +158,7 @@ namespace 流光游戏编辑器.Tests
         [Fact]
         public void FreeRestartsTheAudioLibraryAtItsCountAndPlayingChannelsGoOn()
         {
-            Start(new game(), d => Wav(@"music\m.wav", 1));
+            Start(new game(), d => Wav(Folder, @"music\m.wav", 1));
             Run("bgm\tm.wav");
             Ui(() => GameScripts.bassFree = 0);
             Output();
@@ -201,7 +177,7 @@ namespace 流光游戏编辑器.Tests
         [Fact]
         public void VoicelockPacksAudioAndALockedGamePlaysFromItsUnpackedCache()
         {
-            Start(new game(), d => { Wav(@"audio\sound\a.wav", 1); Wav(@"audio\music\m.wav", 1); });
+            Start(new game(), d => { Wav(Folder, @"audio\sound\a.wav", 1); Wav(Folder, @"audio\music\m.wav", 1); });
             Run("voicelock\tt");
             Assert.True(Ui(() => GameScripts.Game.voice_lock));
             using (var zip = new ZipFile(@"data\voice.dat"))
@@ -222,7 +198,7 @@ namespace 流光游戏编辑器.Tests
         [Fact]
         public void BassLengthFollowsPitchAndTheEndCallbackRunsOnceAtTheEnd()
         {
-            Start(null, d => Wav(@"sound\a.wav", 0.4));
+            Start(null, d => Wav(Folder, @"sound\a.wav", 0.4));
             var b = new bass();
             b.bf(@"sound\a.wav");
             Assert.Equal(400, b.length(), 0);
