@@ -268,7 +268,8 @@ namespace 流光游戏编辑器.Tests
             Say("F5指令编辑", "tts\t再见");
             WaitFor(() => GameScripts.Game.map_key.kv[Keys.F5][0] == "tts\t再见");
             Press(Keys.Escape, list.keyaction);
-            WaitFor(() => list.IsDisposed);
+            // The list has closed once the editor is enabled again: a disabled window takes no keys.
+            WaitFor(() => Ed.Enabled && !list.Visible);
         }
 
         [Fact]

@@ -53,7 +53,7 @@ namespace 流光游戏编辑器.Tests
         public void EquipmentIsWornFromTheBagCountedAndTakenOffInTheColumn()
         {
             var g = Game();
-            g.armed.Add(new armed { label = "sword", name = "剑", part = "arms", atk = 5, wear = new[] { "tts\t剑在手" }, off = new[] { "tts\t剑归鞘" } });
+            g.armed.Add(new armed { label = "sword", name = "剑", part = "arms", hp = 20, mp = 10, atk = 5, wear = new[] { "tts\t剑在手" }, off = new[] { "tts\t剑归鞘" } });
             Start(g);
             Do("hero\thero", "armed\tsword", "armeds");
             Press(Keys.Down);
@@ -64,13 +64,19 @@ namespace 流光游戏编辑器.Tests
             Spoken("剑在手");
             Ui(() => Assert.Empty(Me.armeds));
             Assert.Equal(35, Ui(() => Me.atk));
+            Do("hp\t20", "mp\t10");
+            Assert.Equal((120.0, 30.0), Ui(() => (Me.hp, Me.mp)));
             Press(Keys.Escape);
             Do("iarmed");
-            Press(Keys.Down);
+            Press(Keys.Home);
             Spoken("手持：剑");
+            Press(Keys.Down);
+            Spoken("头戴：无");
+            Press(Keys.Up);
             Press(Keys.Return);
             Spoken("剑归鞘");
             Assert.Equal(30, Ui(() => Me.atk));
+            Assert.Equal((100.0, 20.0), Ui(() => (Me.hp, Me.mp)));
             Assert.Equal("sword", Ui(() => Me.armeds.Single().label));
             Press(Keys.Escape);
             Assert.Equal(TargetKind.None, Ui(() => GameScripts.SaveState.scene_temp));

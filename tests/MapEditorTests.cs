@@ -409,7 +409,8 @@ namespace 流光游戏编辑器.Tests
             Assert.Null(Ui(() => Range.key.kv[Keys.F5]));
             Spoken("F6");
             Press(Keys.Escape, to);
-            WaitFor(() => list.IsDisposed);
+            // The grid editor takes keys again (is enabled) once the list has closed.
+            WaitFor(() => form.Enabled && !list.Visible);
             Say(Keys.Escape, "地图编辑");
         }
 

@@ -411,6 +411,8 @@ namespace 流光游戏编辑器.Tests
             Spoken("是");
             Press(Keys.Space);
             Spoken("问\n是");
+            // A pop is refused while one is open; otherwise Escape would go back to the first pop.
+            Run("pop\t二问\t丙|丁");
             Press(Keys.Escape);
             Press(Keys.Down);
             Spoken("乙");

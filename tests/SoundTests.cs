@@ -149,10 +149,14 @@ namespace 流光游戏编辑器.Tests
         public void EbbFadesEverySoundOutAndFinFadesThemIn()
         {
             Start(new game(), d => { Wav(Folder, @"sound\a.wav", 2); Wav(Folder, @"music\m.wav", 2); });
+            Ui(() => { GameScripts.IniSettings.volume["voice"] = 40; GameScripts.IniSettings.volume["bgm"] = 60; });
             Run("bf\ta.wav", "bgm\tm.wav", "ebb\t50");
             WaitFor(() => Attr(() => GameScripts.music, BASSAttribute.BASS_ATTRIB_VOL) == 0 && Attr(() => GameScripts.sound, BASSAttribute.BASS_ATTRIB_VOL) == 0, 2000);
-            Run("fin\t50\t80");
-            WaitFor(() => Attr(() => GameScripts.music, BASSAttribute.BASS_ATTRIB_VOL) == 0.8f && Attr(() => GameScripts.sound, BASSAttribute.BASS_ATTRIB_VOL) == 0.8f, 2000);
+            // Without a level fin fades back to each channel's own volume from the settings.
+            Run("fin\t50");
+            WaitFor(() => Attr(() => GameScripts.music, BASSAttribute.BASS_ATTRIB_VOL) == 0.6f && Attr(() => GameScripts.sound, BASSAttribute.BASS_ATTRIB_VOL) == 0.4f, 2000);
+            Run("fin\t50\t0.5");
+            WaitFor(() => Attr(() => GameScripts.music, BASSAttribute.BASS_ATTRIB_VOL) == 0.3f && Attr(() => GameScripts.sound, BASSAttribute.BASS_ATTRIB_VOL) == 0.2f, 2000);
         }
 
         [Fact]

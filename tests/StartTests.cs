@@ -11,10 +11,13 @@ namespace 流光游戏编辑器.Tests
         {
             var g = new game();
             g.plots.Add(Plot("main", "欢迎来到流光\tplot.ogg\t\t\nsecond line"));
+            g.triggers.varp.Add(new EditorTools.triggers_obj("door", false));
             Start(g);
             Spoken("欢迎来到流光");
             Assert.Equal(TargetKind.plot, GameScripts.SaveState.scene);
             WaitFor(() => GameScripts.BackgroundForm != null && GameScripts.BackgroundForm.Visible);
+            // The editor's opening speaks nothing over the plot's first line.
+            Assert.DoesNotContain("tts输出：door", Ui(() => GameScripts.journal.ToArray()));
         }
 
         [Fact]

@@ -12,6 +12,10 @@ namespace 流光游戏编辑器
     {
         public List<Tuple<string, Action<Keys>>> editors;
         public int current;
+        /// <summary>
+        /// 开关编辑器第一次切到它时才建：它的构造会读出当前开关
+        /// </summary>
+        private program_switch switchs;
 
         public Form_program()
         {
@@ -22,7 +26,6 @@ namespace 流光游戏编辑器
             program_panel panel = new program_panel();
             program_role role = new program_role();
             program_skill skill = new program_skill();
-            program_switch switchs = new program_switch();
             editors = new List<Tuple<string, Action<Keys>>>
             {
                 Tuple.Create<string, Action<Keys>>("地图", k => map.action(k)),
@@ -43,6 +46,7 @@ namespace 流光游戏编辑器
                     int step = keyData == Keys.Tab ? 1 : editors.Count - 1;
                     current = (current + step) % editors.Count;
                     GameScripts.SpeakText(editors[current].Item1);
+                    if (editors[current].Item1 == "开关" && switchs == null) switchs = new program_switch();
                     break;
                 default:
                     editors[current].Item2(keyData);

@@ -2543,7 +2543,7 @@ namespace 流光游戏编辑器
                         GameScripts.SaveState.scene_temp = TargetKind.None;
                         break;
                     case "pop":
-                        if (GameScripts.SaveState.scene == TargetKind.show)
+                        if (GameScripts.SaveState.scene_temp == TargetKind.show)
                             break;
                         string[] ops = null;
                         if (s3 != "")

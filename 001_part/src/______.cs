@@ -289,7 +289,7 @@ namespace 流光游戏编辑器
                     var tp = new temp_Form();
                     tp.title = Cursor.obj.label + "快捷键列表";
                     var pr = new program_key(Cursor.obj.key, tp);
-                    // The dialog sends its keystrokes to the hotkey list until Escape disposes it.
+                    // The dialog sends its keystrokes to the hotkey list until Escape closes it.
                     tp.keyaction = pr.action;
                     tp.ShowDialog();
                     break;
@@ -420,7 +420,7 @@ namespace 流光游戏编辑器
                     break;
                 case Keys.Escape:
                     // 关闭窗口
-                    OwnerForm.Dispose();
+                    OwnerForm.Close();
                     break;
                 case Keys.C | Keys.Shift:
                     // 复制当前键值到剪贴板

@@ -57,6 +57,8 @@ namespace 流光游戏编辑器
             }
             me.armed[cursor.obj] = new armed();
             me.armeds.Add(ar);
+            me.AddHp(0);
+            me.AddMp(0);
             GameScripts.SpeakText("卸下" + ar.name);
             await GameScripts.action(ar.off, "\t", null, me, null, null, ar);
         }

@@ -42,6 +42,8 @@ namespace 流光游戏编辑器
             {
                 me.armeds.Add(old);
             }
+            me.AddHp(0);
+            me.AddMp(0);
             cursor.jump(cursor.l);
             GameScripts.SpeakText("穿上" + ar.name + (had ? "，卸下" + old.name : ""));
             if (had)

@@ -41,6 +41,7 @@ namespace 流光游戏编辑器
 
         private void jump(int value)
         {
+            fresh = false;
             cursor.jump(value);
             say();
         }

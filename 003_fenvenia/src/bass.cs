@@ -214,13 +214,12 @@ namespace EditorTools
         }
 
         /// <summary>
-        /// 从无声在length毫秒内渐入到音量volume(0-100)，并以它为设定音量
+        /// 从无声在length毫秒内渐入到设定音量的volume倍（1为设定音量）；设定的音量不变
         /// </summary>
         public void appear(int length, double volume)
         {
-            vol = volume;
             Bass.BASS_ChannelSetAttribute(h, BASSAttribute.BASS_ATTRIB_VOL, 0);
-            Bass.BASS_ChannelSlideAttribute(h, BASSAttribute.BASS_ATTRIB_VOL, level(vol), length);
+            Bass.BASS_ChannelSlideAttribute(h, BASSAttribute.BASS_ATTRIB_VOL, level(vol * volume), length);
         }
 
         /// <summary>
