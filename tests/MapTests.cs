@@ -224,6 +224,8 @@ namespace 流光游戏编辑器.Tests
         {
             Enter(World(m => Range(m, "name=花园", "foot=r.ogg", "range=3,3,4,4", "event=tts\t进入花园", "enter=tts\t花园回车")));
             Walk(Keys.D, 3, 2);
+            // a save without the range flags still steps into the range
+            Ui(() => GameScripts.SaveState.map_range = null);
             Walk(Keys.W, 3, 3);
             Said("花园");
             Said("进入花园");
@@ -340,7 +342,9 @@ namespace 流光游戏编辑器.Tests
             var g = World(m => m.mapVoiceRange = "1");
             g.maps.Add(Map("m2", 3, 3));
             Enter(g);
-            Run("sign\tadd\tbird\t4\t2\t150\tbird.ogg");
+            // a map saved without a marker list clears and then adds markers
+            Ui(() => GameScripts.SaveState.map.voice_sign = null);
+            Run("sign\tclear", "sign\tadd\tbird\t4\t2\t150\tbird.ogg");
             Heard("play sound/bird.ogg");
             var bird = Ui(() => GameScripts.SaveState.map.voice_sign.Single());
             Assert.Equal((2.0, 0.8), Ui(() => (Field(bird, "pan"), Math.Round(Field(bird, "gain"), 3))));

@@ -345,6 +345,8 @@ namespace 流光游戏编辑器.Tests
             pop.escCommands = new[] { "back" };
             pop.data_key = new[] { "M=pn\tmove\t1" };
             pop.birth_key();
+            // a cursor not yet built is made on the pop's own items
+            pop.cursor = null;
             var g = new game { plotKey = new dictkey() };
             g.plotKey.kv[Keys.P] = new[] { "panelpop\tpop\t2" };
             g.plots.Add(Plot("main", "一\n二"));

@@ -134,9 +134,8 @@ namespace 流光游戏编辑器
 
                 foreach (Position xy in voice_sign)
                 {
-                    // tm is set only in setClockSign, so this throws if a marker in the list was
-                    // never started by bfVoiceSign.
-                    xy.tm.stop();
+                    // tm is set only in setClockSign; a marker never started has none to stop.
+                    xy.tm?.stop();
                     xy.func_tf = false;
                 }
             }
@@ -425,14 +424,16 @@ namespace 流光游戏编辑器
             bfVoiceSign();
             bool removeLabel = true;
             bool range = true;
+            if (sv.map_range == null)
+            {
+                sv.map_range = new bool[2];
+            }
             whetering((t) =>
             {
                 if (string.IsNullOrEmpty(t.name))
                 {
                     return;
                 }
-                // sv.map_range is used here before the null check below runs, so it has to be
-                // allocated already when the player stands in any named range.
                 sv.map_range[1] = true;
                 range = false;
                 // Inside a named range, a walkable tile with no label of its own announces the
@@ -452,10 +453,6 @@ namespace 流光游戏编辑器
                     GameScripts.SpeakText(sv.place.label);
                 }
             });
-            if (sv.map_range == null)
-            {
-                sv.map_range = new bool[2];
-            }
             if (range)
             {
                 sv.map_range[1] = false;

@@ -428,7 +428,9 @@ namespace 流光游戏编辑器
             {
                 Form1.fw.picture().SizeMode = PictureBoxSizeMode.StretchImage;
                 Image ima = Image.FromFile(@"draw\" + path);
+                Image old = Form1.fw.picture().Image;
                 Form1.fw.picture().Image = ima;
+                old?.Dispose();
                 Form1.fw.picture().SizeMode = PictureBoxSizeMode.AutoSize;
                 Form1.fw.picture().Dock = DockStyle.Fill;
             }
@@ -1169,7 +1171,7 @@ namespace 流光游戏编辑器
             }
 
             if (pn.cursor == null)
-                pn.cursor = new EditorTools.table<panel_obj>(SaveState.panel.items);
+                pn.cursor = new EditorTools.table<panel_obj>(pn.items);
 
             if (pn.load)
                 PlaySound(@"panel\" + pn.loadVoice, 0);
@@ -2651,7 +2653,7 @@ namespace 流光游戏编辑器
                         var_value.setMap(key, symbol ?? "");
                         break;
                     case "qt":
-                        GameScripts.EnterMapAsync(s1, (int)EditorTools.number.math(s2),
+                        await GameScripts.EnterMapAsync(s1, (int)EditorTools.number.math(s2),
                             (int)EditorTools.number.math(s3));
                         break;
                     case "walk":

@@ -672,7 +672,7 @@ namespace 流光游戏编辑器
 						if (s0 == "clear")
 						{
 							mo.sign_clear_bf();
-							mo.voice_sign.Clear();
+							mo.voice_sign?.Clear();
 						}
 					}
 					else
@@ -681,7 +681,7 @@ namespace 流光游戏编辑器
 						if (xy != null)
 						{
 							// The marker's clock is stopped before it leaves the list.
-							xy.tm.stop();
+							xy.tm?.stop();
 							mo.voice_sign.Remove(xy);
 						}
 					}
@@ -707,7 +707,7 @@ namespace 流光游戏编辑器
 					}
 					else
 					{
-						xy2.tm.stop();
+						xy2.tm?.stop();
 						xy2.func_tf = false;
 						mo.voice_sign[mo.voice_sign.IndexOf(xy2)] = xy;
 					}
