@@ -149,12 +149,22 @@ namespace 流光游戏编辑器.Tests
             Assert.Equal(SpeechStatus.Speaking, AISound.GetStatus());
             Assert.True(AISound.Stop());
             Assert.Equal(SpeechStatus.Stopped, AISound.GetStatus());
-            // Without interrupting, new text waits for the current speech to end, then is spoken.
+            // Without interrupting, new text waits for the current speech to end, then is spoken;
+            // later waiting text goes after it, even when given while the engine is idle between.
             AISound.Speak("一二", false);
             Assert.True(AISound.Speak("三四五六七八"));
             Until(SpeechStatus.Stopped);
+            AISound.Speak("九");
+            Assert.Equal(SpeechStatus.Stopped, AISound.GetStatus());
             Until(SpeechStatus.Speaking, 1000);
+            Until(SpeechStatus.Stopped, 2000);
+            Until(SpeechStatus.Speaking, 1000);
+            // Stop also drops the text still waiting.
+            AISound.Speak("一二", false);
+            AISound.Speak("三四五六");
             AISound.Stop();
+            Thread.Sleep(500);
+            Assert.Equal(SpeechStatus.Stopped, AISound.GetStatus());
             // Interrupting text replaces the current speech at once.
             AISound.Speak("一二三四五六七八九十", false);
             AISound.Speak("一", false);

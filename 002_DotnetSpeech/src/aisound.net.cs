@@ -35,6 +35,18 @@ namespace Dotnet.Speech
         /// </summary>
         static int Device = -1;
         /// <summary>
+        /// 等待中的朗读，后一段接在前一段之后
+        /// </summary>
+        static Task Waiting = Task.FromResult(0);
+        /// <summary>
+        /// Stop的次数，等待中的朗读在其间有Stop时不再朗读
+        /// </summary>
+        static int Stops = 0;
+        /// <summary>
+        /// 等待中的朗读与Stop不同时进行
+        /// </summary>
+        static readonly object Gate = new object();
+        /// <summary>
         /// AI Speech
         /// </summary>
         [DllImport("aisound.dll", EntryPoint = "InitTTS")]
@@ -302,13 +314,15 @@ namespace Dotnet.Speech
         {
             try
             {
-                // Queues the text only when asked to wait and the engine is busy. Otherwise the
-                // text goes straight to the engine.
-                if (isInterrupt && AISound_IsSpeaking())
+                // Queues the text only when asked to wait and the engine is busy or earlier text is
+                // still waiting. Otherwise the text goes straight to the engine.
+                if (isInterrupt && (AISound_IsSpeaking() || !Waiting.IsCompleted))
                 {
                     // The method returns at once. The result reflects only the state at call time,
-                    // not whether the queued text was later spoken.
-                    Task.Run(() =>
+                    // not whether the queued text was later spoken. Each queued text starts waiting
+                    // only after the one before it was done, and is dropped if Stop came between.
+                    int stops = Stops;
+                    Waiting = Waiting.ContinueWith(t =>
                     {
                         do
                         {
@@ -316,10 +330,17 @@ namespace Dotnet.Speech
                             // speaking, then speaks.
                             System.Threading.Thread.Sleep(250);
                         } while (AISound_IsSpeaking());
-                        AISound_Speak(text);
-                        // IsPaused is cleared after each new Speak, so GetStatus does not report
-                        // the new text as paused.
-                        IsPaused = false;
+                        lock (Gate)
+                        {
+                            if (stops != Stops)
+                            {
+                                return;
+                            }
+                            AISound_Speak(text);
+                            // IsPaused is cleared after each new Speak, so GetStatus does not
+                            // report the new text as paused.
+                            IsPaused = false;
+                        }
                     });
                 }
                 else
@@ -377,6 +398,12 @@ namespace Dotnet.Speech
             try
             {
                 // Works both while speaking and while paused, and always clears the paused flag.
+                // Text still waiting is dropped, and text queued later no longer waits behind it.
+                lock (Gate)
+                {
+                    Stops++;
+                    Waiting = Task.FromResult(0);
+                }
                 AISound_Stop();
                 IsPaused = false;
                 return IsInited;
