@@ -32,6 +32,18 @@ namespace 流光游戏编辑器.Tests
             Assert.Equal(new[] { "key", "say\tx=y" }, StringUtil.obtain("key=say\tx=y", "="));
             Assert.Equal(new[] { "end", "" }, StringUtil.obtain("end", "\t"));
             Assert.Equal("b.c", StringUtil.obtain("a.b.c", ".")[1]);
+            // The split at an index shows nothing and returns at once.
+            var split = Task.Run(() => StringUtil.obtain("abcd", 1));
+            Assert.True(split.Wait(5000));
+            Assert.Equal(new[] { "a", "cd" }, split.Result);
+        }
+
+        [Fact]
+        public void Recursion0ExpandsEveryBlockWithItsOwnMarks()
+        {
+            Assert.Equal("a[x]b[y]", StringUtil.recursion0("a{x}b{y}", "{", "}", v => "[" + v + "]"));
+            Assert.Equal("((in)out)", StringUtil.recursion0("{{in}out}", "{", "}", v => "(" + v + ")"));
+            Assert.Equal("a-b", StringUtil.recursion0("a{}b", "{", "}", v => v + "-"));
         }
 
         [Fact]
@@ -40,6 +52,12 @@ namespace 流光游戏编辑器.Tests
             // Position.lxy_toXy reads n[1] and n[2]; the last field is a number too.
             var n = new ArgSplitter("place\t3\t4.5", "\t", 0).n;
             Assert.Equal(new[] { 0, 3, 4.5 }, n.Take(3));
+            Assert.Equal(new[] { 1, 2.5 }, new ArgSplitter(new List<string> { "1", "2.5" }).n);
+            // A field set by name is the field read back, by name or by index.
+            var row = new ArgSplitter("say\ta", "\t");
+            row.s1 = "b";
+            row.s3 = "d";
+            Assert.Equal(("b", "d", "b"), (row.s1, row.s3, row[1]));
             // var_value reads bo[0] (set story / uh, a list), bo[1] and bo[2] (ini event), each
             // parsed with StringUtil.tf; empty or unknown text is false.
             Assert.Equal(new[] { true, true, false }, new ArgSplitter(new List<string> { "t", "true", "" }).bo);
@@ -112,6 +130,7 @@ namespace 流光游戏编辑器.Tests
     /// <summary>The cursors the editors move: table, tables over dicts keys, table_array.</summary>
     public class LibraryTableTests : GameTest
     {
+        [Serializable]
         class Row { public string name; public bool sel; }
 
         static table<Row> Rows(int n) => new table<Row>(Enumerable.Range(0, n).Select(i => new Row { name = "r" + i }).ToList());
@@ -139,6 +158,12 @@ namespace 流光游戏编辑器.Tests
             var empty = new table<Row>(new List<Row>());
             Assert.Null(empty.obj);
             Assert.True(empty.limit(1));
+            // The key list stops on its last entry too.
+            var data = new datas();
+            data.ADD("a", new[] { "1" });
+            data.ADD("b", new[] { "2" });
+            data.MoveIndex(5);
+            Assert.Equal("b", data.obj.Key);
         }
 
         [Fact]
@@ -150,6 +175,11 @@ namespace 流光游戏编辑器.Tests
             t.move(t.length, r => r.sel = true);
             Assert.Equal(new[] { false, false, true, true, true }, t.panel.Select(r => r.sel));
             Assert.Equal(4, t.l);
+            // A move past the end passes the last row once.
+            var passed = new List<string>();
+            t.jump(2);
+            t.move(5, r => passed.Add(r.name));
+            Assert.Equal(new[] { "r3", "r4" }, passed);
             // Shift+Home from row 2 marks rows 1 and 0.
             t = Rows(4);
             t.jump(2);
@@ -161,6 +191,26 @@ namespace 流光游戏编辑器.Tests
             t.jump(2);
             t.remove();
             Assert.Equal("r2", t.obj.name);
+        }
+
+        [Fact]
+        public void PasteInsertsACopyAfterTheCursorInAnyTable()
+        {
+            var t = new table<Row> { clipboard = new Row { name = "c" } };
+            t.paste();
+            t.paste();
+            Assert.Equal(new[] { "c", "c" }, t.panel.Select(r => r.name));
+            Assert.NotSame(t.panel[0], t.panel[1]);
+            Assert.Same(t.panel[1], t.obj);
+            // After clear the cursor starts again from the top.
+            t = Rows(5);
+            t.jump(4);
+            t.CopyCurrent();
+            t.clear();
+            t.ADD(new Row { name = "a" });
+            t.paste();
+            t.insert(new Row { name = "b" });
+            Assert.Equal(new[] { "r4", "b", "a" }, t.panel.Select(r => r.name));
         }
 
         [Fact]

@@ -88,7 +88,11 @@ namespace 流光游戏编辑器.Tests
             WaitFor(() => GameScripts.SaveState.panel.name == "menu");
             Assert.Equal("m 4 False 勇者 3 斩 1 0 3 宝石 3 2 2 退出 true false panel", Text(
                 "<map.label> <map.xl> <mo.hinder.1.1> <role.hero.name> <role.hero.lv> <role.hero.skill.1.name> <role.hero.skill.1.ht> <role.hero.skill.1.stun> <bag.many.1> <bag.name.1> <prop.gem> <pn.l> <pn.length> <pn.text> <event.door> <event.none> <scene>"));
-            Assert.Equal($"{DateTime.Now.Year} True False True False", Text(@"<now.year> <path.draw\a.txt> <path.draw\b.txt> <paths.draw> <keydown.A>"));
+            // The lunar month: a leap month and the months after it give the number of the month before.
+            var lunar = new System.Globalization.ChineseLunisolarCalendar();
+            int mon1 = lunar.GetMonth(DateTime.Now), leap = lunar.GetLeapMonth(lunar.GetYear(DateTime.Now));
+            mon1 -= leap > 0 && mon1 >= leap ? 1 : 0;
+            Assert.Equal($"{DateTime.Now.Year} {mon1} True False True False", Text(@"<now.year> <now.mon1> <path.draw\a.txt> <path.draw\b.txt> <paths.draw> <keydown.A>"));
             Ui(() => keyclass.down(Keys.A));
             Assert.Equal("True", Text("<keydown.A>"));
             Ui(() => keyclass.up(Keys.A));

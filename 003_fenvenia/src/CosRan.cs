@@ -379,12 +379,12 @@ namespace EditorTools
             // 获取开始符号和结束符号之间的子字符串
             string subtext = text.Substring(startIndex + 1, endIndex - startIndex - 1);
             // 递归处理子字符串
-            subtext = subtext.Replace(subtext, waying(subtext));
+            subtext = waying(subtext);
             // 移除开始符号和结束符号
             text = text.Remove(startIndex, endIndex - startIndex + 1)
                 .Insert(startIndex, subtext);
             // 递归处理剩余的文本
-            return StringUtil.recursion(text, symbol1, symbol2, waying);
+            return StringUtil.recursion0(text, symbol1, symbol2, waying);
         }
         public static string[] replace(string[] array, string replace1, string replace2)
         {
@@ -428,7 +428,6 @@ namespace EditorTools
         }
         public static string[] obtain(string text, int point)
         {
-            window.show($"{text}#{point}", "提示");
             // An out-of-range point returns the whole text and "".
             if(point < 0 || point >= text.Length)
             {
@@ -1000,7 +999,10 @@ namespace EditorTools
                 case "month1":
                     chineseLunisolar.IsLeapMonth(chineseLunisolar.GetYear(date), chineseLunisolar.GetMonth(date));
                     num = chineseLunisolar.GetMonth(date);
-                    if(num > chineseLunisolar.GetLeapMonth(chineseLunisolar.GetYear(date)))
+                    // GetMonth counts a leap month as a month of its own, so from the leap month on
+                    // (GetLeapMonth is 0 in a year without one) the month number is one less.
+                    int leap = chineseLunisolar.GetLeapMonth(chineseLunisolar.GetYear(date));
+                    if(leap > 0 && num >= leap)
                         num--;
                     break;
                 case "week":

@@ -32,7 +32,7 @@ namespace EditorTools
             get
             {
                 double[] num = new double[Length];
-                for (int i = 0; i < Parts.Count - 1; i++)
+                for (int i = 0; i < Parts.Count; i++)
                 {
                     num[i] = number.parse(this[i]);
                 }
@@ -72,39 +72,39 @@ namespace EditorTools
         //定义一个泛型链表
         public List<string> Parts = new List<string>();
         private string _s0 = "";
-        public string s0 { get { ADD(0); _s0 = Parts[0]; return _s0; } set => _s0 = value; }
+        public string s0 { get { ADD(0); _s0 = Parts[0]; return _s0; } set => this[0] = _s0 = value; }
         private string _s1 = "";
-        public string s1 { get { ADD(1); _s1 = Parts[1]; return _s1; } set => _s1 = value; }
+        public string s1 { get { ADD(1); _s1 = Parts[1]; return _s1; } set => this[1] = _s1 = value; }
         private string _s2 = "";
-        public string s2 { get { ADD(2); _s2 = Parts[2]; return _s2; } set => _s2 = value; }
+        public string s2 { get { ADD(2); _s2 = Parts[2]; return _s2; } set => this[2] = _s2 = value; }
         private string _s3 = "";
-        public string s3 { get { ADD(3); _s3 = Parts[3]; return _s3; } set => _s3 = value; }
+        public string s3 { get { ADD(3); _s3 = Parts[3]; return _s3; } set => this[3] = _s3 = value; }
         private string _s4 = "";
-        public string s4 { get { ADD(4); _s4 = Parts[4]; return _s4; } set => _s4 = value; }
+        public string s4 { get { ADD(4); _s4 = Parts[4]; return _s4; } set => this[4] = _s4 = value; }
         private string _s5 = "";
-        public string s5 { get { ADD(5); _s5 = Parts[5]; return _s5; } set => _s5 = value; }
+        public string s5 { get { ADD(5); _s5 = Parts[5]; return _s5; } set => this[5] = _s5 = value; }
         private string _s6 = "";
-        public string s6 { get { ADD(6); _s6 = Parts[6]; return _s6; } set => _s6 = value; }
+        public string s6 { get { ADD(6); _s6 = Parts[6]; return _s6; } set => this[6] = _s6 = value; }
         private string _s7 = "";
-        public string s7 { get { ADD(7); _s7 = Parts[7]; return _s7; } set => _s7 = value; }
+        public string s7 { get { ADD(7); _s7 = Parts[7]; return _s7; } set => this[7] = _s7 = value; }
         private string _s8 = "";
-        public string s8 { get { ADD(8); _s8 = Parts[8]; return _s8; } set => _s8 = value; }
+        public string s8 { get { ADD(8); _s8 = Parts[8]; return _s8; } set => this[8] = _s8 = value; }
         private string _s9 = "";
-        public string s9 { get { ADD(9); _s9 = Parts[9]; return _s9; } set => _s9 = value; }
+        public string s9 { get { ADD(9); _s9 = Parts[9]; return _s9; } set => this[9] = _s9 = value; }
         private string _s10 = "";
-        public string s10 { get { ADD(10); _s10 = Parts[10]; return _s10; } set => _s10 = value; }
+        public string s10 { get { ADD(10); _s10 = Parts[10]; return _s10; } set => this[10] = _s10 = value; }
         private string _s11 = "";
-        public string s11 { get { ADD(11); _s11 = Parts[11]; return _s11; } set => _s11 = value; }
+        public string s11 { get { ADD(11); _s11 = Parts[11]; return _s11; } set => this[11] = _s11 = value; }
         private string _s12 = "";
-        public string s12 { get { ADD(12); _s12 = Parts[12]; return _s12; } set => _s12 = value; }
+        public string s12 { get { ADD(12); _s12 = Parts[12]; return _s12; } set => this[12] = _s12 = value; }
         private string _s13 = "";
-        public string s13 { get { ADD(13); _s13 = Parts[13]; return _s13; } set => _s13 = value; }
+        public string s13 { get { ADD(13); _s13 = Parts[13]; return _s13; } set => this[13] = _s13 = value; }
         private string _s14 = "";
-        public string s14 { get { ADD(14); _s14 = Parts[14]; return _s14; } set => _s14 = value; }
+        public string s14 { get { ADD(14); _s14 = Parts[14]; return _s14; } set => this[14] = _s14 = value; }
         private string _s15 = "";
-        public string s15 { get { ADD(15); _s15 = Parts[15]; return _s15; } set => _s15 = value; }
+        public string s15 { get { ADD(15); _s15 = Parts[15]; return _s15; } set => this[15] = _s15 = value; }
         private string _s16 = "";
-        public string s16 { get { ADD(16); _s16 = Parts[16]; return _s16; } set => _s16 = value; }
+        public string s16 { get { ADD(16); _s16 = Parts[16]; return _s16; } set => this[16] = _s16 = value; }
 
         public ArgSplitter()
         {
@@ -141,7 +141,7 @@ namespace EditorTools
             {
                 return text;
             }
-            text = this.text.Substring(Findex[value - 1] + 1);
+            text = value > 0 ? this.text.Substring(Findex[value - 1] + 1) : this.text;
             return text;
         }
     }

@@ -38,7 +38,7 @@ namespace EditorTools
         public void MoveIndex(int num)
         {
             Index += num;
-            Index = number.limit(Index, 0, panel.Count);
+            Index = number.limit(Index, 0, panel.Count - 1);
             objing();
         }
         /// <summary>

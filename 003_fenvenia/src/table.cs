@@ -115,12 +115,16 @@ namespace EditorTools
         public void remove()
         {
             // Throws when the list is empty; after removal the cursor steps back, and removing
-            // index 0 leaves it at 0 through the clamp.
+            // index 0 leaves it at 0 through the clamp (no object once the list is empty).
             panel.RemoveAt(l);
             l -= 1;
             if (l >= 0 && l < panel.Count)
             {
                 obj = panel[l];
+            }
+            else
+            {
+                obj = default(T);
             }
         }
 
@@ -135,7 +139,7 @@ namespace EditorTools
         public void CopyCurrent()
         {
             // The copy is stored, so a later paste inserts an independent object rather than the
-            // same instance.
+            // current one.
             clipboard = storage.copy(obj);
         }
 
@@ -147,9 +151,9 @@ namespace EditorTools
 
             if (clipboard != null)
             {
-                // Each paste inserts the same clipboard instance, so pasting twice puts one object
-                // in two rows.
-                panel.Insert(l + 1, clipboard);
+                // Each paste inserts a copy of the clipboard, so pasting twice gives two rows with
+                // objects of their own; an empty table takes it as its first row.
+                insert(storage.copy(clipboard));
                 move(1);
             }
         }
@@ -271,9 +275,9 @@ namespace EditorTools
                 vs = -1;
             }
             var pl = l + value;
-            // pl is clamped to 0..count, not count-1; the l==pl1 check ends the loop when
-            // the cursor stops moving at either end.
-            pl = number.limit(pl, 0, count);
+            // pl is clamped to 0..length, so the last row is passed once; the l==pl1 check ends
+            // the loop when the cursor stops moving.
+            pl = number.limit(pl, 0, length);
             var pl1 = -5;
             while (true)
             {
@@ -311,6 +315,7 @@ namespace EditorTools
         public void clear()
         {
             panel.Clear();
+            l = 0;
             obj = null;
         }
 

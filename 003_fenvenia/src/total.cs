@@ -26,7 +26,7 @@ namespace EditorTools
 
         /// <summary>
         /// Pending timers from ScheduleAction are kept here so tla_stop can stop and dispose them
-        /// all; nothing else removes entries.
+        /// all; ScheduleAction drops the ones that have fired.
         /// </summary>
         static private List<times> tla = new List<times>();
 
@@ -79,6 +79,7 @@ namespace EditorTools
             if (length <= 0)
             { length = 1; }
             times tm = new times(length, waying);
+            tla.RemoveAll(t => !t.time.Enabled);
             tla.Add(tm);
         }
 
