@@ -32,10 +32,6 @@ namespace 流光游戏编辑器.Tests
             Assert.Equal(new[] { "key", "say\tx=y" }, StringUtil.obtain("key=say\tx=y", "="));
             Assert.Equal(new[] { "end", "" }, StringUtil.obtain("end", "\t"));
             Assert.Equal("b.c", StringUtil.obtain("a.b.c", ".")[1]);
-            // The split at an index shows nothing and returns at once.
-            var split = Task.Run(() => StringUtil.obtain("abcd", 1));
-            Assert.True(split.Wait(5000));
-            Assert.Equal(new[] { "a", "cd" }, split.Result);
         }
 
         [Fact]

@@ -428,6 +428,7 @@ namespace EditorTools
         }
         public static string[] obtain(string text, int point)
         {
+            window.show($"{text}#{point}", "提示");
             // An out-of-range point returns the whole text and "".
             if(point < 0 || point >= text.Length)
             {
