@@ -204,6 +204,11 @@ namespace 流光游戏编辑器.Tests
             Press(Keys.J);
             WaitFor(() => Fr.round == 2);
             Ui(() => Assert.Equal(57, Fr.your.obj.hp));
+            // lv is read, and an area scale of 1.5 makes two passes: 57 - 40 - 40 kills
+            Ui(() => { Me.Skill[0].setvalue("aoe=1.5"); Me.Skill[0].setvalue("lv=5"); Assert.Equal(5, Me.Skill[0].lv); });
+            Press(Keys.J);
+            WaitFor(() => Fr.round == 3 || !GameScripts.SaveState.fighting);
+            Ui(() => Assert.Empty(Fr.your.panel));
         }
 
         [Fact]
@@ -239,6 +244,14 @@ namespace 流光游戏编辑器.Tests
                 b.SetDefense(100);
                 new skill().UseAttack(a, b);
                 Assert.Equal(471, b.hp);
+                // a hit past the shield, then past the reflect, loses their value: 15 - 5 + 7
+                b.SetDefense(10);
+                b.state.Armor = new number(5, 2);
+                k.UseAttack(a, b);
+                Assert.Equal(454, b.hp);
+                b.state.Reflect = new number(5, 2);
+                k.UseAttack(a, b);
+                Assert.Equal(437, b.hp);
             });
         }
 
@@ -273,7 +286,7 @@ namespace 流光游戏编辑器.Tests
         public void RoleCommandsReadAndWriteTheRolesTheyName()
         {
             Start(Game());
-            Do("hero\thero", "name\t大侠", "brief\t剑客", "ro\tatk=40", "ro.state\tse=1",
+            Do("hero\thero", "name\t大侠", "brief\t剑客", "ro\tatk=40", "ro\tspeed=3", "ro.state\tse=1", "ro.state\tcc=2",
                "role\twolf\thp=5/30", "state\twolf\tstun=2", "friend\tally");
             Ui(() =>
             {
@@ -282,6 +295,8 @@ namespace 流光游戏编辑器.Tests
                 Assert.Equal(40, Me.atk);
                 Assert.Contains("atk=40", Me.data);
                 Assert.Contains("name=大侠", Me.data);
+                Assert.Equal(3, Me.speed);
+                Assert.Contains("cc=2", Me.state.data);
                 Assert.Equal("剑客", Me.brief);
                 Assert.Equal(1, Me.state.Seal);
                 var wolf = GameScripts.roling("wolf");
@@ -348,6 +363,12 @@ namespace 流光游戏编辑器.Tests
             Do("skill-\tslash");
             Ui(() => Assert.Empty(Fr.our.panel[1].Skill));
             Ui(() => Assert.Null(Fr.our.panel[1].SkillSlots[5]));
+            // a heal for two heals the hero's side from the selected one on
+            Press(Keys.Shift | Keys.OemPipe);
+            Ui(() => { Me.SetHp(50); Fr.our.panel[1].SetHp(20); Me.SkillSlots[0] = new skill { lv = 1, heal = new number(10, 2), HeightScale = 0 }; });
+            Press(Keys.J);
+            WaitFor(() => Fr.round == 2);
+            Ui(() => Assert.Equal(new double[] { 60, 30, 20 }, new[] { Me.hp, Fr.our.panel[1].hp, Fr.your.obj.hp }));
         }
     }
 }

@@ -730,9 +730,8 @@ namespace 流光游戏编辑器
         /// <summary>
         /// 根据技能中的pv(pos)自动播放音效
         /// </summary>
-        public static void bf_wave(string path, roles ro)
+        public static void bf_wave(string path, roles ro, skill sk)
         {
-            skill sk = new skill();
             switch (ro.scene)
             {
                 case TargetKind.Team:

@@ -398,14 +398,18 @@ namespace 流光游戏编辑器
             }
             else
             {
+                // Heals heal.n2 roles of the caster's own side; the team's start from the selected
+                // ally.
+                var mine = me.scene == TargetKind.Team ? this.our : this.your;
                 if (me.scene == TargetKind.Team)
                 {
                     this.our.l = SelectedOurIndex;
                 }
-                for (int i = 0; i == k.heal.n2; i++)
+                mine.move(0);
+                for (int i = 0; i < k.heal.n2; i++)
                 {
-                    k.u_heal(you.obj);
-                    you.move(1);
+                    k.u_heal(mine.obj);
+                    mine.move(1);
                 }
             }
             k.u_hot(me);
@@ -447,7 +451,7 @@ namespace 流光游戏编辑器
                         {
                             ar.voice = "fist";
                         }
-                        GameScripts.bf_wave("armed\\" + ar.getVoice("wave"), me);
+                        GameScripts.bf_wave("armed\\" + ar.getVoice("wave"), me, k);
                     }
                     await Task.Delay((int)k.both.n2);
                     // With no even setting, the skill lands 1 hit and the delay between hits is 75

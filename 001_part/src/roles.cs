@@ -658,6 +658,9 @@ namespace 流光游戏编辑器
                         defs = key;
                         _def = EditorTools.number.parse(GameScripts.replace(defs));
                         break;
+                    case "speed":
+                        speed = lvalue;
+                        break;
                     case "skill":
                         var skills = EditorTools.StringUtil.wbh(value, symbol);
                         var skilla = new List<skill>();

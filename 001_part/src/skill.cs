@@ -90,6 +90,9 @@ namespace 流光游戏编辑器
             "hemp="+this.hemp,
             "stun=" + this.stun,
             "poison="+this.poison.n1 + "\t" + this.poison.n2,
+            "bleed="+this.bleed.n1 + "\t" + this.bleed.n2,
+            "ap="+this.ArmorPierce.n1 + "\t" + this.ArmorPierce.n2,
+            "cc="+this.Immobilize,
             "mpr="+this.MpRegen.tostring(),
             "hot="+this.hot.tostring(),
             "hold="+this.hold,
@@ -186,9 +189,9 @@ namespace 流光游戏编辑器
                     n = number.limit(n, 0);
                     me.AddHp(-n);
                     hp *= 0.5;
-                }else if(hp >= you.state.Armor.n1 * 2) 
+                }else if(hp >= you.state.Reflect.n1 * 2) 
                 {
-                    hp = you.state.Armor.n1 + hp + hp;
+                    hp = hp - you.state.Reflect.n1;
                     this.PlaySound("ft1.ogg",you);
                 }
             }
@@ -209,7 +212,7 @@ namespace 流光游戏编辑器
                 }
                 else if (hp >= you.state.Armor.n1)
                 {
-                    hp = you.state.Armor.n1 + hp + hp;
+                    hp = hp - you.state.Armor.n1;
                     this.PlaySound("arm1.ogg",you);
                     you.state.Armor.give();
                     GainExp(1, me, true);
@@ -608,6 +611,9 @@ namespace 流光游戏编辑器
                     case "voice":
                         this.voice = value;
                         break;
+                    case "lv":
+                        this.lv = (long)v;
+                        break;
                     case "mp":
                         this.mp = v;
                         break;
@@ -689,7 +695,7 @@ namespace 流光游戏编辑器
                         this.call = sk;
                         break;
                     case "aoe":
-                        this.AoeScale = (int)v;
+                        this.AoeScale = v;
                         break;
                     case "hold":
                         this.hold = EditorTools.StringUtil.tf(sk);
