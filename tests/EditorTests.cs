@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using static 流光游戏编辑器.Tests.GameHost;
@@ -21,8 +22,23 @@ namespace 流光游戏编辑器.Tests
         /// <summary>A key pressed in the editor window; a key that threw fails the test at the next key.</summary>
         static void Key(Keys k)
         {
-            Press(k, key => { try { cmd.Invoke(Ed, new object[] { new Message(), key }); } catch (TargetInvocationException e) { thrown = e.InnerException.ToString(); } });
+            Press(k, key =>
+            {
+                var ui = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(new Catching(ui));
+                try { cmd.Invoke(Ed, new object[] { new Message(), key }); } catch (TargetInvocationException e) { thrown = e.InnerException.ToString(); }
+                SynchronizationContext.SetSynchronizationContext(ui);
+            });
+            Ui(() => { });
             Assert.True(thrown == null, thrown);
+        }
+
+        /// <summary>Mono drops what an async key handler throws once it is posted back to the UI thread; this keeps it.</summary>
+        class Catching : SynchronizationContext
+        {
+            readonly SynchronizationContext ui;
+            public Catching(SynchronizationContext ui) { this.ui = ui; }
+            public override void Post(SendOrPostCallback d, object state) => ui.Post(_ => { try { d(state); } catch (Exception e) { thrown = e.ToString(); } }, null);
         }
 
         [DllImport("libX11")]
@@ -276,6 +292,9 @@ namespace 流光游戏编辑器.Tests
         public void MapEditorAddsAMapThroughItsPromptsResizesItAndEnterOpensItsGrid()
         {
             Open(new game());
+            Key(Keys.Control | Keys.Shift | Keys.M);
+            Key(Keys.Shift | Keys.M);
+            Key(Keys.Control | Keys.C);
             Key(Keys.Control | Keys.N);
             Accept("请输入地图的标签");
             Say("请输入地图的名称", "小屋");
@@ -398,6 +417,8 @@ namespace 流光游戏编辑器.Tests
             Open(new game(), 5);
             var list = Ui(() => GameScripts.Game.triggers.varp);
             Key(Keys.Delete);
+            Key(Keys.Control | Keys.Enter);
+            Key(Keys.Control | Keys.M);
             Key(Keys.Control | Keys.N);
             Accept("请输入新触发器的名称");
             Choose("选择触发器的默认开关状态", "是");

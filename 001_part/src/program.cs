@@ -93,6 +93,7 @@ namespace 流光游戏编辑器
             // remove(), which already calls move(0), so clear is reset to avoid a second move.
             if (copy.Count == 0)
             {
+                if (Cursor.obj == null) { return; }
                 copy.Add(storage.copy(Cursor.obj));
                 if (shear)
                 {
@@ -337,6 +338,7 @@ namespace 流光游戏编辑器
                     }
                     break;
                 case Keys.M | Keys.Shift | Keys.Control:
+                    if (Cursor.obj == null) { break; }
                     string lab = Cursor.obj.label;
                     if (String.IsNullOrEmpty(lab)) { lab = Cursor.obj.name; }
                     lab = window.write(lab, lab + "名称标签编辑", -1);
@@ -358,7 +360,7 @@ namespace 流光游戏编辑器
                 case Keys.M | Keys.Shift:
                     if (!rename)
                     {
-                        if (Cursor.obj.folder != null) { break; }
+                        if (Cursor.obj == null || Cursor.obj.folder != null) { break; }
                         Cursor.obj.name = window.write(Cursor.obj.name, $@"请输入{Cursor.obj.label}的新名称", -1);
 
                     }

@@ -91,9 +91,11 @@ namespace 流光游戏编辑器
                     swap(1);
                     break;
                 case Keys.Return | Keys.Control:
+                    if (triggerCursor.obj == null) { break; }
                     triggerCursor.obj.open = window.combo(string.Format("{0}", triggerCursor.obj.varp), triggerCursor.obj.open);
                     break;
                 case Keys.M | Keys.Control:
+                    if (triggerCursor.obj == null) { break; }
                     triggerCursor.obj.varp = window.write(string.Format("{0}", triggerCursor.obj.varp), "请输入此触发器的新名称");
                     break;
                 case Keys.N | Keys.Control:
