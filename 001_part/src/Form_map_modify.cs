@@ -427,11 +427,11 @@ namespace 流光游戏编辑器
                 // Unlike Return on a selection, this clears each cell before applying the new
                 // data.
                 case Keys.Back://批量坐标清除
-                    string[] sz = window.writes(new string[] { "" }, "坐标初始化", GameScripts.plans);
+                    string[] data = window.writes(new string[] { "" }, "坐标初始化", GameScripts.plans);
                     ApplyToSelection(delegate (map_obj t)
                     {
                         t.clear(CurrentMap);
-                        t.data = sz;
+                        t.data = data;
                         t.birth();
                     });
                     break;

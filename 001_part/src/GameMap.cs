@@ -87,8 +87,7 @@ namespace 流光游戏编辑器
             {
                 for (int b = 0; b <= y; b++)
                 {
-                    map_obj mo = new map_obj();
-                    path[a, b] = mo;
+                    path[a, b] = new map_obj();
                 }
             }
         }
@@ -199,27 +198,27 @@ namespace 流光游戏编辑器
             {
                 mo = this;
             }
-            string bufferF = GameScripts.Game.mapVoiceRange;
-            string bufferB = mo.mapVoiceRange;
-            if (string.IsNullOrEmpty(bufferB))
+            string gameText = GameScripts.Game.mapVoiceRange;
+            string mapText = mo.mapVoiceRange;
+            if (string.IsNullOrEmpty(mapText))
             {
-                bufferB = "0";
+                mapText = "0";
             }
-            if (string.IsNullOrEmpty(bufferF))
+            if (string.IsNullOrEmpty(gameText))
             {
-                bufferF = "0";
+                gameText = "0";
             }
-            bufferF = GameScripts.replace(bufferF);
-            double n1 = number.parse(bufferF);
-            bufferB = GameScripts.replace(bufferB);
-            double n2 = number.parse(bufferB);
+            gameText = GameScripts.replace(gameText);
+            double gameValue = number.parse(gameText);
+            mapText = GameScripts.replace(mapText);
+            double mapValue = number.parse(mapText);
             // The map's own range wins over the game-wide one when it is non-zero. If both are
             // zero or empty, 2 is used, so the result is never 0. Example: game "5" with map "0"
             // gives 5, game "5" with map "3" gives 3.
-            double n = n1;
-            if (n2 != 0)
+            double n = gameValue;
+            if (mapValue != 0)
             {
-                n = n2;
+                n = mapValue;
             }
             if (n == 0)
             {
@@ -398,7 +397,6 @@ namespace 流光游戏编辑器
         /// </summary>
         public async void matter(bool foot = true)
         {
-            roles me = GameScripts.SaveState.me;
             saves sv = GameScripts.SaveState;
             // A target outside the map cancels the move by putting the offset back on the current
             // position, with no bump sound. Because x and y are the largest valid indices, x
@@ -590,7 +588,6 @@ namespace 流光游戏编辑器
         // 移动
         public void walk(fx face)
         {
-            roles me = GameScripts.SaveState.me;
             saves sv = GameScripts.SaveState;
             GameScripts.SaveState.face = face;
             switch (face)
@@ -717,17 +714,17 @@ namespace 流光游戏编辑器
                 {
                     if (path[x, y] != null && path[x, y].hinder == false)
                     {
-                        string label = "bump.ogg";
+                        string voice = "bump.ogg";
                         if (!string.IsNullOrEmpty(path[x, y].otc))
                         {
-                            label = path[x, y].otc;
+                            voice = path[x, y].otc;
                         }
-                        int otc = a * length;
+                        int distance = a * length;
                         if (a == 1)
                         {
-                            otc = 2;
+                            distance = 2;
                         }
-                        GameScripts.Play3DSound(label, -otc);
+                        GameScripts.Play3DSound(voice, -distance);
                         await System.Threading.Tasks.Task.Delay(50);
                         break;
                     }
@@ -748,17 +745,17 @@ namespace 流光游戏编辑器
                 {
                     if (path[x, y] != null && path[x, y].hinder == false)
                     {
-                        string label = "bump.ogg";
+                        string voice = "bump.ogg";
                         if (!string.IsNullOrEmpty(path[x, y].otc))
                         {
-                            label = path[x, y].otc;
+                            voice = path[x, y].otc;
                         }
-                        int otc = a * length;
+                        int distance = a * length;
                         if (a == 1)
                         {
-                            otc = 2;
+                            distance = 2;
                         }
-                        GameScripts.Play3DSound(label, otc);
+                        GameScripts.Play3DSound(voice, distance);
                         await System.Threading.Tasks.Task.Delay(50);
                         break;
                     }
@@ -779,12 +776,12 @@ namespace 流光游戏编辑器
                 {
                     if (path[x, y] != null && path[x, y].hinder == false)
                     {
-                        string label = "bump.ogg";
+                        string voice = "bump.ogg";
                         if (!string.IsNullOrEmpty(path[x, y].otc))
                         {
-                            label = path[x, y].otc;
+                            voice = path[x, y].otc;
                         }
-                        GameScripts.PlayPitchedSound(label, 10, -0.3, 0);
+                        GameScripts.PlayPitchedSound(voice, 10, -0.3, 0);
                         await System.Threading.Tasks.Task.Delay(50);
                         break;
                     }
@@ -805,17 +802,12 @@ namespace 流光游戏编辑器
                 {
                     if (path[x, y] != null && path[x, y].hinder == false)
                     {
-                        string label = "bump.ogg";
+                        string voice = "bump.ogg";
                         if (!string.IsNullOrEmpty(path[x, y].otc))
                         {
-                            label = path[x, y].otc;
+                            voice = path[x, y].otc;
                         }
-                        int otc = 10;
-                        if (a == 1)
-                        {
-                            otc = 10;
-                        }
-                        GameScripts.PlayPitchedSound(label, otc, 0.3, 0);
+                        GameScripts.PlayPitchedSound(voice, 10, 0.3, 0);
                         await System.Threading.Tasks.Task.Delay(50);
                         break;
                     }
@@ -833,7 +825,6 @@ namespace 流光游戏编辑器
         }
         public async void action(Keys k)
         {
-            roles me = GameScripts.SaveState.me;
             saves sv = GameScripts.SaveState;
 
 

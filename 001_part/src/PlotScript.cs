@@ -89,12 +89,11 @@ namespace 流光游戏编辑器
             }
             if (GameScripts.GameIni.plotKey)
             {
-                Keys keys = k;
-                if (keys == Keys.Return)
+                if (k == Keys.Return)
                 {
                     enter();
                 }
-                else if (keys == Keys.Space)
+                else if (k == Keys.Space)
                 {
                     repeat_say();
                 }
@@ -119,19 +118,19 @@ namespace 流光游戏编辑器
             List<string> list = StringUtil.nrh(data);
             foreach (string item in list)
             {
-                string[] array = StringUtil.wbh(item, "_", 1);
-                plot_obj item2 = new plot_obj(array[0]);
-                int num = (int)number.parse_long(array[1]);
-                if (num > 0)
+                string[] parts = StringUtil.wbh(item, "_", 1);
+                plot_obj entry = new plot_obj(parts[0]);
+                int count = (int)number.parse_long(parts[1]);
+                if (count > 0)
                 {
-                    for (int i = 0; i < num; i++)
+                    for (int i = 0; i < count; i++)
                     {
-                        plotObjects.Add(item2);
+                        plotObjects.Add(entry);
                     }
                 }
                 else
                 {
-                    plotObjects.Add(item2);
+                    plotObjects.Add(entry);
                 }
             }
             // A new cursor is built over the rebuilt list, so the old position is dropped.
@@ -161,11 +160,11 @@ namespace 流光游戏编辑器
                 default:
                     return;
             }
-            string[] array = StringUtil.wbh(text, "_", 0);
+            string[] lines = StringUtil.wbh(text, "_", 0);
             List<plot_obj> list = new List<plot_obj>();
-            foreach (string text2 in array)
+            foreach (string line in lines)
             {
-                plot_obj item = new plot_obj(text2, "@",symbol);
+                plot_obj item = new plot_obj(line, "@",symbol);
                 list.Add(item);
             }
             cursor.panel.InsertRange(cursor.l + 1, list);

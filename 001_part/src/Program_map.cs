@@ -173,13 +173,13 @@ namespace 流光游戏编辑器
                             // Ctrl+P resizes the map. The prompt defaults to one less than the
                             // current x. A smaller entry is raised back to that value: with x = 10
                             // the prompt shows 9, and entering 5 gives 9.
-                            int mx = (int)EditorTools.number.parse_long(EditorTools.window.write(((int)(Cursor.obj.x - 1)) + "", "请输入地图的x长度"));
+                            int mx = (int)EditorTools.number.parse_long(EditorTools.window.write((Cursor.obj.x - 1) + "", "请输入地图的x长度"));
                             if (mx < Cursor.obj.x - 1)
                             {
                                 EditorTools.window.error("不能填入小于当前x值的值", "错误");
                                 mx = Cursor.obj.x - 1;
                             }
-                            int my = (int)EditorTools.number.parse_long(EditorTools.window.write(((int)(Cursor.obj.y - 1)) + "", "请输入地图的y长度"));
+                            int my = (int)EditorTools.number.parse_long(EditorTools.window.write((Cursor.obj.y - 1) + "", "请输入地图的y长度"));
                             if (my < Cursor.obj.y - 1)
                             {
                                 EditorTools.window.error("不能填入小于当前y值的值", "错误");

@@ -15,7 +15,6 @@ namespace 流光游戏编辑器
         {
             string re = "";
             ArgSplitter word = new ArgSplitter(value, symbol, 0);
-            double n1 = 0;
 
             // The first word of the split text selects the form. The second word is the variable
             // name and the third is the value to write.
@@ -23,10 +22,9 @@ namespace 流光游戏编辑器
             {
                 if (!SET)
                 {
-                    n1 = varn[word.s1];
                     // When reading, the third and fourth split fields give the rounding digits and
                     // flag, so a read needs both of them.
-                    re = $"{number.round(n1, (int)word.n[2], word.bo[3])}";
+                    re = $"{number.round(varn[word.s1], (int)word.n[2], word.bo[3])}";
                 }
                 else
                 {

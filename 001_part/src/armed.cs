@@ -82,19 +82,19 @@ namespace 流光游戏编辑器
             {
                 // 文本和脚本用原文，数值先替换变量再解析
                 string[] kv = StringUtil.obtain(n, "=");
-                string key = kv[1];
-                string value = GameScripts.replace(key);
+                string raw = kv[1];
+                string value = GameScripts.replace(raw);
                 double v = number.parse(value);
                 switch (kv[0])
                 {
                     case "name":
-                        name = key;
+                        name = raw;
                         break;
                     case "brief":
-                        brief = key;
+                        brief = raw;
                         break;
                     case "voice":
-                        voice = key;
+                        voice = raw;
                         break;
                     case "lv":
                         lv = number.parse_long(value);
@@ -118,13 +118,13 @@ namespace 流光游戏编辑器
                         skill = value == "" ? null : GameScripts.skill(value);
                         break;
                     case "wear":
-                        wear = StringUtil.wbh(key, "#");
+                        wear = StringUtil.wbh(raw, "#");
                         break;
                     case "off":
-                        off = StringUtil.wbh(key, "#");
+                        off = StringUtil.wbh(raw, "#");
                         break;
                     case "lose":
-                        lose = StringUtil.wbh(key, "#");
+                        lose = StringUtil.wbh(raw, "#");
                         break;
                 }
             }

@@ -128,14 +128,14 @@ namespace 流光游戏编辑器
         /// <returns>触发类型数组，[0]=显示文本，[1]=内部名称</returns>
         public string[] SelectEventKinds()
         {
-            string nm = window.combo("触发事件|回车事件", "触发事件");
-            string[] anb = { nm, "" };
+            string choice = window.combo("触发事件|回车事件", "触发事件");
+            string[] kinds = { choice, "" };
             // Turns the displayed choice into the funcs key used by RunEvent. Any other text
             // passes through unchanged.
-            nm = StringUtil.noReplace(nm, "触发事件", "event");
-            nm = StringUtil.noReplace(nm, "回车事件", "enter");
-            anb[1] = nm;
-            return anb;
+            choice = StringUtil.noReplace(choice, "触发事件", "event");
+            choice = StringUtil.noReplace(choice, "回车事件", "enter");
+            kinds[1] = choice;
+            return kinds;
         }
 
         /// <summary>
@@ -189,24 +189,23 @@ namespace 流光游戏编辑器
             {
                 // Each entry is split at "=" into key and value, so "range=a#b" yields key "range"
                 // and value "a#b". Keys not matched below are ignored.
-                string[] sk = StringUtil.obtain(objs, "=");
-                string vs = sk[1];
-                switch (sk[0])
+                string[] kv = StringUtil.obtain(objs, "=");
+                string value = kv[1];
+                switch (kv[0])
                 {
-                    case "name": name = vs; break;
-                    case "brief": brief = vs; break;
-                    case "foot": foot = vs; break;
+                    case "name": name = value; break;
+                    case "brief": brief = value; break;
+                    case "foot": foot = value; break;
                     case "range":
                         // Coordinate points are joined with "#" in the data getter, and this split
                         // reverses that for setRange.
-                        string[] co = StringUtil.wbh(vs, "#", 0);
-                        setRange(co);
+                        setRange(StringUtil.wbh(value, "#", 0));
                         break;
                     case "event":
-                        funcs["event"] = StringUtil.wbh(vs, "#", 0);
+                        funcs["event"] = StringUtil.wbh(value, "#", 0);
                         break;
                     case "enter":
-                        funcs["enter"] = StringUtil.wbh(vs, "#", 0);
+                        funcs["enter"] = StringUtil.wbh(value, "#", 0);
                         break;
                 }
             }
@@ -286,12 +285,12 @@ namespace 流光游戏编辑器
                     break;
                 case Keys.K | Keys.Control | Keys.Shift:
                     if (Cursor.obj == null) break;
-                    var tp = new temp_Form();
-                    tp.title = Cursor.obj.label + "快捷键列表";
-                    var pr = new program_key(Cursor.obj.key, tp);
+                    var form = new temp_Form();
+                    form.title = Cursor.obj.label + "快捷键列表";
+                    var hotkeys = new program_key(Cursor.obj.key, form);
                     // The dialog sends its keystrokes to the hotkey list until Escape closes it.
-                    tp.keyaction = pr.action;
-                    tp.ShowDialog();
+                    form.keyaction = hotkeys.action;
+                    form.ShowDialog();
                     break;
                 case Keys.U | Keys.Control:
                     if (Cursor.obj == null) break;
@@ -321,7 +320,7 @@ namespace 流光游戏编辑器
         /// <summary>
         /// 键位表面对象，管理键位的切换和显示
         /// </summary>
-        public tables<System.Windows.Forms.Keys> Cursor = new tables<System.Windows.Forms.Keys>(Keys.None);
+        public tables<Keys> Cursor = new tables<Keys>(Keys.None);
 
         /// <summary>
         /// 初始化快捷键管理程序实例

@@ -102,8 +102,7 @@ namespace 流光游戏编辑器
             // check(3) on an empty list leaves 3 entries.
             while (value + 1 >= trigger.Count)
             {
-                bool tf = false;
-                trigger.Add(tf);
+                trigger.Add(false);
             }
             return trigger[value];
         }
@@ -190,61 +189,59 @@ namespace 流光游戏编辑器
                     // contains "=" stays whole. A line without "=" takes the whole line as its
                     // value.
                     kv[1] = data[a].Substring(data[a].IndexOf('=') + 1);
-                    string labels = kv[1];
-                    string w = kv[0];
-                    switch (w)
+                    string value = kv[1];
+                    switch (kv[0])
                     {
                         case "label":
-                            label = labels;
+                            label = value;
                             break;
                         case "name":
-                            name = labels;
+                            name = value;
                             break;
                         case "foot":
-                            foot = labels;
+                            foot = value;
                             break;
                         case "voice":
-                            voice = labels;
+                            voice = value;
                             break;
                         case "hinder":
-                            hinder = StringUtil.tf(labels);
+                            hinder = StringUtil.tf(value);
                             break;
                         case "bump":
-                            bump = labels;
+                            bump = value;
                             break;
                         case "otc":
-                            otc = labels;
+                            otc = value;
                             break;
                         case "bgm":
-                            bgm = labels;
+                            bgm = value;
                             break;
                         case "bjy":
-                            bjy = labels;
+                            bjy = value;
                             break;
                         // Replaces the item list, building each item from its saved entry through
                         // prop_copy.
                         case "prop":
                             {
                                 prop.Clear();
-                                string[] s = StringUtil.wbh(labels, "+", 0);
+                                string[] s = StringUtil.wbh(value, "+", 0);
                                 for (int b = 0; b < s.Length; b++)
                                 {
-                                    string ss = s[b];
-                                    prop.Add(GameScripts.prop_copy(ss));
+                                    prop.Add(GameScripts.prop_copy(s[b]));
                                 }
                                 break;
                             }
                         case "enter":
-                            enter = StringUtil.wbh(labels, "#", 0);
+                            enter = StringUtil.wbh(value, "#", 0);
                             break;
                         case "event":
-                            Event = StringUtil.wbh(labels, "#", 0);
+                            Event = StringUtil.wbh(value, "#", 0);
                             break;
                         case "key":
-                            data_key = StringUtil.wbh(labels, "`", 0);
+                            data_key = StringUtil.wbh(value, "`", 0);
                             break;
                         case "brief":
-                            brief = labels;
+                            brief = value;
                             break;
                     }
                 }

@@ -56,14 +56,14 @@ namespace 流光游戏编辑器
             }
         }
 
-        public void ADD(string sz, string symbol = "#")
+        public void ADD(string line, string symbol = "#")
         {
-            string[] array = StringUtil.wbh(sz, "_", 1);
-            panel_obj item = new panel_obj(array[0], symbol);
-            int num = (int)number.parse_long(array[1]);
-            if (num > 0)
+            string[] parts = StringUtil.wbh(line, "_", 1);
+            panel_obj item = new panel_obj(parts[0], symbol);
+            int count = (int)number.parse_long(parts[1]);
+            if (count > 0)
             {
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < count; i++)
                 {
                     items.Add(item);
                 }
@@ -204,10 +204,10 @@ namespace 流光游戏编辑器
                     return;
             }
             // Added items use "@" as the command separator and are appended at the end.
-            string[] array = StringUtil.wbh(text, "_", 0);
-            foreach (string sz2 in array)
+            string[] lines = StringUtil.wbh(text, "_", 0);
+            foreach (string line in lines)
             {
-                ADD(sz2, "@");
+                ADD(line, "@");
             }
         }
 

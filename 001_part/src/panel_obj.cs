@@ -23,13 +23,13 @@ namespace 流光游戏编辑器
         /// </summary>
         public panel_obj(string data, string symbol = "#")
         {
-            string[] array = StringUtil.wbh(data, symbol);
-            string[] array2 = StringUtil.wbh(array[0], "\t", 5);
-            text = array2[0];
-            target = array2[1];
-            voice = array2[2];
-            click = array2[3];
-            enter = array.Skip(1).ToArray();
+            string[] segments = StringUtil.wbh(data, symbol);
+            string[] fields = StringUtil.wbh(segments[0], "\t", 5);
+            text = fields[0];
+            target = fields[1];
+            voice = fields[2];
+            click = fields[3];
+            enter = segments.Skip(1).ToArray();
         }
     }
 }

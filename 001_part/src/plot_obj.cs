@@ -33,25 +33,25 @@ namespace 流光游戏编辑器
         public plot_obj(string data, string symbol1 = "#",string symbol2="\t")
         {
             this.data = data;
-            string[] array = StringUtil.wbh(data, symbol1);
+            string[] segments = StringUtil.wbh(data, symbol1);
             // A string with no separator still gives a one-element array, so ways is simply empty.
-            string[] array2 = new string[array.Length - 1];
-            for (int i = 1; i < array.Length; i++)
+            string[] commands = new string[segments.Length - 1];
+            for (int i = 1; i < segments.Length; i++)
             {
-                array2[i - 1] = array[i];
+                commands[i - 1] = segments[i];
             }
-            ways = array2;
+            ways = commands;
             // "~" splits off timing data: wave[0] is the auto-advance delay, wave[1] the dubbing
             // clip, wave[2] the typing-sound spec. Those indexes are read later, so at least two
             // segments are expected.
-            string[] array3 = StringUtil.wbh(array[0], "~", 5);
-            wave = array3.ToList();
+            string[] timing = StringUtil.wbh(segments[0], "~", 5);
+            wave = timing.ToList();
             wave.RemoveAt(0);
-            string[] array4 = StringUtil.wbh(array3[0], symbol2, 5);
-            text = array4[0];
-            voice = array4[1];
-            bgm = array4[2];
-            background = array4[3];
+            string[] fields = StringUtil.wbh(timing[0], symbol2, 5);
+            text = fields[0];
+            voice = fields[1];
+            bgm = fields[2];
+            background = fields[3];
         }
 
         /// <summary>
@@ -149,11 +149,10 @@ namespace 流光游戏编辑器
         {
             GameScripts.ReserveChannel.free();
             roll = true;
-            string text2 = text;
             int num = 0;
-            while (num < text2.Length)
+            while (num < text.Length)
             {
-                char c = text2[num];
+                char c = text[num];
                 if (roll)
                 {
                     if (!char.IsPunctuation(c))

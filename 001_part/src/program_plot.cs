@@ -126,7 +126,7 @@ namespace 流光游戏编辑器
                     break;
                 case Keys.Shift | Keys.C:
                     if (Cursor.obj != null)
-                        total.copy($"plot\t" + Cursor.obj.name);
+                        total.copy("plot\t" + Cursor.obj.name);
                     break;
                 case Keys.Control | Keys.Q:
                     if (Cursor.obj != null)
@@ -137,8 +137,7 @@ namespace 流光游戏编辑器
                         GameScripts.SpeakText(Cursor.obj.cursor.panel.Count);
                     break;
                 case Keys.T | Keys.Control:
-                    long num2 = GameScripts.plotCount(Cursor.panel, 0L);
-                    GameScripts.SpeakText(string.Format("共{0}字", num2));
+                    GameScripts.SpeakText(string.Format("共{0}字", GameScripts.plotCount(Cursor.panel, 0L)));
                     GameScripts.PlaySound("r.ogg", 0d, 0d, false);
                     break;
             }

@@ -15,24 +15,24 @@ namespace 流光游戏编辑器
         }
         public skill ADD()
         {
-            skill mo = new skill();
+            skill sk = new skill();
             // Each prompt offers a default. Numeric answers go through number.parse, so times such
             // as 75 are in milliseconds.
-            mo.label = window.write("技能" + (Cursor.panel.Count + 1) + "", "请输入");
-            mo.name = window.write(mo.label, "请输入技能的名称");
-            mo.brief = window.write(mo.brief, "请输入技能的简介");
-            mo.voice = window.write(mo.voice, "请输入技能的音效");
-            mo.time = (int)number.parse(window.write("75", "请输入技能的出招时长"));
-            mo.both.n1 = number.parse(window.write("1", "请输入此技能的连击次数"));
-            mo.both.n2 = number.parse(window.write("75", "请输入此技能的连击时长"));
-            mo.even.n1 = number.parse(window.write("1", "请输入技能的命中次数"));
-            mo.even.n2 = number.parse(window.write("75", "请输入技能的命中间隔"));
-            mo.mp = number.parse(window.write("0", "请输入技能的mp消耗"));
-            mo.hp = number.parse(window.write("0", "请输入技能的hp消耗"));
-            mo.Attack = number.parse(window.write("1", "请输入技能的攻击力"));
-            mo.data = window.writes(mo.data, "数据初始化", GameScripts.plans);
-            mo.birth("\t");
-            return mo;
+            sk.label = window.write("技能" + (Cursor.panel.Count + 1), "请输入");
+            sk.name = window.write(sk.label, "请输入技能的名称");
+            sk.brief = window.write(sk.brief, "请输入技能的简介");
+            sk.voice = window.write(sk.voice, "请输入技能的音效");
+            sk.time = (int)number.parse(window.write("75", "请输入技能的出招时长"));
+            sk.both.n1 = number.parse(window.write("1", "请输入此技能的连击次数"));
+            sk.both.n2 = number.parse(window.write("75", "请输入此技能的连击时长"));
+            sk.even.n1 = number.parse(window.write("1", "请输入技能的命中次数"));
+            sk.even.n2 = number.parse(window.write("75", "请输入技能的命中间隔"));
+            sk.mp = number.parse(window.write("0", "请输入技能的mp消耗"));
+            sk.hp = number.parse(window.write("0", "请输入技能的hp消耗"));
+            sk.Attack = number.parse(window.write("1", "请输入技能的攻击力"));
+            sk.data = window.writes(sk.data, "数据初始化", GameScripts.plans);
+            sk.birth("\t");
+            return sk;
 
         }
         public override async void action(Keys keyData, Action enter = null, Func<skill> newObj = null)
@@ -75,14 +75,14 @@ namespace 流光游戏编辑器
                         skill sk = Cursor.obj;
                         GameScripts.Play3DSound("skill\\" + sk.getVoice("make"), 7);
                         await Task.Delay(sk.time);
-                        double xv = 0;
+                        double aoe = 0;
                         // Preview loop: AoeScale rounds, each with both.n1 attack sounds both.n2
                         // ms apart. Every attack is followed by even.n1 hit sounds even.n2 ms
                         // apart. Example: 1, 2x75, 3x75 gives 2 attacks and 6 hits.
-                        while (xv < sk.AoeScale)
+                        while (aoe < sk.AoeScale)
                         {
-                            double n1v = 0;
-                            while (n1v < sk.both.n1)
+                            double both = 0;
+                            while (both < sk.both.n1)
                             {
                                 GameScripts.PlayMovingSoundAsync("skill\\" + sk.getVoice("atk"), (int)sk.both.n2, 10, -5);
                                 await Task.Delay((int)sk.both.n2);
@@ -90,21 +90,21 @@ namespace 流光游戏编辑器
                                 {
                                     sk.even = new number(1, 75);
                                 }
-                                double sxv = 0;
-                                while (sxv < sk.even.n1)
+                                double even = 0;
+                                while (even < sk.even.n1)
                                 {
                                     GameScripts.freeAdd();
                                     GameScripts.Play3DSound("skill\\" + sk.getVoice("in"), -5);
                                     // With a hit count of 1 or less there is no wait between hits.
-                                    if (sxv < sk.even.n1 && sk.even.n1 > 1)
+                                    if (even < sk.even.n1 && sk.even.n1 > 1)
                                     {
                                         await Task.Delay((int)sk.even.n2);
                                     }
-                                    sxv++;
+                                    even++;
                                 }
-                                n1v++;
+                                both++;
                             }
-                            xv++;
+                            aoe++;
                         }
                     }
                     break;

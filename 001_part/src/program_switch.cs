@@ -84,10 +84,10 @@ namespace 流光游戏编辑器
                 case Keys.Next:
                     move(10);
                     break;
-                case Keys.LButton | Keys.Space | Keys.Shift:
+                case Keys.Prior | Keys.Shift:
                     swap(-1);
                     break;
-                case Keys.RButton | Keys.Space | Keys.Shift:
+                case Keys.Next | Keys.Shift:
                     swap(1);
                     break;
                 case Keys.Return | Keys.Control:

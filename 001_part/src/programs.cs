@@ -269,8 +269,8 @@ namespace 流光游戏编辑器
             {
                 temp_Form temp_form = new temp_Form();
                 temp_form.title = label + "快捷键列表";
-                program_key pp = new program_key(dk, temp_form);
-                temp_form.keyaction = pp.action;
+                program_key hotkeys = new program_key(dk, temp_form);
+                temp_form.keyaction = hotkeys.action;
                 temp_form.ShowDialog();
 
             }
@@ -284,7 +284,7 @@ namespace 流光游戏编辑器
                     // folder was entered, and pops that entry so the next Backspace climbs further.
                     if (folders.Count != 0)
                     {
-                        GameScripts.bf_play($"mo.dat");
+                        GameScripts.bf_play("mo.dat");
                         Cursor.panel = folders[folders.Count - 1].Item2;
                         jump(folders[folders.Count - 1].Item1);
                         folders.RemoveAt(folders.Count - 1);
@@ -294,7 +294,7 @@ namespace 流光游戏编辑器
                     if (Cursor.obj == null) { break; }
                     if (Cursor.obj.folder != null)
                     {
-                        GameScripts.bf_play($"mo.dat");
+                        GameScripts.bf_play("mo.dat");
                         // The current position and panel are pushed before descending, so
                         // Backspace can return to the same place.
                         folders.Add(new Tuple<int, List<t>>(Cursor.l, Cursor.panel));
@@ -323,17 +323,17 @@ namespace 流光游戏编辑器
                     {
                         if (!rename)
                         {
-                            Cursor.obj.label = window.write(Cursor.obj.label, $"请输入此项目的新标签", -1);
+                            Cursor.obj.label = window.write(Cursor.obj.label, "请输入此项目的新标签", -1);
                         }
                         else
                         {
-                            Cursor.obj.name = window.write(Cursor.obj.name, $"请输入此项目的新标签", -1);
+                            Cursor.obj.name = window.write(Cursor.obj.name, "请输入此项目的新标签", -1);
 
                         }
                     }
                     else
                     {
-                        Cursor.obj.label = window.write(Cursor.obj.label, $"请输入此文件夹的新标签", -1);
+                        Cursor.obj.label = window.write(Cursor.obj.label, "请输入此文件夹的新标签", -1);
                         Cursor.obj.name = Cursor.obj.label;
                     }
                     break;
@@ -368,7 +368,7 @@ namespace 流光游戏编辑器
                 case Keys.N | Keys.Shift | Keys.Control:
                     t new_list = new t();
                     new_list.folder = new List<t>();
-                    new_list.label = window.write("", $"新建文件夹", -1);
+                    new_list.label = window.write("", "新建文件夹", -1);
                     new_list.name = new_list.label;
                     Cursor.insert(new_list);
                     await Task.Delay(50);
@@ -399,27 +399,24 @@ namespace 流光游戏编辑器
                     move(10);
                     break;
                 #region 勾选
-                // Odd flag combinations are used for the shifted arrow and paging keys. They
-                // encode Shift or Alt with Up, Down, Home, End, PageUp and PageDown on their Keys
-                // values.
-                case Keys.RButton | Keys.MButton | Keys.Space | Keys.Shift:
+                case Keys.Up | Keys.Shift:
                     setSel(-1);
                     break;
-                case Keys.Back | Keys.Space | Keys.Shift:
+                case Keys.Down | Keys.Shift:
                     setSel(1);
                     break;
-                case Keys.MButton | Keys.Space | Keys.Shift:
+                case Keys.Home | Keys.Shift:
                     // The offset -Cursor.l reaches index 0, so everything from the start up to the
                     // cursor gets selected.
                     setSel(-Cursor.l);
                     break;
-                case Keys.LButton | Keys.RButton | Keys.Space | Keys.Shift:
+                case Keys.End | Keys.Shift:
                     setSel(Cursor.length);
                     break;
-                case Keys.LButton | Keys.Space | Keys.Alt:
+                case Keys.Prior | Keys.Alt:
                     setSel(-10);
                     break;
-                case Keys.RButton | Keys.Space | Keys.Alt:
+                case Keys.Next | Keys.Alt:
                     setSel(10);
                     break;
                 case Keys.A | Keys.Control:
@@ -439,10 +436,10 @@ namespace 流光游戏编辑器
                     break;
                 #endregion
                 #region 交换
-                case Keys.LButton | Keys.Space | Keys.Shift:
+                case Keys.Prior | Keys.Shift:
                     swap(-1);
                     break;
-                case Keys.RButton | Keys.Space | Keys.Shift:
+                case Keys.Next | Keys.Shift:
                     swap(1);
                     break;
                 #endregion

@@ -172,11 +172,11 @@ namespace 流光游戏编辑器
         /// </summary>
         public double armed_value(String value)
         {
-            var number = 0D;
+            var sum = 0D;
             switch (value)
             {
                 case "hp":
-                    number = armed.Sum(k => k.Value.hp);
+                    sum = armed.Sum(k => k.Value.hp);
                     break;
                 case "mp":
                     // A role with no base max mana gets no mana from gear either, so it stays at 0
@@ -185,16 +185,16 @@ namespace 流光游戏编辑器
                     {
                         break;
                     }
-                    number = armed.Sum(k => k.Value.mp);
+                    sum = armed.Sum(k => k.Value.mp);
                     break;
                 case "atk":
-                    number = armed.Sum(k => k.Value.atk);
+                    sum = armed.Sum(k => k.Value.atk);
                     break;
                 case "def":
-                    number = armed.Sum(k => k.Value.def);
+                    sum = armed.Sum(k => k.Value.def);
                     break;
             }
-            return number;
+            return sum;
         }
         public void SetHp(double value)
         {
@@ -485,11 +485,11 @@ namespace 流光游戏编辑器
             this.war = war;
             if (war)
             {
-                GameScripts.PlaySound($@"war.ogg");
+                GameScripts.PlaySound("war.ogg");
             }
             else
             {
-                GameScripts.PlaySound($@"rest.ogg");
+                GameScripts.PlaySound("rest.ogg");
             }
         }
 
@@ -620,24 +620,24 @@ namespace 流光游戏编辑器
             }
             foreach (var n in _data)
             {
-                // "key" holds the raw text after "=", before GameScripts.replace. Display text
+                // "raw" holds the raw text after "=", before GameScripts.replace. Display text
                 // keeps that raw form, while numbers are parsed from the replaced value.
-                var key = EditorTools.StringUtil.obtain(n, "=")[1];
-                var _value_list = EditorTools.StringUtil.obtain(n, "=");
-                var value = _value_list[1];
+                var raw = EditorTools.StringUtil.obtain(n, "=")[1];
+                var kv = EditorTools.StringUtil.obtain(n, "=");
+                var value = kv[1];
                 value = GameScripts.replace(value);
                 var lvalue = EditorTools.number.parse(value);
-                switch (_value_list[0])
+                switch (kv[0])
                 {
                     case "name":
-                        name = key;
+                        name = raw;
                         break;
                     case "lv":
                         lv = EditorTools.number.parse_long(value);
                         break;
                     case "hp":
                         var hpx = EditorTools.number.sbh(value, "/");
-                        HpText = key;
+                        HpText = raw;
                         _hp.n1 = hpx[0];
                         _hp.n2 = hpx[1];
                         // Loading hp sets current hp to the first number. Mana loading below
@@ -646,16 +646,16 @@ namespace 流光游戏编辑器
                         break;
                     case "mp":
                         var mpx = EditorTools.number.sbh(value, "/");
-                        MpText = key;
+                        MpText = raw;
                         _mp.n1 = mpx[0];
                         _mp.n2 = mpx[1];
                         break;
                     case "atk":
-                        AttackText = key;
+                        AttackText = raw;
                         _atk = EditorTools.number.parse(GameScripts.replace(AttackText));
                         break;
                     case "def":
-                        defs = key;
+                        defs = raw;
                         _def = EditorTools.number.parse(GameScripts.replace(defs));
                         break;
                     case "speed":
@@ -663,12 +663,12 @@ namespace 流光游戏编辑器
                         break;
                     case "skill":
                         var skills = EditorTools.StringUtil.wbh(value, symbol);
-                        var skilla = new List<skill>();
+                        var list = new List<skill>();
                         foreach (var k in skills)
                         {
-                            skilla.Add(GameScripts.skill(k));
+                            list.Add(GameScripts.skill(k));
                         }
-                        Skill = skilla;
+                        Skill = list;
                         break;
                     case "armed":
                         // Read as six entries, but only the first five fill the fixed slots, in
@@ -685,10 +685,10 @@ namespace 流光游戏编辑器
                         break;
                     case "voice":
                         value = EditorTools.StringUtil.sjs(value);
-                        voice = key;
+                        voice = raw;
                         break;
                     case "brief":
-                        brief = key;
+                        brief = raw;
                         break;
                     case "prop":
                         prop = EditorTools.StringUtil.wbh(value, symbol);

@@ -451,7 +451,7 @@ namespace 流光游戏编辑器
                 }
                 if (this.hemp != 0)
                 {
-                    say += "\n麻痹" + (long)this.hemp + "；";
+                    say += "\n麻痹" + this.hemp + "；";
                 }
 
             }
@@ -595,12 +595,12 @@ namespace 流光游戏编辑器
                 // Text keys (name, brief, voice, td, use) keep the raw value. All other keys are
                 // parsed after GameScripts.replace has substituted their placeholders.
                 string value = EditorTools.StringUtil.obtain(s)[1];
-                string[] sp = EditorTools.StringUtil.obtain(GameScripts.replace(s, null, null, null, null, null));
-                string sk = sp[1];
-                double v = EditorTools.number.parse(sk);
+                string[] kv = EditorTools.StringUtil.obtain(GameScripts.replace(s, null, null, null, null, null));
+                string replaced = kv[1];
+                double v = EditorTools.number.parse(replaced);
                 // Paired values are split on the given separator into n1 and n2.
-                EditorTools.number n = new EditorTools.number(EditorTools.number.sbh(sk, symbol)[0], EditorTools.number.sbh(sk, symbol)[1]);
-                switch (sp[0])
+                EditorTools.number n = new EditorTools.number(EditorTools.number.sbh(replaced, symbol)[0], EditorTools.number.sbh(replaced, symbol)[1]);
+                switch (kv[0])
                 {
                     case "name":
                         this.name = value;
@@ -692,13 +692,13 @@ namespace 流光游戏编辑器
                         this.waying = EditorTools.StringUtil.wbh(value, "#");
                         break;
                     case "call":
-                        this.call = sk;
+                        this.call = replaced;
                         break;
                     case "aoe":
                         this.AoeScale = v;
                         break;
                     case "hold":
-                        this.hold = EditorTools.StringUtil.tf(sk);
+                        this.hold = EditorTools.StringUtil.tf(replaced);
                         break;
                 }
 

@@ -36,11 +36,11 @@ namespace 流光游戏编辑器
             // some sound.
             if (!String.IsNullOrEmpty(Cursor.obj.Item2))
             {
-                GameScripts.PlaySound($@"plot\" + Cursor.obj.Item2, 0, 0, false);
+                GameScripts.PlaySound(@"plot\" + Cursor.obj.Item2, 0, 0, false);
             }
             else
             {
-                GameScripts.PlaySound($@"plot\plot.ogg", 0, 0, false);
+                GameScripts.PlaySound(@"plot\plot.ogg", 0, 0, false);
             }
             // Music and the looped sound change only when the entry names one. Otherwise whatever
             // was playing keeps going.
