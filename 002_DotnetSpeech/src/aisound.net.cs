@@ -91,10 +91,10 @@ namespace Dotnet.Speech
                 {
                     // Pushes the same defaults held in the fields to the engine, so the cached
                     // values and the engine agree from the start.
-                    SetVoice(0);
-                    SetSpeed(75);
-                    SetVolume(75);
-                    SetPitch(50);
+                    SetVoice(VoiceID);
+                    SetSpeed(Speed);
+                    SetVolume(Volume);
+                    SetPitch(Pitch);
                     SetAudioDevice();
                 }
             }
@@ -308,15 +308,15 @@ namespace Dotnet.Speech
         /// 给定一段文本，使用文本转语音功能把文本读出来
         /// </summary>
         /// <param name="text">文本内容，以Unicode文本形式出现，请注意编码问题</param>
-        /// <param name="isInterrupt">为true时，若正在朗诵，则等待其结束后再朗读</param>
+        /// <param name="wait">为true时，若正在朗诵，则等待其结束后再朗读</param>
         /// <returns>如果设置成功，返回true，否则返回false</returns>
-        public static bool Speak(string text, bool isInterrupt = true)
+        public static bool Speak(string text, bool wait = true)
         {
             try
             {
                 // Queues the text only when asked to wait and the engine is busy or earlier text is
                 // still waiting. Otherwise the text goes straight to the engine.
-                if (isInterrupt && (AISound_IsSpeaking() || !Waiting.IsCompleted))
+                if (wait && (AISound_IsSpeaking() || !Waiting.IsCompleted))
                 {
                     // The method returns at once. The result reflects only the state at call time,
                     // not whether the queued text was later spoken. Each queued text starts waiting
@@ -495,8 +495,7 @@ namespace Dotnet.Speech
                 string[] allAudioOutputDevices = new string[waveOutGetNumDevs()];
                 for (int i = 0; i < allAudioOutputDevices.Length; i++)
                 {
-                    WAVEOUTCAPS woc;
-                    woc = new WAVEOUTCAPS();
+                    WAVEOUTCAPS woc = new WAVEOUTCAPS();
                     // The loop index is passed as the device ID. The MMRESULT return value is not
                     // checked, so a failed query leaves the name as the struct default.
                     waveOutGetDevCapsA(new IntPtr(i), ref woc, (uint)Marshal.SizeOf(woc));
