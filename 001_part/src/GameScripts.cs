@@ -186,21 +186,21 @@ namespace 流光游戏编辑器
             int inivo = IniSettings.volume[value];
             if (SET)
             {
-                IniSettings.volume[value] = (int)target;
-                inivo = (int)target;
+                IniSettings.volume[value] = target;
+                inivo = target;
                 switch (value)
                 {
                     case "bgm":
-                        music.setVolume((int)inivo);
+                        music.setVolume(inivo);
                         break;
                     case "bjy":
-                        loop.setVolume((int)inivo);
+                        loop.setVolume(inivo);
                         break;
                     case "btq":
-                        weather.setVolume((int)inivo);
+                        weather.setVolume(inivo);
                         break;
                     case "voice":
-                        sound.setVolume((int)inivo);
+                        sound.setVolume(inivo);
                         break;
                 }
             }
@@ -554,7 +554,7 @@ namespace 流光游戏编辑器
         /// <param name="value">信息正文</param>
         public static void fight_write(string value)
         {
-            Form_fight_write ffw = new Form_fight_write();
+            new Form_fight_write();
         }
 
         /// <summary>
@@ -644,7 +644,7 @@ namespace 流光游戏编辑器
                 sound.bf(path);
             }
             sound.setPan(0);
-            sound.setVolume((double)IniSettings.volume["voice"]);
+            sound.setVolume(IniSettings.volume["voice"]);
             sound.tone(pitch);
             if (pan != 0)
                 sound.setPan(pan);
@@ -753,7 +753,7 @@ namespace 流光游戏编辑器
         public static void PlayBgm(string path)
         {
             path = replace(path, null, null, null, null, null);
-            music.setVolume((int)IniSettings.volume["bgm"]);
+            music.setVolume(IniSettings.volume["bgm"]);
             if (path != SaveState.bgm)
             {
                 SaveState.bgm = path;
@@ -788,7 +788,7 @@ namespace 流光游戏编辑器
         public static void PlayLoop(string path)
         {
             path = replace(path, null, null, null, null, null);
-            loop.setVolume((int)IniSettings.volume["bjy"]);
+            loop.setVolume(IniSettings.volume["bjy"]);
             if (path != SaveState.bjy)
             {
                 loop.free();
@@ -806,7 +806,7 @@ namespace 流光游戏编辑器
         public static void PlayWeather(string path)
         {
             path = replace(path, null, null, null, null, null);
-            weather.setVolume((int)IniSettings.volume["btq"]);
+            weather.setVolume(IniSettings.volume["btq"]);
             if (path != SaveState.btq)
             {
                 weather.free();
@@ -1110,10 +1110,8 @@ namespace 流光游戏编辑器
         {
             await focus();
 
-            PlotScript obj = new PlotScript();
-
             //找到名为name，但不是含文件夹属性地程序预制后，将其内容赋予至主数据中的剧情面板。
-            obj = FindEntry<PlotScript>(Game.plots, name, delegate (PlotScript p)
+            PlotScript obj = FindEntry<PlotScript>(Game.plots, name, delegate (PlotScript p)
             {
                 if (p.name == name)
                     return true;
@@ -1143,9 +1141,7 @@ namespace 流光游戏编辑器
             if (!pop)
                 SaveState.panelNames.Add(SaveState.panel.name);
 
-            panel pn = new panel();
-
-            pn = FindEntry<panel>(Game.panels, name, (panel p) =>
+            panel pn = FindEntry<panel>(Game.panels, name, (panel p) =>
             {
                 if (p.name == name)
                     return true;
@@ -1528,19 +1524,17 @@ namespace 流光游戏编辑器
             //如果是第一次访问，生成记忆表
             if (GameScripts.SaveState.roleing == null)
                 GameScripts.SaveState.roleing = new List<roles>();
-            roles back = new roles();
             //查询记忆表中是否有这个角色，有则返回
             foreach (roles it in GameScripts.SaveState.roleing)
             {
                 if (it.label == label)
                 {
-                    back = it;
-                    return back;
+                    return it;
                 }
             }
 
             //没有这个角色，则生成并加入记忆表
-            back = GetRole(label);
+            roles back = GetRole(label);
             GameScripts.SaveState.roleing.Add(back);
             return back;
         }
@@ -1555,19 +1549,17 @@ namespace 流光游戏编辑器
             //如果是第一次访问，生成记忆表
             if (GameScripts.IniSettings.roleing == null)
                 GameScripts.IniSettings.roleing = new List<roles>();
-            roles back = new roles();
             //查询记忆表中是否有这个角色，有则返回
             foreach (roles it in GameScripts.IniSettings.roleing)
             {
                 if (it.label == label)
                 {
-                    back = it;
-                    return back;
+                    return it;
                 }
             }
 
             //没有这个角色，则生成并加入记忆表
-            back = GetRole(label);
+            roles back = GetRole(label);
             GameScripts.IniSettings.roleing.Add(back);
             return back;
         }
@@ -1654,15 +1646,13 @@ namespace 流光游戏编辑器
             }
 
             //记忆物品
-            ItemData value = new ItemData();
-
             //查找物品表中是否拥有物品，有则获得，无则返回
             //物品是必须存在数据的，如两个名字一样的物品，则只取最开始的
             ItemData ori = FindEntry<ItemData>(GameScripts.Game.props, label);
             if (ori == null)
                 return;
             //从物品表中复制到记忆中
-            value = EditorTools.storage.copy(ori);
+            ItemData value = EditorTools.storage.copy(ori);
             //将记忆中的物品加入人物表
             SaveState.me.bag.Add(value);
             //保险起见...
@@ -1903,8 +1893,7 @@ namespace 流光游戏编辑器
         /// </br>#{domain.label.[attr]}#专辑字符串</param>
         public static string ReplaceVarp(string text)
         {
-            text = GameScripts.replace(text);
-            return text;
+            return GameScripts.replace(text);
         }
 
         /// <summary>
@@ -2377,12 +2366,8 @@ namespace 流光游戏编辑器
             if (temp == null)
                 temp = new EditorTools.dicts<string, string>("");
 
-            foreach (string item in Ways)
+            foreach (string it in Ways)
             {
-                string it = item;
-
-                string[] code = new string[20];
-
                 if (it != "")
                     GameScripts.journal.Add(it);
 
@@ -2392,7 +2377,7 @@ namespace 流光游戏编辑器
 
                 EditorTools.ArgSplitter obj = new EditorTools.ArgSplitter(ro, symbol ?? "");
 
-                code = EditorTools.StringUtil.wbh(it, symbol, 10);
+                string[] code = EditorTools.StringUtil.wbh(it, symbol, 10);
 
                 string[] coder = EditorTools.StringUtil.obtain(ro, symbol);
                 string[] daimas = EditorTools.StringUtil.wbh(coder[1], symbol);
@@ -2479,9 +2464,8 @@ namespace 流光游戏编辑器
                             s1 = EditorTools.StringUtil.path(s1);
                             Process.Start(s1);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
-                            ex.ToString();
                             if (EditorTools.StringUtil.tf(s2))
                                 EditorTools.window.error("填入的地址不正确。", "错误");
                         }
@@ -2504,8 +2488,7 @@ namespace 流光游戏编辑器
                         break;
                     case "set":
                         {
-                            List<string> te = code.Skip(2).ToList();
-                            var_value.getSet(s1, te);
+                            var_value.getSet(s1, code.Skip(2).ToList());
                         }
                         break;
                     case "ini":
@@ -2737,7 +2720,7 @@ namespace 流光游戏编辑器
 
                                 if (ritem[0] != "")
                                 {
-                                    roles fighter = new roles();
+                                    roles fighter;
                                     switch (ritem[1])
                                     {
                                         case "next":
@@ -2771,7 +2754,7 @@ namespace 流光游戏编辑器
 
                                 if (frs[0] != "")
                                 {
-                                    roles fighter = new roles();
+                                    roles fighter;
                                     switch (frs[1])
                                     {
                                         case "next":
@@ -2862,8 +2845,7 @@ namespace 流光游戏编辑器
                         }
                         break;
                     case "if":
-                        string src1 = s1;
-                        s1 = EditorTools.StringUtil.replace(src1, '<', '>', delegate (string cs)
+                        s1 = EditorTools.StringUtil.replace(s1, '<', '>', delegate (string cs)
                         {
                             return GameScripts.ResolveVarValue(cs, temp, null, null, null, null);
                         });
@@ -2922,8 +2904,7 @@ namespace 流光游戏编辑器
                         }
                         break;
                     case "ifz":
-                        string src2 = s1;
-                        s1 = EditorTools.StringUtil.replace(src2, '<', '>', delegate (string cs)
+                        s1 = EditorTools.StringUtil.replace(s1, '<', '>', delegate (string cs)
                         {
                             return GameScripts.ResolveVarValue(cs, temp, null, null, null, null);
                         });
@@ -3251,17 +3232,14 @@ namespace 流光游戏编辑器
                         method bks = GameScripts.FindEntry<method>(GameScripts.Game.pm, s1);
                         if (bks == null)
                             break;
-                        string[] buks = code.Skip(2).ToArray();
-                        bks.call(buks);
+                        bks.call(code.Skip(2).ToArray());
                         await bks.use(temp, me, you, sk, ar);
                         break;
                     case "bgms":
-                        GameScripts.SaveState.bgms = "";
                         GameScripts.SaveState.bgms = s1;
                         GameScripts.PlayBgm(s1);
                         break;
                     case "bjys":
-                        GameScripts.SaveState.bjys = "";
                         GameScripts.SaveState.bjys = s1;
                         GameScripts.PlayLoop(s1);
                         break;
@@ -3269,7 +3247,6 @@ namespace 流光游戏编辑器
                         GameScripts.PlayWeatherOrDefault(s1);
                         break;
                     case "btqs":
-                        GameScripts.SaveState.btqs = "";
                         GameScripts.SaveState.btqs = s1;
                         GameScripts.PlayWeatherOrDefault(s1);
                         break;

@@ -178,7 +178,6 @@ namespace 流光游戏编辑器
 			// Keys "event" and any unknown key are passed back unchanged.
 			return StringUtil.results(varp, delegate(string k)
 			{
-				string result;
 				switch (k)
 				{
 				case "label":
@@ -206,14 +205,11 @@ namespace 流光游戏编辑器
                     k = string.Format("{0}", mo.y);
                     break;
 				case "event":
-					result = k;
-					return result;
+					return k;
 				default:
-					result = k;
-					return result;
+					return k;
 				}
-				result = k;
-				return result;
+				return k;
 			});
 		}
 		/// <summary>
@@ -420,7 +416,7 @@ namespace 流光游戏编辑器
 					}
 					else
 					{
-						result = var_value.getResult(flag, ref GameScripts.IniSettings.uh_tts, new bool?(bo));
+						result = var_value.getResult(flag, ref GameScripts.IniSettings.uh_tts, bo);
 					}
 				}
 				else
@@ -456,8 +452,7 @@ namespace 流光游戏编辑器
 						// coordinates.
 						if (sv.map.label == wbh[1])
 						{
-							GameMap mo = sv.map;
-							GameScripts.EnterMapAsync(mo.label, sv.x, sv.y);
+							GameScripts.EnterMapAsync(sv.map.label, sv.x, sv.y);
 						}
 						break;
 					}
@@ -473,8 +468,7 @@ namespace 流光游戏编辑器
 			sv.maps = new List<GameMap>();
 			if (sv.map != null)
 			{
-				GameMap mo2 = sv.map;
-				GameScripts.EnterMapAsync(mo2.label, sv.x, sv.y);
+				GameScripts.EnterMapAsync(sv.map.label, sv.x, sv.y);
 			}
 		}
 		public static string iniValue(string value, string symbol, bool SET)
@@ -543,7 +537,7 @@ namespace 流光游戏编辑器
 										}
 										else
 										{
-                                            text = var_value.getResult(SET, ref iniGame.otc, new bool?(v.bo[1]));
+                                            text = var_value.getResult(SET, ref iniGame.otc, v.bo[1]);
                                         }
 									}
 									else
@@ -574,12 +568,12 @@ namespace 流光游戏编辑器
 						}
 						else
 						{
-							text = var_value.getResult(SET, ref iniGame.story_if, new bool?(v.bo[1]));
+							text = var_value.getResult(SET, ref iniGame.story_if, v.bo[1]);
 						}
 					}
 					else
 					{
-                        text = var_value.getResult(SET, ref iniGame.uh_tts, new bool?(v.bo[1]));
+                        text = var_value.getResult(SET, ref iniGame.uh_tts, v.bo[1]);
                     }
 				}
 				else
