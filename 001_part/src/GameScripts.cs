@@ -154,7 +154,7 @@ namespace 流光游戏编辑器
             }
 
             bf_loop(@"load.dat");
-            await save_data_1();
+            await load_data();
 
             if (Game.voice_lock)
             {
@@ -212,7 +212,7 @@ namespace 流光游戏编辑器
         /// <summary>
         /// 读取游戏本体数据关键data
         /// </summary>
-        public static async Task save_data_1()
+        public static async Task load_data()
         {
             await Task.Delay(1);
             save_data(1);
@@ -234,13 +234,13 @@ namespace 流光游戏编辑器
                 }
 
                 //清理根文件夹集成的来自外部的属性
-                var tt = it.path;
-                int xu = tt.GetUpperBound(0), yu = tt.GetUpperBound(1);
-                for (int xl = tt.GetLowerBound(0); xl <= xu; xl++)
+                var cells = it.path;
+                int xu = cells.GetUpperBound(0), yu = cells.GetUpperBound(1);
+                for (int xl = cells.GetLowerBound(0); xl <= xu; xl++)
                 {
-                    for (int yl = tt.GetLowerBound(1); yl <= yu; yl++)
+                    for (int yl = cells.GetLowerBound(1); yl <= yu; yl++)
                     {
-                        map_obj xy = tt[xl, yl];
+                        map_obj xy = cells[xl, yl];
                         if (xy != null)
                         {
                             if (xy.bgm == it.bgm)
@@ -259,32 +259,32 @@ namespace 流光游戏编辑器
                     }
                 }
 
-                GameMap va = EditorTools.storage.copy(it);
-                for (int iuq = 0; iuq < SaveState.maps.Count; iuq++)
+                GameMap copy = EditorTools.storage.copy(it);
+                for (int i = 0; i < SaveState.maps.Count; i++)
                 {
-                    if (SaveState.maps[iuq].label == va.label)
+                    if (SaveState.maps[i].label == copy.label)
                     {
-                        map_obj[,] pl = SaveState.maps[iuq].path;
-                        SaveState.maps[iuq] = va;
-                        if (SaveState.map.label == SaveState.maps[iuq].label)
-                            SaveState.map = SaveState.maps[iuq];
+                        map_obj[,] oldPath = SaveState.maps[i].path;
+                        SaveState.maps[i] = copy;
+                        if (SaveState.map.label == SaveState.maps[i].label)
+                            SaveState.map = SaveState.maps[i];
 
-                        EditorTools.total.loop<map_obj>(0, pl.GetLength(0) - 1, 0, pl.GetLength(1) - 1, pl, delegate (int x, int y, map_obj obj)
+                        EditorTools.total.loop<map_obj>(0, oldPath.GetLength(0) - 1, 0, oldPath.GetLength(1) - 1, oldPath, delegate (int x, int y, map_obj obj)
                         {
-                            map_obj qq = SaveState.maps[iuq].path[x, y];
+                            map_obj cell = SaveState.maps[i].path[x, y];
                             bool ok = true;
 
-                            if (qq == null)
+                            if (cell == null)
                             {
                                 if (obj != null)
-                                    SaveState.maps[iuq].path[x, y] = obj;
+                                    SaveState.maps[i].path[x, y] = obj;
                                 else
                                     ok = false;
                             }
 
-                            if (ok && obj != null && qq != null)
+                            if (ok && obj != null && cell != null)
                             {
-                                qq.trigger = obj.trigger;
+                                cell.trigger = obj.trigger;
                             }
                         });
 
@@ -1459,21 +1459,21 @@ namespace 流光游戏编辑器
         public static roles role_ADD(string label)
         {
             roles back = new roles();
-            string[] lables = EditorTools.StringUtil.wbh(label, ".", 1);
-            if (lables[0] != "")
-                switch (lables[1])
+            string[] parts = EditorTools.StringUtil.wbh(label, ".", 1);
+            if (parts[0] != "")
+                switch (parts[1])
                 {
                     case "":
-                        back = GetRole(lables[0]);
+                        back = GetRole(parts[0]);
                         break;
                     case "next":
-                        back = roling(lables[0]);
+                        back = roling(parts[0]);
                         break;
                     case "ini":
-                        back = roling_ini(lables[0]);
+                        back = roling_ini(parts[0]);
                         break;
                     case "remove":
-                        remove<roles>(GameScripts.SaveState.roleing, lables[0]);
+                        remove<roles>(GameScripts.SaveState.roleing, parts[0]);
                         break;
                 }
             return back;
@@ -1616,10 +1616,10 @@ namespace 流光游戏编辑器
                     skill.RemoveAt(i);
 
                     //技能栏取消技能绑定
-                    for (int gg = 0; gg < SaveState.ro_obj.SkillSlots.Length; gg++)
+                    for (int slot = 0; slot < SaveState.ro_obj.SkillSlots.Length; slot++)
                     {
-                        if (SaveState.ro_obj.SkillSlots[gg] != null && SaveState.ro_obj.SkillSlots[gg].label == label)
-                            SaveState.ro_obj.SkillSlots[gg] = null;
+                        if (SaveState.ro_obj.SkillSlots[slot] != null && SaveState.ro_obj.SkillSlots[slot].label == label)
+                            SaveState.ro_obj.SkillSlots[slot] = null;
                     }
                 }
             }
@@ -2262,7 +2262,7 @@ namespace 流光游戏编辑器
 
             if (SaveState.sound3d == null)
                 SaveState.sound3d = new Dictionary<string, EditorTools.bass>();
-            double bfh = value;
+            double paned = value;
 
             value -= SaveState.x;
 
@@ -2270,7 +2270,7 @@ namespace 流光游戏编辑器
             {
                 SaveState.sound3d[path].setPan(value);
                 SaveState.sound3d[path].play();
-                SaveState.sound3d[path].paned = bfh;
+                SaveState.sound3d[path].paned = paned;
             }
             else
             {
@@ -2278,7 +2278,7 @@ namespace 流光游戏编辑器
                 SaveState.sound3d.Add(path, bs);
                 SaveState.sound3d[path].setPan(value);
                 SaveState.sound3d[path].play();
-                SaveState.sound3d[path].paned = bfh;
+                SaveState.sound3d[path].paned = paned;
             }
         }
         /// <summary>二维坐标音频刷新坐标</summary>
@@ -2371,16 +2371,16 @@ namespace 流光游戏编辑器
                 if (it != "")
                     GameScripts.journal.Add(it);
 
-                string ro = replace(it, temp, me, you, sk, ar);
+                string line = replace(it, temp, me, you, sk, ar);
 
-                string key = EditorTools.StringUtil.obtain(ro, symbol)[1];
+                string key = EditorTools.StringUtil.obtain(line, symbol)[1];
 
-                EditorTools.ArgSplitter obj = new EditorTools.ArgSplitter(ro, symbol ?? "");
+                EditorTools.ArgSplitter obj = new EditorTools.ArgSplitter(line, symbol ?? "");
 
                 string[] code = EditorTools.StringUtil.wbh(it, symbol, 10);
 
-                string[] coder = EditorTools.StringUtil.obtain(ro, symbol);
-                string[] daimas = EditorTools.StringUtil.wbh(coder[1], symbol);
+                string[] parts = EditorTools.StringUtil.obtain(line, symbol);
+                string[] daimas = EditorTools.StringUtil.wbh(parts[1], symbol);
 
                 string s1 = obj[1];
                 string s2 = obj[2];
@@ -2712,19 +2712,19 @@ namespace 流光游戏编辑器
                             }
 
                             //加入指定的我方角色
-                            string[] fritem = EditorTools.StringUtil.wbh(s2, "+", 0);
-                            for (int fri = 0; fri < fritem.Length; fri++)
+                            string[] allies = EditorTools.StringUtil.wbh(s2, "+", 0);
+                            for (int fri = 0; fri < allies.Length; fri++)
                             {
-                                string fritems = fritem[fri];
-                                string[] ritem = EditorTools.StringUtil.wbh(fritems, ".", 1);
+                                string ally = allies[fri];
+                                string[] allyParts = EditorTools.StringUtil.wbh(ally, ".", 1);
 
-                                if (ritem[0] != "")
+                                if (allyParts[0] != "")
                                 {
                                     roles fighter;
-                                    switch (ritem[1])
+                                    switch (allyParts[1])
                                     {
                                         case "next":
-                                            fighter = GameScripts.roling(ritem[0]);
+                                            fighter = GameScripts.roling(allyParts[0]);
                                             fighter.RestoreAllToFull();
                                             if (!string.IsNullOrEmpty(fighter.label))
                                                 our.Add(fighter);
@@ -2732,7 +2732,7 @@ namespace 流光游戏编辑器
                                             fighter.skill_cd(-1);
                                             break;
                                         default:
-                                            fighter = GameScripts.GetRole(fritems);
+                                            fighter = GameScripts.GetRole(ally);
                                             fighter.RestoreAllToFull();
                                             if (!string.IsNullOrEmpty(fighter.label))
                                                 our.Add(fighter);
@@ -2746,25 +2746,25 @@ namespace 流光游戏编辑器
                             //加入敌方角色
                             List<roles> your = new List<roles>();
 
-                            string[] frit = EditorTools.StringUtil.wbh(s1, "+", 0);
-                            for (int fri = 0; fri < frit.Length; fri++)
+                            string[] enemies = EditorTools.StringUtil.wbh(s1, "+", 0);
+                            for (int fri = 0; fri < enemies.Length; fri++)
                             {
-                                string frits = frit[fri];
-                                string[] frs = EditorTools.StringUtil.wbh(frits, ".", 1);
+                                string enemy = enemies[fri];
+                                string[] enemyParts = EditorTools.StringUtil.wbh(enemy, ".", 1);
 
-                                if (frs[0] != "")
+                                if (enemyParts[0] != "")
                                 {
                                     roles fighter;
-                                    switch (frs[1])
+                                    switch (enemyParts[1])
                                     {
                                         case "next":
-                                            fighter = GameScripts.roling(frs[0]);
+                                            fighter = GameScripts.roling(enemyParts[0]);
                                             if (!string.IsNullOrEmpty(fighter.label))
                                                 your.Add(fighter);
                                             fighter.skill_cd(-1);
                                             break;
                                         default:
-                                            fighter = GameScripts.GetRole(frits);
+                                            fighter = GameScripts.GetRole(enemy);
                                             if (!string.IsNullOrEmpty(fighter.label))
                                                 your.Add(fighter);
                                             fighter.skill_cd(-1);
@@ -2831,11 +2831,11 @@ namespace 流光游戏编辑器
                         break;
                     case "prop":
                         //用来添加道具
-                        foreach (string itee in daimas)
+                        foreach (string entry in daimas)
                         {
-                            if (itee != "")
+                            if (entry != "")
                             {
-                                string[] goods = EditorTools.StringUtil.wbh(itee, "~", 1);
+                                string[] goods = EditorTools.StringUtil.wbh(entry, "~", 1);
                                 //获得物品数量
                                 long many = EditorTools.number.parse_long(goods[1]);
                                 if (!EditorTools.number.tryParse(goods[1]))
@@ -3229,11 +3229,11 @@ namespace 流光游戏编辑器
                         GameScripts.time_clear();
                         break;
                     case "way":
-                        method bks = GameScripts.FindEntry<method>(GameScripts.Game.pm, s1);
-                        if (bks == null)
+                        method way = GameScripts.FindEntry<method>(GameScripts.Game.pm, s1);
+                        if (way == null)
                             break;
-                        bks.call(code.Skip(2).ToArray());
-                        await bks.use(temp, me, you, sk, ar);
+                        way.call(code.Skip(2).ToArray());
+                        await way.use(temp, me, you, sk, ar);
                         break;
                     case "bgms":
                         GameScripts.SaveState.bgms = s1;
@@ -3266,12 +3266,12 @@ namespace 流光游戏编辑器
                         GameScripts.gc();
                         break;
                     case "test":
-                        Process nowp = Process.GetCurrentProcess();
+                        Process process = Process.GetCurrentProcess();
                         EditorTools.window.writes(new List<string>
                         {
-                            string.Format("物理内存使用：{0}mb",nowp.WorkingSet / 1024 / 1024),
-                            string.Format("虚拟内存使用：{0}mb",nowp.VirtualMemorySize64 / 1024 / 1024),
-                            string.Format("私有内存大小：{0}mb",nowp.PrivateMemorySize64 / 1024 / 1024),
+                            string.Format("物理内存使用：{0}mb",process.WorkingSet / 1024 / 1024),
+                            string.Format("虚拟内存使用：{0}mb",process.VirtualMemorySize64 / 1024 / 1024),
+                            string.Format("私有内存大小：{0}mb",process.PrivateMemorySize64 / 1024 / 1024),
                         }.ToArray(), "请输入");
                         break;
                     case "refresh":

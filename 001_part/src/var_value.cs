@@ -12,55 +12,55 @@ namespace 流光游戏编辑器
 		public static string ResolveRole(string value)
 		{
 			string result = "";
-			string[] array = StringUtil.wbh(value, ".", 1);
-			string text = StringUtil.obtain(value, ".")[1];
-			string text2 = StringUtil.wbh(text, ".", 0)[0];
-			string right = StringUtil.obtain(text, ".")[1];
-			roles w = GameScripts.roling(array[0]);
-			switch (text2)
+			string[] path = StringUtil.wbh(value, ".", 1);
+			string rest = StringUtil.obtain(value, ".")[1];
+			string field = StringUtil.wbh(rest, ".", 0)[0];
+			string right = StringUtil.obtain(rest, ".")[1];
+			roles ro = GameScripts.roling(path[0]);
+			switch (field)
 			{
 			case "name":
-				result = w.name;
+				result = ro.name;
 				break;
 			case "brief":
-				result = w.brief;
+				result = ro.brief;
 				break;
 			case "voice":
-                result = w.voice;
+                result = ro.voice;
                 break;
 			case "speed":
-                result = string.Format("{0}", w.speed);
+                result = string.Format("{0}", ro.speed);
                 break;
 			case "lv":
-                result = string.Format("{0}", w.lv);
+                result = string.Format("{0}", ro.lv);
                 break;
 			case "hp":
-                result = string.Format("{0}", number.integer(w.hp, 0));
+                result = string.Format("{0}", number.integer(ro.hp, 0));
                 break;
 			case "mhp":
-                result = string.Format("{0}", number.integer(w.MaxHp, 0));
+                result = string.Format("{0}", number.integer(ro.MaxHp, 0));
                 break;
 			case "mp":
-                result = string.Format("{0}", number.integer(w.mp, 0));
+                result = string.Format("{0}", number.integer(ro.mp, 0));
                 break;
 			case "mmp":
-                result = string.Format("{0}", number.integer(w.MaxMp, 0));
+                result = string.Format("{0}", number.integer(ro.MaxMp, 0));
                 break;
 			case "atk":
-                result = string.Format("{0}", w.atk);
+                result = string.Format("{0}", ro.atk);
                 break;
 			case "def":
-                result = string.Format("{0}", w.def);
+                result = string.Format("{0}", ro.def);
                 break;
 			case "skill":
 			{
-				string[] array3 = StringUtil.obtain(right, ".");
+				string[] args = StringUtil.obtain(right, ".");
 				// Skill positions are 1-based, so "1" addresses Skill[0].
-				int num = (int)number.parse(array3[0]) - 1;
+				int index = (int)number.parse(args[0]) - 1;
 				// An out-of-range position yields the text "False" rather than throwing.
-				if (num < w.Skill.Count && num >= 0)
+				if (index < ro.Skill.Count && index >= 0)
 				{
-					result = var_value.skill(w.Skill[num], array3[1]);
+					result = var_value.skill(ro.Skill[index], args[1]);
 				}
 				else
 				{
@@ -70,12 +70,12 @@ namespace 流光游戏编辑器
 			}
 			case "skill1":
 			{
-				string[] array5 = StringUtil.obtain(right, ".");
+				string[] args = StringUtil.obtain(right, ".");
 				// FindIndex gives -1 when no skill has the label, which falls through to "False".
-				int num3 = w.Skill.FindIndex((skill k) => k.label == array5[0]);
-				if (num3 >= 0 && num3 < w.Skill.Count)
+				int index = ro.Skill.FindIndex((skill k) => k.label == args[0]);
+				if (index >= 0 && index < ro.Skill.Count)
 				{
-					result = var_value.skill(w.Skill[num3], array5[1]);
+					result = var_value.skill(ro.Skill[index], args[1]);
 				}
 				else
 				{
@@ -84,7 +84,7 @@ namespace 流光游戏编辑器
 				break;
 			}
 			case "state":
-				result = var_value.skill(w.state, right);
+				result = var_value.skill(ro.state, right);
 				break;
 			}
 			return result;
@@ -98,16 +98,16 @@ namespace 流光游戏编辑器
 			string result = "";
 			ArgSplitter v = new ArgSplitter(value, symbol, 0.0);
 			// Bag slots are 1-based in scripts.
-			int num = (int)number.parse_long(v.s1);
-			num--;
+			int slot = (int)number.parse_long(v.s1);
+			slot--;
 			// With an empty bag the upper bound is -1, which the check below treats as "no item".
-			num = number.limit(num, 0, new int?(sv.me.bag.Count - 1));
+			slot = number.limit(slot, 0, new int?(sv.me.bag.Count - 1));
 			// A blank item stands in when there is no slot, so field reads return empty text or
 			// defaults instead of failing.
 			ItemData prop = new ItemData();
-			if (num != -1)
+			if (slot != -1)
 			{
-				prop = sv.me.bag[num];
+				prop = sv.me.bag[slot];
 			}
 			string s = v.s0;
 			if (s != null)
@@ -154,13 +154,13 @@ namespace 流光游戏编辑器
 				// Uses the second numeric argument as a 1-based quick-slot index. An empty slot
 				// plays a sound instead of using anything.
 				case "usek":
-					num = (int)v.n[1];
-					num--;
-					if (num >= 0 && num < GameScripts.SaveState.me.props.Length)
+					slot = (int)v.n[1];
+					slot--;
+					if (slot >= 0 && slot < GameScripts.SaveState.me.props.Length)
 					{
-						if (GameScripts.SaveState.me.props[num] != null)
+						if (GameScripts.SaveState.me.props[slot] != null)
 						{
-							GameScripts.SaveState.me.props[num].use();
+							GameScripts.SaveState.me.props[slot].use();
 						}
 						else
 						{
@@ -346,19 +346,19 @@ namespace 流光游戏编辑器
 			saves sv = GameScripts.SaveState;
 			string result = "";
 			// A non-null list means write mode. In read mode the splitter holds three nulls, so
-			// wbh[0] is null and getResult only reads.
-			bool flag = value != null;
-			ArgSplitter wbh = new ArgSplitter(new List<string>
+			// args[0] is null and getResult only reads.
+			bool write = value != null;
+			ArgSplitter args = new ArgSplitter(new List<string>
 			{
 				null,
 				null,
 				null
 			});
 			bool bo = false;
-			if (flag)
+			if (write)
 			{
-				wbh = new ArgSplitter(value);
-				bo = wbh.bo[0];
+				args = new ArgSplitter(value);
+				bo = args.bo[0];
 			}
 			string text = obj;
 			if (text != null)
@@ -384,19 +384,19 @@ namespace 流光游戏编辑器
 											{
 												sv.plotRoll = "";
 											}
-											result = var_value.getResult(ref sv.plotRoll, wbh[0]);
+											result = var_value.getResult(ref sv.plotRoll, args[0]);
 										}
 									}
 									else
 									{
-                                        result = var_value.getResult(ref sv.speed, wbh[0]);
+                                        result = var_value.getResult(ref sv.speed, args[0]);
 									}
 								}
 								else
 								{
 									// The list is joined with tabs and then split on "@", so "@"
 									// alone separates the stored fail entries. A read leaves them.
-									if (flag)
+									if (write)
 									{
 										string s = String.Join("\t", value);
 										GameScripts.SaveState.fail = StringUtil.wbh(s, "@", 0);
@@ -406,24 +406,24 @@ namespace 流光游戏编辑器
 							}
 							else
 							{
-                                result = var_value.getResult(ref sv.plot_default_voice, wbh[0]);
+                                result = var_value.getResult(ref sv.plot_default_voice, args[0]);
                             }
 						}
 						else
 						{
-                            result = var_value.getResult(ref sv.plot_default_voice, wbh[0]);
+                            result = var_value.getResult(ref sv.plot_default_voice, args[0]);
                         }
 					}
 					else
 					{
-						result = var_value.getResult(flag, ref GameScripts.IniSettings.uh_tts, bo);
+						result = var_value.getResult(write, ref GameScripts.IniSettings.uh_tts, bo);
 					}
 				}
 				else
 				{
-					if (flag)
+					if (write)
 					{
-						GameScripts.IniSettings.story_if = wbh.bo[0];
+						GameScripts.IniSettings.story_if = args.bo[0];
 					}
 					result = string.Format("{0}", GameScripts.IniSettings.story_if);
 				}
@@ -433,8 +433,8 @@ namespace 流光游戏编辑器
 		public static void setMap(string value, string symbol)
 		{
 			saves sv = GameScripts.SaveState;
-			ArgSplitter wbh = new ArgSplitter(value, symbol, 0.0);
-			string s0 = wbh[0];
+			ArgSplitter args = new ArgSplitter(value, symbol, 0.0);
+			string s0 = args[0];
 			if (s0 == "refresh")
 			{
 				GameScripts.mapRefresh(GameScripts.Game.maps);
@@ -445,12 +445,12 @@ namespace 流光游戏编辑器
 				// Walks backwards and stops at the first label match, so only one map is removed.
 				for (int i = sv.maps.Count - 1; i >= 0; i--)
 				{
-					if (sv.maps[i].label == wbh[1])
+					if (sv.maps[i].label == args[1])
 					{
 						sv.maps.RemoveAt(i);
 						// If the removed map is the current one, it is re-entered at the same
 						// coordinates.
-						if (sv.map.label == wbh[1])
+						if (sv.map.label == args[1])
 						{
 							GameScripts.EnterMapAsync(sv.map.label, sv.x, sv.y);
 						}
@@ -474,7 +474,7 @@ namespace 流光游戏编辑器
 		public static string iniValue(string value, string symbol, bool SET)
 		{
 			iniGame iniGame = GameScripts.IniSettings;
-			string text = "";
+			string result = "";
 			ArgSplitter v = new ArgSplitter(value, symbol, 0.0);
 			string s = v.s0;
 			if (s != null)
@@ -505,24 +505,24 @@ namespace 流光游戏编辑器
 													{
 														iniGame.roleing = new List<roles>();
 													}
-													bool flag = false;
-													string text2 = v.s1;
-													if (string.IsNullOrEmpty(text2))
+													bool found = false;
+													string label = v.s1;
+													if (string.IsNullOrEmpty(label))
 													{
-														text2 = GameScripts.SaveState.me.label;
+														label = GameScripts.SaveState.me.label;
 													}
 													for (int i = 0; i < iniGame.roleing.Count; i++)
 													{
-														if (iniGame.roleing[i].label == text2)
+														if (iniGame.roleing[i].label == label)
 														{
-															iniGame.roleing[i] = GameScripts.roling(text2 + ".next");
-															flag = true;
+															iniGame.roleing[i] = GameScripts.roling(label + ".next");
+															found = true;
 															break;
 														}
 													}
-													if (!flag)
+													if (!found)
 													{
-														iniGame.roleing.Add(GameScripts.roling(text2));
+														iniGame.roleing.Add(GameScripts.roling(label));
 													}
 												}
 											}
@@ -532,12 +532,12 @@ namespace 流光游戏编辑器
 												{
 													iniGame.freeMany = v.n[1];
 												}
-												text = string.Format("{0}", iniGame.freeMany);
+												result = string.Format("{0}", iniGame.freeMany);
 											}
 										}
 										else
 										{
-                                            text = var_value.getResult(SET, ref iniGame.otc, v.bo[1]);
+                                            result = var_value.getResult(SET, ref iniGame.otc, v.bo[1]);
                                         }
 									}
 									else
@@ -563,53 +563,53 @@ namespace 流光游戏编辑器
 								{
 									iniGame.events[v.s1] = v.bo[2];
 								}
-								text = string.Format("{0}", iniGame.events[v.s1]);
+								result = string.Format("{0}", iniGame.events[v.s1]);
 							}
 						}
 						else
 						{
-							text = var_value.getResult(SET, ref iniGame.story_if, v.bo[1]);
+							result = var_value.getResult(SET, ref iniGame.story_if, v.bo[1]);
 						}
 					}
 					else
 					{
-                        text = var_value.getResult(SET, ref iniGame.uh_tts, v.bo[1]);
+                        result = var_value.getResult(SET, ref iniGame.uh_tts, v.bo[1]);
                     }
 				}
 				else
 				{
-					text = string.Format("{0}", GameScripts.iniVolume(v.s1, (int)number.parse_long(v.s2), SET));
+					result = string.Format("{0}", GameScripts.iniVolume(v.s1, (int)number.parse_long(v.s2), SET));
 				}
 			}
 			// Settings are written to disk on every call, reads included.
 			storage.save<iniGame>("data\\ini.dat", GameScripts.IniSettings, "");
-			return text;
+			return result;
 		}
 		public static string map_use(string value, string symbol, bool SET = true)
 		{
 			string result = "";
-			ArgSplitter wbh = new ArgSplitter(value, symbol, 0.0);
+			ArgSplitter args = new ArgSplitter(value, symbol, 0.0);
 			map_obj[,] path = GameScripts.SaveState.map.path;
-			int num = (int)number.parse_long(wbh.s1);
-			int num2 = (int)number.parse_long(wbh.s2);
+			int x = (int)number.parse_long(args.s1);
+			int y = (int)number.parse_long(args.s2);
 			// Coordinates outside the grid return empty text without touching the map.
-			if (num > path.GetLength(0) - 1 || num2 > path.GetLength(1) - 1 || num < 0 || num2 < 0)
+			if (x > path.GetLength(0) - 1 || y > path.GetLength(1) - 1 || x < 0 || y < 0)
 			{
 				return "";
 			}
-			map_obj map_obj = path[num, num2];
+			map_obj cell = path[x, y];
 			// In read mode a blank tile is used only for this call. In write mode it is stored in
 			// the grid first, so the changes below persist.
-			if (map_obj == null)
+			if (cell == null)
 			{
-				map_obj = new map_obj();
+				cell = new map_obj();
 				if (SET)
 				{
-					path[num, num2] = new map_obj();
-					map_obj = path[num, num2];
+					path[x, y] = new map_obj();
+					cell = path[x, y];
 				}
 			}
-			string s0 = wbh.s0;
+			string s0 = args.s0;
 			if (s0 != null)
 			{
 				if (!(s0 == "hinder"))
@@ -618,18 +618,18 @@ namespace 流光游戏编辑器
 					{
 						if (SET)
 						{
-							map_obj.bump = wbh.s3;
+							cell.bump = args.s3;
 						}
-						result = map_obj.bump;
+						result = cell.bump;
 					}
 				}
 				else
 				{
 					if (SET)
 					{
-						map_obj.hinder = StringUtil.tf(wbh.s3);
+						cell.hinder = StringUtil.tf(args.s3);
 					}
-                    result = string.Format("{0}", map_obj.hinder);
+                    result = string.Format("{0}", cell.hinder);
 				}
 			}
 			return result;
@@ -654,8 +654,8 @@ namespace 流光游戏编辑器
 			GameMap mo = GameScripts.SaveState.map;
 			// The marker position comes from the third and fourth arguments. Length and voice come
 			// from the fifth and sixth.
-			int num = (int)number.parse_long(v.s2);
-			int num2 = (int)number.parse_long(v.s3);
+			int x = (int)number.parse_long(v.s2);
+			int y = (int)number.parse_long(v.s3);
 			string s0 = v.s0;
 			if (s0 != null)
 			{
@@ -682,7 +682,7 @@ namespace 流光游戏编辑器
 				}
 				else
 				{
-					Position xy = new Position(num, num2);
+					Position xy = new Position(x, y);
 					xy.label = v.s1;
 					xy.length = (int)number.parse(v.s4);
 					xy.voice = v.s5;
@@ -694,16 +694,16 @@ namespace 流光游戏编辑器
 					}
 					// A marker with the same label is replaced in place, which keeps its list
 					// position. The old marker's clock is stopped and its flag cleared first.
-					Position xy2 = GameScripts.FindEntry<Position>(mo.voice_sign, v.s1, (Position z) => z.label == v.s1);
-					if (xy2 == null)
+					Position old = GameScripts.FindEntry<Position>(mo.voice_sign, v.s1, (Position z) => z.label == v.s1);
+					if (old == null)
 					{
 						mo.voice_sign.Add(xy);
 					}
 					else
 					{
-						xy2.tm?.stop();
-						xy2.func_tf = false;
-						mo.voice_sign[mo.voice_sign.IndexOf(xy2)] = xy;
+						old.tm?.stop();
+						old.func_tf = false;
+						mo.voice_sign[mo.voice_sign.IndexOf(old)] = xy;
 					}
 					mo.bfVoiceSign(null);
 				}
