@@ -154,7 +154,7 @@ namespace 流光游戏编辑器
             }
 
             bf_loop(@"load.dat");
-            await save_data_1();
+            await load_data();
 
             if (Game.voice_lock)
             {
@@ -186,21 +186,21 @@ namespace 流光游戏编辑器
             int inivo = IniSettings.volume[value];
             if (SET)
             {
-                IniSettings.volume[value] = (int)target;
-                inivo = (int)target;
+                IniSettings.volume[value] = target;
+                inivo = target;
                 switch (value)
                 {
                     case "bgm":
-                        music.setVolume((int)inivo);
+                        music.setVolume(inivo);
                         break;
                     case "bjy":
-                        loop.setVolume((int)inivo);
+                        loop.setVolume(inivo);
                         break;
                     case "btq":
-                        weather.setVolume((int)inivo);
+                        weather.setVolume(inivo);
                         break;
                     case "voice":
-                        sound.setVolume((int)inivo);
+                        sound.setVolume(inivo);
                         break;
                 }
             }
@@ -212,7 +212,7 @@ namespace 流光游戏编辑器
         /// <summary>
         /// 读取游戏本体数据关键data
         /// </summary>
-        public static async Task save_data_1()
+        public static async Task load_data()
         {
             await Task.Delay(1);
             save_data(1);
@@ -234,13 +234,13 @@ namespace 流光游戏编辑器
                 }
 
                 //清理根文件夹集成的来自外部的属性
-                var tt = it.path;
-                int xu = tt.GetUpperBound(0), yu = tt.GetUpperBound(1);
-                for (int xl = tt.GetLowerBound(0); xl <= xu; xl++)
+                var cells = it.path;
+                int xu = cells.GetUpperBound(0), yu = cells.GetUpperBound(1);
+                for (int xl = cells.GetLowerBound(0); xl <= xu; xl++)
                 {
-                    for (int yl = tt.GetLowerBound(1); yl <= yu; yl++)
+                    for (int yl = cells.GetLowerBound(1); yl <= yu; yl++)
                     {
-                        map_obj xy = tt[xl, yl];
+                        map_obj xy = cells[xl, yl];
                         if (xy != null)
                         {
                             if (xy.bgm == it.bgm)
@@ -259,32 +259,32 @@ namespace 流光游戏编辑器
                     }
                 }
 
-                GameMap va = EditorTools.storage.copy(it);
-                for (int iuq = 0; iuq < SaveState.maps.Count; iuq++)
+                GameMap copy = EditorTools.storage.copy(it);
+                for (int i = 0; i < SaveState.maps.Count; i++)
                 {
-                    if (SaveState.maps[iuq].label == va.label)
+                    if (SaveState.maps[i].label == copy.label)
                     {
-                        map_obj[,] pl = SaveState.maps[iuq].path;
-                        SaveState.maps[iuq] = va;
-                        if (SaveState.map.label == SaveState.maps[iuq].label)
-                            SaveState.map = SaveState.maps[iuq];
+                        map_obj[,] oldPath = SaveState.maps[i].path;
+                        SaveState.maps[i] = copy;
+                        if (SaveState.map.label == SaveState.maps[i].label)
+                            SaveState.map = SaveState.maps[i];
 
-                        EditorTools.total.loop<map_obj>(0, pl.GetLength(0) - 1, 0, pl.GetLength(1) - 1, pl, delegate (int x, int y, map_obj obj)
+                        EditorTools.total.loop<map_obj>(0, oldPath.GetLength(0) - 1, 0, oldPath.GetLength(1) - 1, oldPath, delegate (int x, int y, map_obj obj)
                         {
-                            map_obj qq = SaveState.maps[iuq].path[x, y];
+                            map_obj cell = SaveState.maps[i].path[x, y];
                             bool ok = true;
 
-                            if (qq == null)
+                            if (cell == null)
                             {
                                 if (obj != null)
-                                    SaveState.maps[iuq].path[x, y] = obj;
+                                    SaveState.maps[i].path[x, y] = obj;
                                 else
                                     ok = false;
                             }
 
-                            if (ok && obj != null && qq != null)
+                            if (ok && obj != null && cell != null)
                             {
-                                qq.trigger = obj.trigger;
+                                cell.trigger = obj.trigger;
                             }
                         });
 
@@ -554,7 +554,7 @@ namespace 流光游戏编辑器
         /// <param name="value">信息正文</param>
         public static void fight_write(string value)
         {
-            Form_fight_write ffw = new Form_fight_write();
+            new Form_fight_write();
         }
 
         /// <summary>
@@ -644,7 +644,7 @@ namespace 流光游戏编辑器
                 sound.bf(path);
             }
             sound.setPan(0);
-            sound.setVolume((double)IniSettings.volume["voice"]);
+            sound.setVolume(IniSettings.volume["voice"]);
             sound.tone(pitch);
             if (pan != 0)
                 sound.setPan(pan);
@@ -753,7 +753,7 @@ namespace 流光游戏编辑器
         public static void PlayBgm(string path)
         {
             path = replace(path, null, null, null, null, null);
-            music.setVolume((int)IniSettings.volume["bgm"]);
+            music.setVolume(IniSettings.volume["bgm"]);
             if (path != SaveState.bgm)
             {
                 SaveState.bgm = path;
@@ -788,7 +788,7 @@ namespace 流光游戏编辑器
         public static void PlayLoop(string path)
         {
             path = replace(path, null, null, null, null, null);
-            loop.setVolume((int)IniSettings.volume["bjy"]);
+            loop.setVolume(IniSettings.volume["bjy"]);
             if (path != SaveState.bjy)
             {
                 loop.free();
@@ -806,7 +806,7 @@ namespace 流光游戏编辑器
         public static void PlayWeather(string path)
         {
             path = replace(path, null, null, null, null, null);
-            weather.setVolume((int)IniSettings.volume["btq"]);
+            weather.setVolume(IniSettings.volume["btq"]);
             if (path != SaveState.btq)
             {
                 weather.free();
@@ -1110,10 +1110,8 @@ namespace 流光游戏编辑器
         {
             await focus();
 
-            PlotScript obj = new PlotScript();
-
             //找到名为name，但不是含文件夹属性地程序预制后，将其内容赋予至主数据中的剧情面板。
-            obj = FindEntry<PlotScript>(Game.plots, name, delegate (PlotScript p)
+            PlotScript obj = FindEntry<PlotScript>(Game.plots, name, delegate (PlotScript p)
             {
                 if (p.name == name)
                     return true;
@@ -1143,9 +1141,7 @@ namespace 流光游戏编辑器
             if (!pop)
                 SaveState.panelNames.Add(SaveState.panel.name);
 
-            panel pn = new panel();
-
-            pn = FindEntry<panel>(Game.panels, name, (panel p) =>
+            panel pn = FindEntry<panel>(Game.panels, name, (panel p) =>
             {
                 if (p.name == name)
                     return true;
@@ -1463,21 +1459,21 @@ namespace 流光游戏编辑器
         public static roles role_ADD(string label)
         {
             roles back = new roles();
-            string[] lables = EditorTools.StringUtil.wbh(label, ".", 1);
-            if (lables[0] != "")
-                switch (lables[1])
+            string[] parts = EditorTools.StringUtil.wbh(label, ".", 1);
+            if (parts[0] != "")
+                switch (parts[1])
                 {
                     case "":
-                        back = GetRole(lables[0]);
+                        back = GetRole(parts[0]);
                         break;
                     case "next":
-                        back = roling(lables[0]);
+                        back = roling(parts[0]);
                         break;
                     case "ini":
-                        back = roling_ini(lables[0]);
+                        back = roling_ini(parts[0]);
                         break;
                     case "remove":
-                        remove<roles>(GameScripts.SaveState.roleing, lables[0]);
+                        remove<roles>(GameScripts.SaveState.roleing, parts[0]);
                         break;
                 }
             return back;
@@ -1528,19 +1524,17 @@ namespace 流光游戏编辑器
             //如果是第一次访问，生成记忆表
             if (GameScripts.SaveState.roleing == null)
                 GameScripts.SaveState.roleing = new List<roles>();
-            roles back = new roles();
             //查询记忆表中是否有这个角色，有则返回
             foreach (roles it in GameScripts.SaveState.roleing)
             {
                 if (it.label == label)
                 {
-                    back = it;
-                    return back;
+                    return it;
                 }
             }
 
             //没有这个角色，则生成并加入记忆表
-            back = GetRole(label);
+            roles back = GetRole(label);
             GameScripts.SaveState.roleing.Add(back);
             return back;
         }
@@ -1555,19 +1549,17 @@ namespace 流光游戏编辑器
             //如果是第一次访问，生成记忆表
             if (GameScripts.IniSettings.roleing == null)
                 GameScripts.IniSettings.roleing = new List<roles>();
-            roles back = new roles();
             //查询记忆表中是否有这个角色，有则返回
             foreach (roles it in GameScripts.IniSettings.roleing)
             {
                 if (it.label == label)
                 {
-                    back = it;
-                    return back;
+                    return it;
                 }
             }
 
             //没有这个角色，则生成并加入记忆表
-            back = GetRole(label);
+            roles back = GetRole(label);
             GameScripts.IniSettings.roleing.Add(back);
             return back;
         }
@@ -1624,10 +1616,10 @@ namespace 流光游戏编辑器
                     skill.RemoveAt(i);
 
                     //技能栏取消技能绑定
-                    for (int gg = 0; gg < SaveState.ro_obj.SkillSlots.Length; gg++)
+                    for (int slot = 0; slot < SaveState.ro_obj.SkillSlots.Length; slot++)
                     {
-                        if (SaveState.ro_obj.SkillSlots[gg] != null && SaveState.ro_obj.SkillSlots[gg].label == label)
-                            SaveState.ro_obj.SkillSlots[gg] = null;
+                        if (SaveState.ro_obj.SkillSlots[slot] != null && SaveState.ro_obj.SkillSlots[slot].label == label)
+                            SaveState.ro_obj.SkillSlots[slot] = null;
                     }
                 }
             }
@@ -1654,15 +1646,13 @@ namespace 流光游戏编辑器
             }
 
             //记忆物品
-            ItemData value = new ItemData();
-
             //查找物品表中是否拥有物品，有则获得，无则返回
             //物品是必须存在数据的，如两个名字一样的物品，则只取最开始的
             ItemData ori = FindEntry<ItemData>(GameScripts.Game.props, label);
             if (ori == null)
                 return;
             //从物品表中复制到记忆中
-            value = EditorTools.storage.copy(ori);
+            ItemData value = EditorTools.storage.copy(ori);
             //将记忆中的物品加入人物表
             SaveState.me.bag.Add(value);
             //保险起见...
@@ -1903,8 +1893,7 @@ namespace 流光游戏编辑器
         /// </br>#{domain.label.[attr]}#专辑字符串</param>
         public static string ReplaceVarp(string text)
         {
-            text = GameScripts.replace(text);
-            return text;
+            return GameScripts.replace(text);
         }
 
         /// <summary>
@@ -2273,7 +2262,7 @@ namespace 流光游戏编辑器
 
             if (SaveState.sound3d == null)
                 SaveState.sound3d = new Dictionary<string, EditorTools.bass>();
-            double bfh = value;
+            double paned = value;
 
             value -= SaveState.x;
 
@@ -2281,7 +2270,7 @@ namespace 流光游戏编辑器
             {
                 SaveState.sound3d[path].setPan(value);
                 SaveState.sound3d[path].play();
-                SaveState.sound3d[path].paned = bfh;
+                SaveState.sound3d[path].paned = paned;
             }
             else
             {
@@ -2289,7 +2278,7 @@ namespace 流光游戏编辑器
                 SaveState.sound3d.Add(path, bs);
                 SaveState.sound3d[path].setPan(value);
                 SaveState.sound3d[path].play();
-                SaveState.sound3d[path].paned = bfh;
+                SaveState.sound3d[path].paned = paned;
             }
         }
         /// <summary>二维坐标音频刷新坐标</summary>
@@ -2377,25 +2366,21 @@ namespace 流光游戏编辑器
             if (temp == null)
                 temp = new EditorTools.dicts<string, string>("");
 
-            foreach (string item in Ways)
+            foreach (string it in Ways)
             {
-                string it = item;
-
-                string[] code = new string[20];
-
                 if (it != "")
                     GameScripts.journal.Add(it);
 
-                string ro = replace(it, temp, me, you, sk, ar);
+                string line = replace(it, temp, me, you, sk, ar);
 
-                string key = EditorTools.StringUtil.obtain(ro, symbol)[1];
+                string key = EditorTools.StringUtil.obtain(line, symbol)[1];
 
-                EditorTools.ArgSplitter obj = new EditorTools.ArgSplitter(ro, symbol ?? "");
+                EditorTools.ArgSplitter obj = new EditorTools.ArgSplitter(line, symbol ?? "");
 
-                code = EditorTools.StringUtil.wbh(it, symbol, 10);
+                string[] code = EditorTools.StringUtil.wbh(it, symbol, 10);
 
-                string[] coder = EditorTools.StringUtil.obtain(ro, symbol);
-                string[] daimas = EditorTools.StringUtil.wbh(coder[1], symbol);
+                string[] parts = EditorTools.StringUtil.obtain(line, symbol);
+                string[] daimas = EditorTools.StringUtil.wbh(parts[1], symbol);
 
                 string s1 = obj[1];
                 string s2 = obj[2];
@@ -2479,9 +2464,8 @@ namespace 流光游戏编辑器
                             s1 = EditorTools.StringUtil.path(s1);
                             Process.Start(s1);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
-                            ex.ToString();
                             if (EditorTools.StringUtil.tf(s2))
                                 EditorTools.window.error("填入的地址不正确。", "错误");
                         }
@@ -2504,8 +2488,7 @@ namespace 流光游戏编辑器
                         break;
                     case "set":
                         {
-                            List<string> te = code.Skip(2).ToList();
-                            var_value.getSet(s1, te);
+                            var_value.getSet(s1, code.Skip(2).ToList());
                         }
                         break;
                     case "ini":
@@ -2729,19 +2712,19 @@ namespace 流光游戏编辑器
                             }
 
                             //加入指定的我方角色
-                            string[] fritem = EditorTools.StringUtil.wbh(s2, "+", 0);
-                            for (int fri = 0; fri < fritem.Length; fri++)
+                            string[] allies = EditorTools.StringUtil.wbh(s2, "+", 0);
+                            for (int fri = 0; fri < allies.Length; fri++)
                             {
-                                string fritems = fritem[fri];
-                                string[] ritem = EditorTools.StringUtil.wbh(fritems, ".", 1);
+                                string ally = allies[fri];
+                                string[] allyParts = EditorTools.StringUtil.wbh(ally, ".", 1);
 
-                                if (ritem[0] != "")
+                                if (allyParts[0] != "")
                                 {
-                                    roles fighter = new roles();
-                                    switch (ritem[1])
+                                    roles fighter;
+                                    switch (allyParts[1])
                                     {
                                         case "next":
-                                            fighter = GameScripts.roling(ritem[0]);
+                                            fighter = GameScripts.roling(allyParts[0]);
                                             fighter.RestoreAllToFull();
                                             if (!string.IsNullOrEmpty(fighter.label))
                                                 our.Add(fighter);
@@ -2749,7 +2732,7 @@ namespace 流光游戏编辑器
                                             fighter.skill_cd(-1);
                                             break;
                                         default:
-                                            fighter = GameScripts.GetRole(fritems);
+                                            fighter = GameScripts.GetRole(ally);
                                             fighter.RestoreAllToFull();
                                             if (!string.IsNullOrEmpty(fighter.label))
                                                 our.Add(fighter);
@@ -2763,25 +2746,25 @@ namespace 流光游戏编辑器
                             //加入敌方角色
                             List<roles> your = new List<roles>();
 
-                            string[] frit = EditorTools.StringUtil.wbh(s1, "+", 0);
-                            for (int fri = 0; fri < frit.Length; fri++)
+                            string[] enemies = EditorTools.StringUtil.wbh(s1, "+", 0);
+                            for (int fri = 0; fri < enemies.Length; fri++)
                             {
-                                string frits = frit[fri];
-                                string[] frs = EditorTools.StringUtil.wbh(frits, ".", 1);
+                                string enemy = enemies[fri];
+                                string[] enemyParts = EditorTools.StringUtil.wbh(enemy, ".", 1);
 
-                                if (frs[0] != "")
+                                if (enemyParts[0] != "")
                                 {
-                                    roles fighter = new roles();
-                                    switch (frs[1])
+                                    roles fighter;
+                                    switch (enemyParts[1])
                                     {
                                         case "next":
-                                            fighter = GameScripts.roling(frs[0]);
+                                            fighter = GameScripts.roling(enemyParts[0]);
                                             if (!string.IsNullOrEmpty(fighter.label))
                                                 your.Add(fighter);
                                             fighter.skill_cd(-1);
                                             break;
                                         default:
-                                            fighter = GameScripts.GetRole(frits);
+                                            fighter = GameScripts.GetRole(enemy);
                                             if (!string.IsNullOrEmpty(fighter.label))
                                                 your.Add(fighter);
                                             fighter.skill_cd(-1);
@@ -2848,11 +2831,11 @@ namespace 流光游戏编辑器
                         break;
                     case "prop":
                         //用来添加道具
-                        foreach (string itee in daimas)
+                        foreach (string entry in daimas)
                         {
-                            if (itee != "")
+                            if (entry != "")
                             {
-                                string[] goods = EditorTools.StringUtil.wbh(itee, "~", 1);
+                                string[] goods = EditorTools.StringUtil.wbh(entry, "~", 1);
                                 //获得物品数量
                                 long many = EditorTools.number.parse_long(goods[1]);
                                 if (!EditorTools.number.tryParse(goods[1]))
@@ -2862,8 +2845,7 @@ namespace 流光游戏编辑器
                         }
                         break;
                     case "if":
-                        string src1 = s1;
-                        s1 = EditorTools.StringUtil.replace(src1, '<', '>', delegate (string cs)
+                        s1 = EditorTools.StringUtil.replace(s1, '<', '>', delegate (string cs)
                         {
                             return GameScripts.ResolveVarValue(cs, temp, null, null, null, null);
                         });
@@ -2922,8 +2904,7 @@ namespace 流光游戏编辑器
                         }
                         break;
                     case "ifz":
-                        string src2 = s1;
-                        s1 = EditorTools.StringUtil.replace(src2, '<', '>', delegate (string cs)
+                        s1 = EditorTools.StringUtil.replace(s1, '<', '>', delegate (string cs)
                         {
                             return GameScripts.ResolveVarValue(cs, temp, null, null, null, null);
                         });
@@ -3248,20 +3229,17 @@ namespace 流光游戏编辑器
                         GameScripts.time_clear();
                         break;
                     case "way":
-                        method bks = GameScripts.FindEntry<method>(GameScripts.Game.pm, s1);
-                        if (bks == null)
+                        method way = GameScripts.FindEntry<method>(GameScripts.Game.pm, s1);
+                        if (way == null)
                             break;
-                        string[] buks = code.Skip(2).ToArray();
-                        bks.call(buks);
-                        await bks.use(temp, me, you, sk, ar);
+                        way.call(code.Skip(2).ToArray());
+                        await way.use(temp, me, you, sk, ar);
                         break;
                     case "bgms":
-                        GameScripts.SaveState.bgms = "";
                         GameScripts.SaveState.bgms = s1;
                         GameScripts.PlayBgm(s1);
                         break;
                     case "bjys":
-                        GameScripts.SaveState.bjys = "";
                         GameScripts.SaveState.bjys = s1;
                         GameScripts.PlayLoop(s1);
                         break;
@@ -3269,7 +3247,6 @@ namespace 流光游戏编辑器
                         GameScripts.PlayWeatherOrDefault(s1);
                         break;
                     case "btqs":
-                        GameScripts.SaveState.btqs = "";
                         GameScripts.SaveState.btqs = s1;
                         GameScripts.PlayWeatherOrDefault(s1);
                         break;
@@ -3289,12 +3266,12 @@ namespace 流光游戏编辑器
                         GameScripts.gc();
                         break;
                     case "test":
-                        Process nowp = Process.GetCurrentProcess();
+                        Process process = Process.GetCurrentProcess();
                         EditorTools.window.writes(new List<string>
                         {
-                            string.Format("物理内存使用：{0}mb",nowp.WorkingSet / 1024 / 1024),
-                            string.Format("虚拟内存使用：{0}mb",nowp.VirtualMemorySize64 / 1024 / 1024),
-                            string.Format("私有内存大小：{0}mb",nowp.PrivateMemorySize64 / 1024 / 1024),
+                            string.Format("物理内存使用：{0}mb",process.WorkingSet / 1024 / 1024),
+                            string.Format("虚拟内存使用：{0}mb",process.VirtualMemorySize64 / 1024 / 1024),
+                            string.Format("私有内存大小：{0}mb",process.PrivateMemorySize64 / 1024 / 1024),
                         }.ToArray(), "请输入");
                         break;
                     case "refresh":
