@@ -116,8 +116,8 @@ namespace 流光游戏编辑器
                         if (p.folder != null) { continue; }
                         // Matches are counted before replacing, because the replaced text may no
                         // longer match the pattern.
-                        num += StringUtil.find_num(p.data, EditorTools.total.replace1);
-                        p.data = Regex.Replace(p.data, EditorTools.total.replace1, EditorTools.total.replace2);
+                        num += StringUtil.find_num(p.data, EditorTools.total.replacePattern);
+                        p.data = Regex.Replace(p.data, EditorTools.total.replacePattern, EditorTools.total.replacement);
                         // Derived state is rebuilt after every data change, the same as after
                         // editing in the enter handler.
                         p.birth();

@@ -31,13 +31,13 @@ namespace EditorTools
         {
             get
             {
-                double[] num = new double[Length];
+                double[] numbers = new double[Length];
                 for (int i = 0; i < Parts.Count; i++)
                 {
-                    num[i] = number.parse(this[i]);
+                    numbers[i] = number.parse(this[i]);
                 }
                 ;
-                return num;
+                return numbers;
             }
         }
         public int Length
@@ -135,14 +135,14 @@ namespace EditorTools
         }
         public string SkipFields(int value)
         {
-            string text = "";
-            List<int> Findex = StringUtil.FindIndexes(this.text, symbol[0]);
-            if (Findex.Count() < value)
+            string result = "";
+            List<int> indexes = StringUtil.FindIndexes(this.text, symbol[0]);
+            if (indexes.Count() < value)
             {
-                return text;
+                return result;
             }
-            text = value > 0 ? this.text.Substring(Findex[value - 1] + 1) : this.text;
-            return text;
+            result = value > 0 ? this.text.Substring(indexes[value - 1] + 1) : this.text;
+            return result;
         }
     }
 }

@@ -109,14 +109,14 @@ namespace EditorTools
         /// <summary>
         /// 百分比
         /// </summary>
-        /// <param name="divisor1"></param>
-        /// <param name="divisor2"></param>
+        /// <param name="part"></param>
+        /// <param name="whole"></param>
         /// <returns></returns>
-        public static string percent(double divisor1, double divisor2)
+        public static string percent(double part, double whole)
         {
             // The cast truncates toward zero. For example, 1 and 3 give 33.33..., which prints
             // "33%".
-            long divisor3 = (long)(divisor1 / divisor2 * 100);
+            long divisor3 = (long)(part / whole * 100);
             return string.Format("{0}%", divisor3);
         }
         /// <summary>
@@ -215,15 +215,15 @@ namespace EditorTools
             // Each returned Match still holds its groups and index in the source text.
             MatchCollection matches = Regex.Matches(text, regular);
             // 创建一个新的列表，用于存储匹配项
-            List<Match> list0 = new List<Match>();
+            List<Match> list = new List<Match>();
             // 遍历匹配项
             foreach (Match match in matches)
             {
                 // 将匹配项添加到列表中
-                list0.Add(match);
+                list.Add(match);
             }
             // 返回匹配项列表
-            return list0;
+            return list;
         }
         public static int find_num(string text, string regular)
         {
@@ -255,9 +255,9 @@ namespace EditorTools
                 // left in the text unchanged.
                 try
                 {
-                    long number = rand.odds((int)EditorTools.number.parse(res[0]), (int)EditorTools.number.parse(res[1]));
+                    long picked = rand.odds((int)number.parse(res[0]), (int)number.parse(res[1]));
                     // 将集合元素替换进原文本
-                    text = text.Replace(string.Format("{0}{1}{2}", symbol1, array[i], symbol2), string.Format("{0}", number));
+                    text = text.Replace(string.Format("{0}{1}{2}", symbol1, array[i], symbol2), string.Format("{0}", picked));
                 }
                 catch { }
             }
@@ -416,14 +416,14 @@ namespace EditorTools
             // always has two items, and the second is "" when there is no separator. For example,
             // "k=v=w" with "=" gives "k" and "v=w".
             List<string> list = text.Split(symbol.ToCharArray(), 2).ToList();
-            string text1 = list[0];
-            string text2 = "";
+            string key = list[0];
+            string value = "";
             if (list.Count > 1)
             {
-                text2 = list[1];
+                value = list[1];
             }
 
-            string[] array = new string[] { text1, text2 };
+            string[] array = new string[] { key, value };
             return array;
         }
         public static string[] obtain(string text, int point)
@@ -446,8 +446,8 @@ namespace EditorTools
             dt.Columns.Add("", typeof(bool));
             // value is evaluated with DataTable expression syntax, for example "1 < 2 AND 'a' =
             // 'a'". An invalid expression makes Compute throw.
-            string morsString = "IIF(" + value + ", true, false)";
-            bool result = (bool)dt.Compute(morsString, "");
+            string expression = "IIF(" + value + ", true, false)";
+            bool result = (bool)dt.Compute(expression, "");
             // 返回结果
             return result;
         }
@@ -606,12 +606,12 @@ namespace EditorTools
         /// 无替换
         /// </summary>
         /// <param name="text"></param>
-        /// <param name="原oldText"></param>
+        /// <param name="oldText"></param>
         /// <param name="newText"></param>
         /// <returns></returns>
-        public static string noReplace(string text, string 原oldText, string newText)
+        public static string noReplace(string text, string oldText, string newText)
         {
-            if(text == 原oldText)
+            if(text == oldText)
             {
                 text = newText;
             }
@@ -762,9 +762,9 @@ namespace EditorTools
             Char s1 = symbol1[0];
             Char s2 = symbol2[0];
             bool open = false;
-            int o1 = 0;
-            int od = -1;
-            int cd = -1;
+            int depth = 0;
+            int openIndex = -1;
+            int closeIndex = -1;
             StringBuilder txt = new StringBuilder(text);
 
             for (int i = 0; i < txt.Length; i++)
@@ -777,10 +777,10 @@ namespace EditorTools
                     {
                         
                         if (!open)
-                            od = i;
+                            openIndex = i;
 
                         open = true;
-                        o1++;
+                        depth++;
                     }
                 }
                 else if (txt[i] == s2) // 当字符为'}'时
@@ -791,28 +791,28 @@ namespace EditorTools
                     {
                         if (open)
                         {
-                            o1--;
-                            if (o1 == 0)
+                            depth--;
+                            if (depth == 0)
                             {
                                 open = false;
-                                cd = i;
-                                string content = txt.ToString(od + 1, cd - od - 1);
+                                closeIndex = i;
+                                string content = txt.ToString(openIndex + 1, closeIndex - openIndex - 1);
                                 // Nested content is expanded with the default symbols, not
                                 // symbol1, symbol2 and symbol0.
-                                var pi = await brace(content, waying);
-                                content = pi.o1;
+                                var inner = await brace(content, waying);
+                                content = inner.o1;
                                 content = await waying(content);
-                                txt = txt.Remove(od, cd - od + 1);
-                                txt.Insert(od, content);
+                                txt = txt.Remove(openIndex, closeIndex - openIndex + 1);
+                                txt.Insert(openIndex, content);
                                 // A block that yields "return", or whose nested expansion stopped,
                                 // ends processing. Text after it is left unexpanded.
-                                if (content == "return" || pi.o2 == false)
+                                if (content == "return" || inner.o2 == false)
                                 {
                                     return new t_obj<string, bool>(txt.ToString(), false);
                                 }
                                 // Scanning resumes after the inserted result, so output from
                                 // waying is never rescanned for blocks.
-                                i = od + content.Length - 1;
+                                i = openIndex + content.Length - 1;
                             }
                         }
                     }
@@ -837,9 +837,9 @@ namespace EditorTools
             Char s1 = symbol1[0];
             Char s2 = symbol2[0];
             bool open = false;
-            int o1 = 0;
-            int od = -1;
-            int cd = -1;
+            int depth = 0;
+            int openIndex = -1;
+            int closeIndex = -1;
             StringBuilder txt = new StringBuilder(text);
 
             // This is the same expansion as brace but synchronous, with no escape character and no
@@ -849,28 +849,28 @@ namespace EditorTools
                 if (txt[i] == s1) // 当字符为'{'时
                 {
                     if (!open)
-                        od = i;
+                        openIndex = i;
 
                     open = true;
-                    o1++;
+                    depth++;
                 }
                 else if (txt[i] == s2) // 当字符为'}'时
                 {
                     if (open)
                     {
-                        o1--;
-                        if (o1 == 0)
+                        depth--;
+                        if (depth == 0)
                         {
                             open = false;
-                            cd = i;
-                            string content = txt.ToString(od + 1, cd - od - 1);
+                            closeIndex = i;
+                            string content = txt.ToString(openIndex + 1, closeIndex - openIndex - 1);
                             content = StringUtil.braced(content, waying, symbol1, symbol2);
                             content = waying(content);
-                            txt = txt.Remove(od, cd - od + 1);
-                            txt.Insert(od, content);
+                            txt = txt.Remove(openIndex, closeIndex - openIndex + 1);
+                            txt.Insert(openIndex, content);
                             // Scanning continues after the inserted result, so its characters are
                             // not treated as new blocks.
-                            i = od + content.Length - 1;
+                            i = openIndex + content.Length - 1;
                         }
                     }
                 }

@@ -26,12 +26,12 @@ namespace EditorTools
                     }
                 }";
             //编译器参数设置为内存中生成
-            cp = new System.CodeDom.Compiler.CompilerParameters
+            parameters = new System.CodeDom.Compiler.CompilerParameters
             {
                 GenerateInMemory = true
             };
             //编译器开始编译获取信息
-            System.CodeDom.Compiler.CompilerResults results = cs.CompileAssemblyFromSource(cp, code);
+            System.CodeDom.Compiler.CompilerResults results = provider.CompileAssemblyFromSource(parameters, code);
 
             //遇到错误抛出异常
             if (results.Errors.HasErrors)
@@ -72,11 +72,11 @@ namespace EditorTools
         /// </summary>
         public static void dispose()
         {
-            cs.Dispose();
+            provider.Dispose();
         }
-        private static readonly CSharpCodeProvider cs = new CSharpCodeProvider();
+        private static readonly CSharpCodeProvider provider = new CSharpCodeProvider();
         //设置编译函数
-        private static System.CodeDom.Compiler.CompilerParameters cp = new System.CodeDom.Compiler.CompilerParameters
+        private static System.CodeDom.Compiler.CompilerParameters parameters = new System.CodeDom.Compiler.CompilerParameters
         {
             GenerateInMemory = true
         };

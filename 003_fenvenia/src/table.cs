@@ -100,8 +100,8 @@ namespace EditorTools
         {
             // Moves the current item one slot by removing it and reinserting at l+value;
             // l itself is not changed, so the cursor now points at the neighbour.
-            var l1 = l + value;
-            if (l1 >= 0 && l1 < panel.Count)
+            var target = l + value;
+            if (target >= 0 && target < panel.Count)
             {
                 var temp = obj;
                 panel.RemoveAt(l);
@@ -239,17 +239,17 @@ namespace EditorTools
         /// <summary>
         /// 查询下一个符合条件的数据
         /// </summary>
-        /// <param name="pobj"></param> 
-        public int find(Func<T, bool> pobj)
+        /// <param name="predicate"></param> 
+        public int find(Func<T, bool> predicate)
         {
-            int count1 = -1;
+            int index = -1;
             // FindIndex on the skipped tail returns -1 when nothing matches, giving
             // jump(l), so the cursor stays put.
-            count1 = panel.Skip(l + 1).ToList().FindIndex(f =>
+            index = panel.Skip(l + 1).ToList().FindIndex(f =>
             {
-                return pobj.Invoke(f);
+                return predicate.Invoke(f);
             });
-            jump(count1 + l + 1);
+            jump(index + l + 1);
             return l;
         }
 
@@ -265,31 +265,31 @@ namespace EditorTools
         //带参数缓慢移动
         public void move(int value, Action<T> waying)
         {
-            var vs = 0;
+            var step = 0;
             if (value > 0)
             {
-                vs = 1;
+                step = 1;
             }
             if (value < 0)
             {
-                vs = -1;
+                step = -1;
             }
-            var pl = l + value;
-            // pl is clamped to 0..length, so the last row is passed once; the l==pl1 check ends
-            // the loop when the cursor stops moving.
-            pl = number.limit(pl, 0, length);
-            var pl1 = -5;
+            var target = l + value;
+            // target is clamped to 0..length, so the last row is passed once; the l==previous
+            // check ends the loop when the cursor stops moving.
+            target = number.limit(target, 0, length);
+            var previous = -5;
             while (true)
             {
                 // Stops when the last step did not move, which also ends the loop when value is 0.
-                if (l == pl1)
+                if (l == previous)
                 {
                     break;
                 }
-                pl1 = l;
-                this.move(vs);
+                previous = l;
+                this.move(step);
                 waying.Invoke(obj);
-                if (l == pl)
+                if (l == target)
                 {
                     break;
                 }

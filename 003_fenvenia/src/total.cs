@@ -31,8 +31,8 @@ namespace EditorTools
         static private List<times> tla = new List<times>();
 
         public static string find = "";
-        public static string replace1 = "";
-        public static string replace2 = "";
+        public static string replacePattern = "";
+        public static string replacement = "";
         public static bool tab = true;
         public static bass sound = new bass();
         public static bool bass_handel = true;
@@ -101,19 +101,19 @@ namespace EditorTools
         /// <summary>
         /// foreach数组
         /// </summary>
-        /// <typeparam name="t4"></typeparam>
-        /// <param name="t1"></param>
-        /// <param name="t2"></param>
+        /// <typeparam name="T"></typeparam>
+        /// <param name="first"></param>
+        /// <param name="second"></param>
         /// <param name="waying"></param>
-        public static void Foreach<t4>(t4[,] t1, t4[,] t2, Action<t4, t4> waying)
+        public static void Foreach<T>(T[,] first, T[,] second, Action<T, T> waying)
         {
-            // Both bounds come from t1 only, so t2 must be at least as large in each dimension or
-            // indexing throws.
-            for (var y = 0; y < t1.GetLength(0); y++)
+            // Both bounds come from first only, so second must be at least as large in each
+            // dimension or indexing throws.
+            for (var y = 0; y < first.GetLength(0); y++)
             {
-                for (var x = 0; x < t1.GetLength(1); x++)
+                for (var x = 0; x < first.GetLength(1); x++)
                 {
-                    waying.Invoke(t1[y, x], t2[y, x]);
+                    waying.Invoke(first[y, x], second[y, x]);
                 }
 
             }
@@ -122,25 +122,25 @@ namespace EditorTools
         /// <summary>
         /// 循环双数组
         /// </summary>
-        /// <typeparam name="t3"></typeparam>
-        /// <typeparam name="t4"></typeparam>
-        /// <param name="t1"></param>
-        /// <param name="t2"></param>
+        /// <typeparam name="T1"></typeparam>
+        /// <typeparam name="T2"></typeparam>
+        /// <param name="first"></param>
+        /// <param name="second"></param>
         /// <param name="waying"></param>
-        public static void ForEachPairWriteBack<t3, t4>(t3[,] t1, t4[,] t2, Action<t3, t4> waying)
+        public static void ForEachPairWriteBack<T1, T2>(T1[,] first, T2[,] second, Action<T1, T2> waying)
         {
-            for (var y = 0; y < t1.GetLength(0); y++)
+            for (var y = 0; y < first.GetLength(0); y++)
             {
-                for (var x = 0; x < t1.GetLength(1); x++)
+                for (var x = 0; x < first.GetLength(1); x++)
                 {
                     // Elements are copied into locals, passed by value, then written back; for
                     // value types the callback cannot change them, so the write-back stores the
                     // same values.
-                    var re = t1[y, x];
-                    var re1 = t2[y, x];
-                    waying.Invoke(re, re1);
-                    t1[y, x] = re;
-                    t2[y, x] = re1;
+                    var item1 = first[y, x];
+                    var item2 = second[y, x];
+                    waying.Invoke(item1, item2);
+                    first[y, x] = item1;
+                    second[y, x] = item2;
                 }
             }
         }
@@ -148,13 +148,13 @@ namespace EditorTools
         /// <summary>
         /// 循环x,y轴，重载
         /// </summary>
-        /// <typeparam name="t3"></typeparam>
+        /// <typeparam name="T"></typeparam>
         /// <param name="x"></param>
         /// <param name="xx"></param>
         /// <param name="y"></param>
         /// <param name="yy"></param>
         /// <param name="array"></param>
-        public static void loop<t3>(int x, int xx, int y, int yy, t3[,] array, Action<int, int, t3> waying)
+        public static void loop<T>(int x, int xx, int y, int yy, T[,] array, Action<int, int, T> waying)
         {
             // Both ranges are inclusive: x=0, xx=2 visits rows 0, 1 and 2, so xx and yy must be
             // valid indices.
@@ -197,14 +197,14 @@ namespace EditorTools
         {
             // A new value is constructed on every call, even when the key already exists and it is
             // thrown away.
-            var my = new value();
+            var created = new value();
             if (dt.ContainsKey(k))
             {
                 waying.Invoke(dt[k]);
             }
             else
             {
-                dt.Add(k, my);
+                dt.Add(k, created);
                 waying.Invoke(dt[k]);
             }
 

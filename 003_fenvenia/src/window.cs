@@ -168,8 +168,8 @@ namespace EditorTools
         }
 
         /// <summary>
-        /// 查找替换：设置total.find（查找内容）与total.replace1、total.replace2（供Regex.Replace用的式子与替换文本）。
-        /// regex为false时按原文查找替换（转义）。取消或查找内容为空时replace1为永不匹配的式子，随后的替换不改动内容
+        /// 查找替换：设置total.find（查找内容）与total.replacePattern、total.replacement（供Regex.Replace用的式子与替换文本）。
+        /// regex为false时按原文查找替换（转义）。取消或查找内容为空时replacePattern为永不匹配的式子，随后的替换不改动内容
         /// </summary>
         public static bool replace(string text, bool regex)
         {
@@ -181,14 +181,14 @@ namespace EditorTools
             var ok = dialog("查找替换", body, () =>
             {
                 total.find = find.Text;
-                total.replace1 = regex ? find.Text : Regex.Escape(find.Text);
-                total.replace2 = regex ? with.Text : with.Text.Replace("$", "$$");
+                total.replacePattern = regex ? find.Text : Regex.Escape(find.Text);
+                total.replacement = regex ? with.Text : with.Text.Replace("$", "$$");
                 return find.Text != "";
             }, false);
             if (!ok)
             {
-                total.replace1 = "(?!)";
-                total.replace2 = "";
+                total.replacePattern = "(?!)";
+                total.replacement = "";
             }
             return ok;
         }
