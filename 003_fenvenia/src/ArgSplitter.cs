@@ -36,7 +36,6 @@ namespace EditorTools
                 {
                     numbers[i] = number.parse(this[i]);
                 }
-                ;
                 return numbers;
             }
         }
@@ -119,8 +118,7 @@ namespace EditorTools
             {
                 text += symbol;
             }
-            string[] Strings = text.Split(symbol.ToCharArray());
-            Parts = Strings.ToList();
+            Parts = text.Split(symbol.ToCharArray()).ToList();
         }
         public ArgSplitter(List<string> value)
         {
@@ -137,7 +135,7 @@ namespace EditorTools
         {
             string result = "";
             List<int> indexes = StringUtil.FindIndexes(this.text, symbol[0]);
-            if (indexes.Count() < value)
+            if (indexes.Count < value)
             {
                 return result;
             }

@@ -116,8 +116,7 @@ namespace EditorTools
         {
             // The cast truncates toward zero. For example, 1 and 3 give 33.33..., which prints
             // "33%".
-            long divisor3 = (long)(part / whole * 100);
-            return string.Format("{0}%", divisor3);
+            return string.Format("{0}%", (long)(part / whole * 100));
         }
         /// <summary>
         /// 填充
@@ -423,8 +422,7 @@ namespace EditorTools
                 value = list[1];
             }
 
-            string[] array = new string[] { key, value };
-            return array;
+            return new string[] { key, value };
         }
         public static string[] obtain(string text, int point)
         {
@@ -447,9 +445,7 @@ namespace EditorTools
             // value is evaluated with DataTable expression syntax, for example "1 < 2 AND 'a' =
             // 'a'". An invalid expression makes Compute throw.
             string expression = "IIF(" + value + ", true, false)";
-            bool result = (bool)dt.Compute(expression, "");
-            // 返回结果
-            return result;
+            return (bool)dt.Compute(expression, "");
         }
         public static string results(string text, Func<string, string> waying)
         {
@@ -467,9 +463,8 @@ namespace EditorTools
                 text = Regex.Unescape(text);
                 return text;
             }
-            catch(Exception e)
+            catch(Exception)
             {
-                string.Format("{0}", e);
             }
             return text;
         }

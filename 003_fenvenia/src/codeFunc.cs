@@ -47,8 +47,7 @@ namespace EditorTools
         public static bool Compare(string text)
         {
             NCalc.Expression expression = new NCalc.Expression(text);
-            bool TF = (bool)expression.Evaluate();
-            return TF;
+            return (bool)expression.Evaluate();
         }
         /// <summary>
         /// 编译并计算表达式
@@ -64,8 +63,7 @@ namespace EditorTools
         {
             Type evaluatorType = results.CompiledAssembly.GetType("Evaluator");
             object evaluatorInstance = Activator.CreateInstance(evaluatorType);
-            bool result = (bool)evaluatorType.GetMethod("Evaluate").Invoke(evaluatorInstance, null);
-            return result;
+            return (bool)evaluatorType.GetMethod("Evaluate").Invoke(evaluatorInstance, null);
         }
         /// <summary>
         /// 销毁编译器

@@ -14,7 +14,6 @@ namespace EditorTools
         public datas(string label = "数据")
         {
             this.label = label;
-            panel = new List<KeyValuePair<string, string[]>>(panel);
 
         }
         public void ADD(string key, string[] value)

@@ -20,7 +20,7 @@ namespace EditorTools
         /// 访问所选T对象
         /// </summary>
         public T obj;
-        private int _position = new int();
+        private int _position;
         /// <summary>
         /// 通用属性，存在值类型，T index只允许引用
         /// </summary>
@@ -103,9 +103,8 @@ namespace EditorTools
             var target = l + value;
             if (target >= 0 && target < panel.Count)
             {
-                var temp = obj;
                 panel.RemoveAt(l);
-                panel.Insert(l + value, temp);
+                panel.Insert(l + value, obj);
             }
         }
 
@@ -294,7 +293,6 @@ namespace EditorTools
                     break;
                 }
             }
-            return;
         }
 
         /// <summary>

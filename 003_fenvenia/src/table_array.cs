@@ -113,7 +113,6 @@ namespace EditorTools
         {
             set
             {
-                var waying = value;
                 total.loop(
                     0,
                     panel.GetLength(0) - 1,
@@ -122,7 +121,7 @@ namespace EditorTools
                     sels,
                     (int x, int y, bool obj) =>
                 {
-                    if (obj) { waying(x, y); }
+                    if (obj) { value(x, y); }
                 }
                 );
             }

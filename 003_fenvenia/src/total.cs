@@ -162,8 +162,7 @@ namespace EditorTools
             {
                 for (var b = y; b <= yy; b++)
                 {
-                    var t = array[a, b];
-                    waying.Invoke(a, b, t);
+                    waying.Invoke(a, b, array[a, b]);
                 }
             }
         }
@@ -256,9 +255,8 @@ namespace EditorTools
                 }
 
             }
-            catch (Exception er)
+            catch (Exception)
             {
-                string.Format($"{er}");
             }
         }
 
