@@ -26,12 +26,12 @@ namespace EditorTools
                     }
                 }";
             //编译器参数设置为内存中生成
-            cp = new System.CodeDom.Compiler.CompilerParameters
+            parameters = new System.CodeDom.Compiler.CompilerParameters
             {
                 GenerateInMemory = true
             };
             //编译器开始编译获取信息
-            System.CodeDom.Compiler.CompilerResults results = cs.CompileAssemblyFromSource(cp, code);
+            System.CodeDom.Compiler.CompilerResults results = provider.CompileAssemblyFromSource(parameters, code);
 
             //遇到错误抛出异常
             if (results.Errors.HasErrors)
@@ -47,8 +47,7 @@ namespace EditorTools
         public static bool Compare(string text)
         {
             NCalc.Expression expression = new NCalc.Expression(text);
-            bool TF = (bool)expression.Evaluate();
-            return TF;
+            return (bool)expression.Evaluate();
         }
         /// <summary>
         /// 编译并计算表达式
@@ -64,19 +63,18 @@ namespace EditorTools
         {
             Type evaluatorType = results.CompiledAssembly.GetType("Evaluator");
             object evaluatorInstance = Activator.CreateInstance(evaluatorType);
-            bool result = (bool)evaluatorType.GetMethod("Evaluate").Invoke(evaluatorInstance, null);
-            return result;
+            return (bool)evaluatorType.GetMethod("Evaluate").Invoke(evaluatorInstance, null);
         }
         /// <summary>
         /// 销毁编译器
         /// </summary>
         public static void dispose()
         {
-            cs.Dispose();
+            provider.Dispose();
         }
-        private static readonly CSharpCodeProvider cs = new CSharpCodeProvider();
+        private static readonly CSharpCodeProvider provider = new CSharpCodeProvider();
         //设置编译函数
-        private static System.CodeDom.Compiler.CompilerParameters cp = new System.CodeDom.Compiler.CompilerParameters
+        private static System.CodeDom.Compiler.CompilerParameters parameters = new System.CodeDom.Compiler.CompilerParameters
         {
             GenerateInMemory = true
         };
