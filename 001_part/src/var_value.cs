@@ -12,11 +12,11 @@ namespace 流光游戏编辑器
 		public static string ResolveRole(string value)
 		{
 			string result = "";
-			string[] path = StringUtil.wbh(value, ".", 1);
+			string[] parts = StringUtil.wbh(value, ".", 1);
 			string rest = StringUtil.obtain(value, ".")[1];
 			string field = StringUtil.wbh(rest, ".", 0)[0];
 			string right = StringUtil.obtain(rest, ".")[1];
-			roles ro = GameScripts.roling(path[0]);
+			roles ro = GameScripts.roling(parts[0]);
 			switch (field)
 			{
 			case "name":
