@@ -735,7 +735,7 @@ namespace 流光游戏编辑器
                     break;
                 // Copies a tab-separated line of the form qt, map label, x, y.
                 case Keys.Shift | Keys.C:
-                    EditorTools.total.copy("qt	" + CurrentMap.label + "	" + Table.x + "	" + Table.y);
+                    EditorTools.total.copy("qt\t" + CurrentMap.label + "\t" + Table.x + "\t" + Table.y);
                     break;
                 // Selects the whole grid, from 0 to length-1 on both axes.
                 case Keys.Control | Keys.A:
